@@ -1,0 +1,4 @@
+namespace VALRELIO.AppFrame.Common
+{
+    public class ImportContext : System.Collections.Hashtable { }
+}

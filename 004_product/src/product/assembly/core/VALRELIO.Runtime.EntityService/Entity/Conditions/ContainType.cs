@@ -1,0 +1,8 @@
+namespace VALRELIO.Runtime.EntityService.Conditions
+{
+    internal enum ContainType
+    {
+        Any,
+        All
+    }
+}

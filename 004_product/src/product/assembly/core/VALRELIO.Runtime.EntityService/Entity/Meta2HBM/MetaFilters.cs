@@ -1,0 +1,11 @@
+using VALRELIO.Runtime.Metadata.Model.Entity;
+using VALRELIO.Runtime.Metadata.Model.Constraint;
+using VALRELIO.Runtime.Metadata.Model.Query;
+using VALRELIO.Runtime.Metadata.Engine;
+
+namespace VALRELIO.Runtime.EntityService
+{
+    delegate bool EntityFilterPredicate(IPersistentEntityInfo entity);
+
+    delegate bool QueryFilterPredicate(IQueryEntityInfo entity);
+}

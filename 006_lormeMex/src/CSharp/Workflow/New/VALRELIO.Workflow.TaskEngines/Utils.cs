@@ -1,0 +1,9 @@
+using VALRELIO.Workflow.Tasks;
+
+namespace VALRELIO.Workflow.TaskEngines
+{
+    public class Utils
+    {
+
+    }
+}
