@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="VALRELIO.Backend.Web.Global" %>

@@ -1,0 +1,8 @@
+using System;
+
+namespace VALRELIO.Runtime.Core
+{
+    public class RuntimeEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.DataObject.Entity
+{
+    public interface IEntity
+    {
+        IEntityKey GetEntityKey();
+    }
+}

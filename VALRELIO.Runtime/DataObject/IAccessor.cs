@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.DataObject
+{
+    public interface IAccessor
+    {
+        object this[string name] { get; }
+    }
+}

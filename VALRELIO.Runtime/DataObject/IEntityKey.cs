@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.DataObject
+{
+    public interface IEntityKey
+    {
+        object Value { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VALRELIO.Runtime.DataService
+{
+    public enum DataBaseConnState
+    {
+        CLOSED,
+        OPEN
+    }
+}
