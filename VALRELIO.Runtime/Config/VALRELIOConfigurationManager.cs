@@ -18,6 +18,36 @@ namespace VALRELIO.Runtime.Config
             get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
 
+        /// <summary>
+        /// 是否集成部署（system 节的 integration 特性）
+        /// </summary>
+        public static bool IsIntegration
+        {
+            get { return SystemAttribute("integration") == "true"; }
+        }
+
+        /// <summary>
+        /// 集成部署时的 VALRELIO 目录（system 节的 valrelioDirectory 特性）
+        /// </summary>
+        public static string VALRELIODirectory
+        {
+            get { return SystemAttribute("valrelioDirectory"); }
+        }
+
+        /// <summary>
+        /// 产品编码（system 节的 productCode 特性）
+        /// </summary>
+        public static string ProductCode
+        {
+            get { return SystemAttribute("productCode"); }
+        }
+
+        static string SystemAttribute(string name)
+        {
+            XmlElement section = GetSection("system") as XmlElement;
+            return section == null || !section.HasAttribute(name) ? null : section.GetAttribute(name);
+        }
+
         static XmlDocument Document
         {
             get

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using VALRELIO.Runtime.EntityService.Conditions;
-using VALRELIO.Runtime.Metadata.Model.Domain;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 
 

@@ -5,7 +5,6 @@ using System.Text;
 using VALRELIO.Runtime.Metadata;
 using VALRELIO.Runtime.Metadata.Utils;
 using VALRELIO.Runtime.Metadata.Model.Entity;
-using VALRELIO.Runtime.Core.Utils;
 using VALRELIO.Runtime.EntityService.Common;
 using VALRELIO.Runtime.EntityService.Query;
 using VALRELIO.Runtime.EntityService.Projections;

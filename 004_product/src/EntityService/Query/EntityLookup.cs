@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALRELIO.Runtime.Core.Utils;
 
 namespace VALRELIO.Runtime.EntityService.Query
 {

@@ -8,7 +8,6 @@ using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.EntityService.Conditions;
 using VALRELIO.Runtime.EntityService.Projections;
-using VALRELIO.Runtime.Core.Utils;
 using VALRELIO.Runtime.EntityService.Common;
 using VALRELIO.Runtime.EntityService.Sql.Meta2IBM.IBM;
 using VALRELIO.Runtime.Core;

@@ -34,14 +34,18 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM
                     return NHibernateUtil.Int64;
                 case BasicDataType.BigBinary:
                     return NHibernateUtil.Binary;
+                case BasicDataType.String:
                 case BasicDataType.Char:
                     if (isUnicode)
                         return NHibernateUtil.String;
                     return NHibernateUtil.AnsiString;
                 case BasicDataType.Guid:
                     return NHibernateUtil.String;
+                case BasicDataType.Blob:
                 case BasicDataType.LongBinary:
                     return NHibernateUtil.BinaryBlob;
+                case BasicDataType.Text:
+                case BasicDataType.Clob:
                 case BasicDataType.LongChar:
 
                     if (isUnicode)

@@ -105,7 +105,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
                     //初始化了
                     if (pc.WasInitialized)
                     {
-                        value = pc.InnerValue;
+                        value = pc.GetValue();
                         if (value != null)
                         {
                             IEntityList list = entity.GetList(_propertyName) as IEntityList;
@@ -155,7 +155,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
                 global::NHibernate.Proxy.ILazyInitializer li = proxy.HibernateLazyInitializer;
                 global::NHibernate.Engine.ISessionImplementor session = li.Session;
                 global::NHibernate.Persister.Entity.IEntityPersister persister = session.Factory.GetEntityPersister(li.EntityName);
-                global::NHibernate.Engine.EntityKey key = new global::NHibernate.Engine.EntityKey(li.Identifier, persister, session.EntityMode);
+                global::NHibernate.Engine.EntityKey key = session.GenerateEntityKey(li.Identifier, persister);
                 session.PersistenceContext.RemoveProxy(key);
             }
         }

@@ -1,5 +1,4 @@
 using NHibernate.SqlTypes;
-using VALRELIO.Runtime.Core.Exceptions;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Runtime.EntityService.Conditions;

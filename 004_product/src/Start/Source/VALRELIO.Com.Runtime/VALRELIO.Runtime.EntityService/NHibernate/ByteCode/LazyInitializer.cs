@@ -12,7 +12,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.ByteCode
     class LazyInitializer : BasicLazyInitializer, IInterceptor
     {
         public LazyInitializer(string entityName, System.Type persistentClass, object id, MethodInfo getIdentifierMethod, MethodInfo setIdentifierMethod, IAbstractComponentType componentIdType, ISessionImplementor session)
-            : base(entityName, persistentClass, id, getIdentifierMethod, setIdentifierMethod, componentIdType, session)
+            : base(entityName, persistentClass, id, getIdentifierMethod, setIdentifierMethod, componentIdType, session, false)
         {
         }
 
@@ -22,7 +22,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.ByteCode
             if (session != null)
             {
                 IEntityPersister persister = session.Factory.GetEntityPersister(base.EntityName);
-                object implementation = persister.Instantiate(base.Identifier, session.EntityMode);
+                object implementation = persister.Instantiate(base.Identifier);
                 this.SetImplementation(implementation);
             }
             else

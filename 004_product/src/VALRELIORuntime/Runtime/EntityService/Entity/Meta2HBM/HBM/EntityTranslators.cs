@@ -209,7 +209,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
         {
             XmlElement tuplizerElement = context.CreateElement(ELEMENT_TUPLIZER);
             tuplizerElement.SetAttribute(ATTR_ENTITY_MODE,
-                EntityModeHelper.ToString(EntityMode.Poco));
+                "poco");
             tuplizerElement.SetAttribute(ATTR_CLASS,
                 typeof (GDOEntityTuplizer).AssemblyQualifiedName);
             context.AppendChild(tuplizerElement);
@@ -509,7 +509,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                     columnNames[i] = columnName + "_" + keys[i];
                 }
             }
-            else if (ppi.DataType.BasicType == BasicDataType.MultilingualText)
+            else if (ppi.DataType.BasicType == BasicDataType.MultilingualText || ppi.DataType.BasicType == BasicDataType.Dict)
             {
                 columnNames = new[] {columnName, columnName + "_K"};
             }

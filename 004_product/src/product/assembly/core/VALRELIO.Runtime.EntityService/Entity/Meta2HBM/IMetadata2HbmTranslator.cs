@@ -1,7 +1,6 @@
 using System.Xml;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Runtime.GSql.Parser;
 
 namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM
 {

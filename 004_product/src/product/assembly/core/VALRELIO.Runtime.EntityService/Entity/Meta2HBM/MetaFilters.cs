@@ -1,5 +1,4 @@
 using VALRELIO.Runtime.Metadata.Model.Entity;
-using VALRELIO.Runtime.Metadata.Model.Constraint;
 using VALRELIO.Runtime.Metadata.Model.Query;
 using VALRELIO.Runtime.Metadata.Engine;
 

@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.Metadata.Model.Table
+{
+    public interface IDataTableInfo : IRootMetadataObject
+    {
+        string DbTableName { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using VALRELIO.Runtime.Common;
+
+namespace VALRELIO.Runtime.Metadata
+{
+    [Serializable]
+    public class VALRELIOMetadataException : VALRELIORuntimeException
+    {
+        public VALRELIOMetadataException(string errorCode, params object[] parameters) : base(errorCode, parameters) { }
+
+        protected override string ErrorCodePrefix
+        {
+            get { return "MDA"; }
+        }
+    }
+}
