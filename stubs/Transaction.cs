@@ -1,6 +1,9 @@
-// Stand-in for Spring.NET's transaction abstraction (Spring.Transaction, Spring.Data.Core.TxScopeTransactionManager):
-// only the members VALRELIO's DefaultTransactionScope calls. TxScopeTransactionManager runs on System.Transactions.
-using System.Transactions;
+// Stand-in for Spring.NET's transaction abstraction (Spring.Transaction, Spring.Transaction.Support): only the members
+// VALRELIO's DefaultTransactionScope and the entity service's connection provider call. SynchronizationTransactionManager
+// keeps the transaction on the thread: Required opens one when none is active, resources (e.g. a database connection with
+// its transaction) register as synchronizations and are committed or rolled back when the outermost scope ends.
+using System;
+using System.Collections.Generic;
 
 namespace Spring.Transaction
 {
@@ -46,55 +49,122 @@ namespace Spring.Transaction.Support
 
         public string Name { get; private set; }
     }
-}
 
-namespace Spring.Data.Core
-{
-    using Spring.Transaction;
-
-    /// <summary>
-    /// Required joins or opens an ambient System.Transactions transaction; Supports runs in the ambient one, if any.
-    /// </summary>
-    public class TxScopeTransactionManager : IPlatformTransactionManager
+    public interface ITransactionSynchronization
     {
-        public ITransactionStatus GetTransaction(ITransactionDefinition definition)
+        void AfterCompletion(bool committed);
+    }
+
+    public static class TransactionSynchronizationManager
+    {
+        [ThreadStatic]
+        private static List<ITransactionSynchronization> _synchronizations;
+
+        [ThreadStatic]
+        private static Dictionary<object, object> _resources;
+
+        public static bool SynchronizationActive
         {
-            bool isNew = definition.PropagationBehavior == TransactionPropagation.Required && System.Transactions.Transaction.Current == null;
-            TransactionScope scope = definition.PropagationBehavior == TransactionPropagation.Required
-                ? new TransactionScope(TransactionScopeOption.Required) : null;
-            return new ScopeStatus(scope, isNew);
+            get { return _synchronizations != null; }
         }
 
+        public static void RegisterSynchronization(ITransactionSynchronization synchronization)
+        {
+            _synchronizations.Add(synchronization);
+        }
+
+        public static object GetResource(object key)
+        {
+            object value;
+            return _resources != null && _resources.TryGetValue(key, out value) ? value : null;
+        }
+
+        public static void BindResource(object key, object value)
+        {
+            _resources.Add(key, value);
+        }
+
+        internal static void InitSynchronization()
+        {
+            _synchronizations = new List<ITransactionSynchronization>();
+            _resources = new Dictionary<object, object>();
+        }
+
+        internal static List<ITransactionSynchronization> ClearSynchronization()
+        {
+            List<ITransactionSynchronization> synchronizations = _synchronizations;
+            _synchronizations = null;
+            _resources = null;
+            return synchronizations;
+        }
+    }
+
+    public class SynchronizationTransactionManager : IPlatformTransactionManager
+    {
+        [ThreadStatic]
+        private static bool _rollbackOnly;
+
+        public ITransactionStatus GetTransaction(ITransactionDefinition definition)
+        {
+            bool isNew = definition.PropagationBehavior == TransactionPropagation.Required && !TransactionSynchronizationManager.SynchronizationActive;
+            if (isNew)
+            {
+                TransactionSynchronizationManager.InitSynchronization();
+                _rollbackOnly = false;
+            }
+            return new Status(isNew);
+        }
+
+        /// <summary>
+        /// Commits the outermost transaction; one whose inner scope rolled back is rolled back and reported.
+        /// </summary>
         public void Commit(ITransactionStatus status)
         {
-            TransactionScope scope = ((ScopeStatus)status).Scope;
-            if (scope != null)
+            if (status.IsNewTransaction)
             {
-                scope.Complete();
-                scope.Dispose();
+                bool committed = !_rollbackOnly;
+                Complete(committed);
+                if (!committed)
+                {
+                    throw new TransactionException("Transaction rolled back because an inner scope was rolled back");
+                }
             }
         }
 
         public void Rollback(ITransactionStatus status)
         {
-            TransactionScope scope = ((ScopeStatus)status).Scope;
-            if (scope != null)
+            if (status.IsNewTransaction)
             {
-                scope.Dispose();
+                Complete(false);
+            }
+            else if (TransactionSynchronizationManager.SynchronizationActive)
+            {
+                _rollbackOnly = true;
             }
         }
 
-        private class ScopeStatus : ITransactionStatus
+        private static void Complete(bool committed)
         {
-            public ScopeStatus(TransactionScope scope, bool isNew)
+            foreach (ITransactionSynchronization synchronization in TransactionSynchronizationManager.ClearSynchronization())
             {
-                Scope = scope;
+                synchronization.AfterCompletion(committed);
+            }
+        }
+
+        private class Status : ITransactionStatus
+        {
+            public Status(bool isNew)
+            {
                 IsNewTransaction = isNew;
             }
 
-            public TransactionScope Scope { get; private set; }
-
             public bool IsNewTransaction { get; private set; }
         }
+    }
+
+    [Serializable]
+    public class TransactionException : Exception
+    {
+        public TransactionException(string message) : base(message) { }
     }
 }

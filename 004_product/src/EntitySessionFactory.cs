@@ -70,8 +70,20 @@ namespace VALRELIO.Runtime.EntityService.Entity
         public IEntitySession GetSession(bool allowCreate, bool batchUpdate)
         {
             EntitySession entityDAS = new EntitySession(_sessionFactory, allowCreate, batchUpdate, Provider);
+            entityDAS.Initialize();
 
             return entityDAS;
+        }
+
+        /// <summary>
+        /// 会话工厂重建后清除缓存，之后取得的实体会话工厂使用新的会话工厂
+        /// </summary>
+        internal static void ClearSessionFactories()
+        {
+            lock (entitySessionFactories)
+            {
+                entitySessionFactories.Clear();
+            }
         }
 
         public static IEntitySessionFactory GetSessionFactory(string dsName, bool throwOnNotExist)

@@ -53,7 +53,7 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal(new[] { "F_CUSTOMER_ID" }, Columns(order, "Customer"));
 
             PersistentClass line = config.GetClassMapping("ET.OrderLine");
-            Assert.Equal("ET.Order", ((ManyToOne)line.GetProperty("Order").Value).ReferencedEntityName);
+            Assert.Equal("ET.Order", ((ManyToOne)line.GetProperty("Head").Value).ReferencedEntityName);
             PersistentClass ext = config.GetClassMapping("ET.OrderExt");
             Assert.Equal("foreign", ((SimpleValue)ext.Identifier).IdentifierGeneratorStrategy);
             Assert.True(((OneToOne)ext.GetProperty("Order").Value).IsConstrained);

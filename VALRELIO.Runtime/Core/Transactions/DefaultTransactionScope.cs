@@ -1,5 +1,4 @@
 using System;
-using Spring.Data.Core;
 using Spring.Transaction;
 using Spring.Transaction.Support;
 
@@ -14,11 +13,11 @@ namespace VALRELIO.Runtime.Core.Transactions
     public static class VALRELIOTransactionManager
     {
         /// <summary>
-        /// 缺省的事务管理器：System.Transactions 的环境事务
+        /// 缺省的事务管理器：线程上的事务，连接等资源登记其中，最外层作用域结束时提交或回滚
         /// </summary>
         public static IPlatformTransactionManager CreateDefaultTxTransactionManager()
         {
-            return new TxScopeTransactionManager();
+            return new SynchronizationTransactionManager();
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using VALRELIO.Runtime.DataObject.Entity.Collections;
 
 namespace VALRELIO.Runtime.DataObject.Entity
@@ -37,7 +38,7 @@ namespace VALRELIO.Runtime.DataObject.Entity.Collections
     /// 实体列表：Merge 把另一集合中尚未包含的实体加入本列表
     /// </summary>
     [Serializable]
-    public class EntityList : ArrayList, IEntityList
+    public class EntityList : List<object>, IEntityList
     {
         private readonly string _entityName;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using VALRELIO.Runtime.Metadata.Model.Entity;
 
 namespace VALRELIO.Runtime.DataObject.Entity
 {
@@ -23,6 +24,11 @@ namespace VALRELIO.Runtime.DataObject.Entity
         string Name { get; }
 
         object NativeValue { get; set; }
+
+        /// <summary>
+        /// 延迟加载而尚未取值
+        /// </summary>
+        bool IsLazy { get; }
     }
 
     public class PropertyValueCollection : KeyedCollection<string, IPropertyValue>
@@ -141,7 +147,7 @@ namespace VALRELIO.Runtime.DataObject.Entity
             get { return _values.Contains(name) ? _values[name].NativeValue : null; }
             set
             {
-                Set(name, EntityValueVersion.Current, value);
+                Set(name, EntityValueVersion.Current, ConvertValue(name, value));
                 if (!DisablePropertyEventScope.IsActive && _state != EntityState.Added)
                 {
                     _state = EntityState.Modified;
@@ -151,6 +157,21 @@ namespace VALRELIO.Runtime.DataObject.Entity
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// 把值转换为元数据中属性的运行时类型（如序列值 long 转为 Integer 属性的 int）
+        /// </summary>
+        private object ConvertValue(string name, object value)
+        {
+            IEntityInfo entityInfo = GetTypeName() == null ? null : MetadataHelper.Instance.GetEntityInfo(GetTypeName());
+            IPersistentPropertyInfo property = entityInfo == null ? null : entityInfo[name] as IPersistentPropertyInfo;
+            System.Type type = property == null ? null : property.DataType.BasicRuntimeType;
+            if (type != null && value is IConvertible && !type.IsInstanceOfType(value) && typeof(IConvertible).IsAssignableFrom(type))
+            {
+                return Convert.ChangeType(value, type);
+            }
+            return value;
         }
 
         public void Set(string name, EntityValueVersion version, object value)

@@ -12,10 +12,10 @@ namespace VALRELIO.Runtime.Metadata.Engine
     /// <summary>
     /// 从一个目录中的元数据文件（*.xml）加载实体和关系。文件格式：
     /// &lt;metadata&gt;
-    ///   &lt;entity name="全名" table="表名" key="主键属性" generate="BusinessKey|Assigned" parent="父实体"
+    ///   &lt;entity name="全名" table="[命名空间.]表名" key="主键属性" generate="BusinessKey|Assigned" parent="父实体"
     ///           abstract="false" allowSubUseMyTable="false" useParentTable="false"&gt;
     ///     &lt;property name="" type="BasicDataType" column="" length="" scale="" unicode="true" lob=""
-    ///               updateable="true" collection="false" enumType="" /&gt;
+    ///               updateable="true" collection="false" multilingual="false" enumType="" /&gt;
     ///   &lt;/entity&gt;
     ///   &lt;relation type="OneToOne|OneToMany|ManyToOne" source="源实体" sourceProperty="" destination="目标实体"
     ///             destinationProperty="(双向时)" column="外键列" compose="false" abstract="false" foreignKey="" /&gt;
@@ -62,7 +62,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
                 string table = entity.TableName;
                 if (table != null && !_objects.ContainsKey(table))
                 {
-                    DataTableInfo tableInfo = new DataTableInfo { FullName = table, DbTableName = table };
+                    DataTableInfo tableInfo = new DataTableInfo { FullName = table, DbTableName = table.Substring(table.LastIndexOf('.') + 1) };
                     _objects.Add(table, tableInfo);
                     _tables.Add(tableInfo);
                 }
@@ -150,7 +150,12 @@ namespace VALRELIO.Runtime.Metadata.Engine
                 FullName = element.GetAttribute("name");
                 Name = FullName.Substring(FullName.LastIndexOf('.') + 1);
                 ParentEntityName = Attr(element, "parent", null);
+                // 数据表的元数据全名：没有命名空间时取实体的命名空间（序列以此命名，与库中的表名不同）
                 _tableName = Attr(element, "table", null);
+                if (_tableName != null && _tableName.IndexOf('.') < 0 && FullName.IndexOf('.') > 0)
+                {
+                    _tableName = FullName.Substring(0, FullName.LastIndexOf('.') + 1) + _tableName;
+                }
                 IsAbstracted = Flag(element, "abstract", false);
                 AllowSubUseMyTable = Flag(element, "allowSubUseMyTable", false);
                 UseParentTable = Flag(element, "useParentTable", false);
@@ -278,7 +283,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
                 IsUnicode = Flag(element, "unicode", true);
                 IsLob = Flag(element, "lob", _lobTypes.Contains(type));
                 IsUpdateable = Flag(element, "updateable", true);
-                IsMultilingual = type == BasicDataType.MultilingualString;
+                IsMultilingual = Flag(element, "multilingual", type == BasicDataType.MultilingualString);
                 DbType = (DbType)Enum.Parse(typeof(DbType), Attr(element, "dbType", type == BasicDataType.Decimal ? "Decimal" : "String"));
                 ExtData = new ExtendData(element.Attributes.Cast<XmlAttribute>().ToDictionary(a => a.LocalName, a => a.Value));
             }

@@ -4,7 +4,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 {
     internal static class EntitySessionExtensions
     {
-        public static NHibernate.IQuery SetParameters(this NHibernate.IQuery query, ArgumentCollection paramList)
+        public static global::NHibernate.IQuery SetParameters(this global::NHibernate.IQuery query, ArgumentCollection paramList)
         {
 
             foreach (ArgumentCollection.Argument parameter in paramList)

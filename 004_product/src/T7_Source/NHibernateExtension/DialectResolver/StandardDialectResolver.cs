@@ -44,7 +44,7 @@ namespace NHibernate.Dialect.Resolver
             {
                 return new MySQLDialect();
             }
-            else if ("PostgreSQL" == dbProductName)
+            else if ("PostgreSQL" == dbProductName || "Npgsql" == dbProductName) // Npgsql 以驱动名作产品名
             {
                 return new PostgreSQLDialect();
             }
@@ -91,7 +91,7 @@ namespace NHibernate.Dialect.Resolver
             {
                 switch (majorVersion)
                 {
-                    case 11: return new Oracle11gDialect();
+                    case 11: return new Oracle10gDialect();
                     case 10: return new Oracle10gDialect(); 
                     case 9: return new Oracle9iDialect();
                     case 8: return new Oracle8iDialect();

@@ -23,13 +23,11 @@ using VALRELIO.Runtime.EntityService.Conditions;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.EntityService.Common;
 using VALRELIO.Runtime.Metadata.Model.Entity;
-using VALRELIO.Runtime.EntityService.Policy;
 using VALRELIO.Runtime.Common.Logging;
 using Spring.Data.NHibernate;
 using VALRELIO.Runtime.EntityService.NHibernate.Properties;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.DataObject.Entity.Collections;
-using VALRELIO.Runtime.GSql.Export;
 
 namespace VALRELIO.Runtime.EntityService.Entity
 {

@@ -12,7 +12,6 @@ using VALRELIO.Runtime.Core.Transactions;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.DataObject.Entity.Collections;
-using VALRELIO.Runtime.DataObject.Extensions;
 using VALRELIO.Runtime.EntityService.Common;
 using VALRELIO.Runtime.EntityService.Conditions;
 using VALRELIO.Runtime.EntityService.NHibernate.Transform;
@@ -38,7 +37,7 @@ using Spring.Dao;
 using Spring.Data.NHibernate;
 using Spring.Data.Support;
 using Spring.Transaction;
-using Expression = VALRELIO.Runtime.EntityService.Conditions.Expression;
+using IQuery = global::NHibernate.IQuery;
 
 namespace VALRELIO.Runtime.EntityService.Entity
 {
@@ -103,8 +102,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             get
             {
                 SessionFactoryImpl factory = (SessionFactoryImpl) _session.SessionFactory;
-                return
-                    factory.ConnectionProvider.Driver.MultipleQueriesSeparator;
+                // NHibernate 5 的驱动不再给出分隔符，各驱动原先都是 ";"
+                return ";";
             }
         }
 
@@ -130,9 +129,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
             IDataReader reader = null;
             try
             {
-                s.Factory.Settings.SqlStatementLogger.LogCommand(cmd, FormatStyle.Basic);
+                s.Factory.Settings.SqlStatementLogger.LogCommand((System.Data.Common.DbCommand)cmd, FormatStyle.Basic);
 
-                reader = s.Batcher.ExecuteReader(cmd);
+                reader = s.Batcher.ExecuteReader((System.Data.Common.DbCommand)cmd);
 
                 callback(reader);
             }
@@ -143,7 +142,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             }
             finally
             {
-                s.Batcher.CloseCommand(cmd, reader);
+                s.Batcher.CloseCommand((System.Data.Common.DbCommand)cmd, (System.Data.Common.DbDataReader)reader);
                 if (reader != null) reader.Dispose();
             }
         }
@@ -158,16 +157,15 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 query.SetMaxResults(entityQuery.MaxResultCount + 1);
             }
-            IDictionary<string, TypedValue> param = query.NamedParams;
 
-            QueryParameters qp = query.GetQueryParameters(param);
+            QueryParameters qp = query.GetQueryParameters();
 
             SessionFactoryImpl sessionFactory = (SessionFactoryImpl)s.SessionFactory;
 
-            IQueryPlan plan = sessionFactory.QueryPlanCache.GetHQLQueryPlan(hql, false, s.EnabledFilters);
+            IQueryPlan plan = sessionFactory.QueryPlanCache.GetHQLQueryPlan(new global::NHibernate.Hql.StringQueryExpression(hql), false, s.EnabledFilters);
             QueryTranslatorImpl q = ((QueryTranslatorImpl)plan.Translators[0]);
 
-            return q.Loader.PrepareQueryCommand(qp, false, s);
+            return PrepareQueryCommand(q.Loader.CreateSqlCommand(qp, s), s);
         }
 
         public IDbCommand[] CreateBatcherSqlCommands(IEnumerable<IEntityQuery> entityQueries)
@@ -189,18 +187,26 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
             if (list.Count > 1 && SupportsMultipleQueries)
             {
-                MultiQueryImpl multiQuery = (MultiQueryImpl) s.CreateMultiQuery();
-
+                // NHibernate 5 的 MultiQueryImpl 不再公开这些步骤：按其做法把各查询的 SQL 以分隔符连接，再逐个绑定参数
+                List<global::NHibernate.SqlCommand.ISqlCommand> commands = new List<global::NHibernate.SqlCommand.ISqlCommand>();
+                global::NHibernate.SqlCommand.SqlStringBuilder sql = new global::NHibernate.SqlCommand.SqlStringBuilder();
                 for (int i = 0; i < list.Count; i++)
                 {
-                    multiQuery.Add(list[i]);
+                    AbstractQueryImpl query = (AbstractQueryImpl)list[i];
+                    IQueryPlan plan = sessionFactory.QueryPlanCache.GetHQLQueryPlan(new global::NHibernate.Hql.StringQueryExpression(query.QueryString), false, s.EnabledFilters);
+                    commands.Add(((QueryTranslatorImpl)plan.Translators[0]).Loader.CreateSqlCommand(query.GetQueryParameters(), s));
+                    sql.Add(commands[i].Query).Add(MultipleQueriesSeparator);
                 }
 
-                multiQuery.AggregateQueriesInformation();
-
-                IDbCommand selectCmd = multiQuery.PrepareQueriesCommand();
-
-                multiQuery.BindParameters(selectCmd);
+                global::NHibernate.SqlCommand.SqlString sqlString = sql.ToSqlString();
+                System.Data.Common.DbCommand selectCmd = s.Batcher.PrepareQueryCommand(CommandType.Text, sqlString, commands.SelectMany(c => c.ParameterTypes).ToArray());
+                IList<global::NHibernate.SqlCommand.Parameter> parameters = sqlString.GetParameters().ToList();
+                int offset = 0;
+                foreach (global::NHibernate.SqlCommand.ISqlCommand command in commands)
+                {
+                    command.Bind(selectCmd, parameters, offset, s);
+                    offset += command.ParameterTypes.Length;
+                }
 
                 return new[] { selectCmd };
             }
@@ -209,14 +215,13 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 List<IDbCommand> cmds = new List<IDbCommand>(50);
                 foreach (AbstractQueryImpl query in list)
                 {
-                    var param = query.NamedParams;
 
-                    QueryParameters qp = query.GetQueryParameters(param);
+                    QueryParameters qp = query.GetQueryParameters();
 
-                    IQueryPlan plan = sessionFactory.QueryPlanCache.GetHQLQueryPlan(query.QueryString, false, s.EnabledFilters);
+                    IQueryPlan plan = sessionFactory.QueryPlanCache.GetHQLQueryPlan(new global::NHibernate.Hql.StringQueryExpression(query.QueryString), false, s.EnabledFilters);
                     QueryTranslatorImpl q = ((QueryTranslatorImpl)plan.Translators[0]);
 
-                    IDbCommand cmd = q.Loader.PrepareQueryCommand(qp, false, s);
+                    IDbCommand cmd = PrepareQueryCommand(q.Loader.CreateSqlCommand(qp, s), s);
 
                     cmds.Add(cmd);
                 }
@@ -224,6 +229,13 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 return cmds.ToArray();
             }
 
+        }
+
+        private static IDbCommand PrepareQueryCommand(global::NHibernate.SqlCommand.ISqlCommand sqlCommand, SessionImpl s)
+        {
+            System.Data.Common.DbCommand cmd = s.Batcher.PrepareQueryCommand(CommandType.Text, sqlCommand.Query, sqlCommand.ParameterTypes);
+            sqlCommand.Bind(cmd, s);
+            return cmd;
         }
 
         public ISession InnerSession
@@ -537,7 +549,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 IPropertyInfo keyProperty = meta[keyInfo.PropertyName];
 
                 VALRELIO.Runtime.Metadata.Model.DataType dataType = keyProperty.DataType;
-                Type runtimeType = dataType.BasicRuntimeType;
+                System.Type runtimeType = dataType.BasicRuntimeType;
                 switch (dataType.BasicType)
                 {
                     case (BasicDataType.Integer):
@@ -1213,7 +1225,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 foreach (string relationPath in set)
                 {
-                    IPropertyInfo prop = meta[relationPath];
+                    IPropertyInfo prop = meta[relationPath.Substring(currentPath.Length)];
                     if (!(prop is ILinkPropertyInfo))
                         continue;
                     ILinkPropertyInfo link = (ILinkPropertyInfo)prop;
@@ -1345,7 +1357,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             Dictionary<string, object> replacedProperties = new Dictionary<string, object>();
 
             // 统一方式处理级联更新
-            IList<ILinkPropertyInfo> linksProperties = GetCascadeProperties(entity.GetTypeName(), cascadeRelations);
+            IList<ILinkPropertyInfo> linksProperties = GetCascadeProperties(entity.GetTypeName(), string.IsNullOrEmpty(entityPath) ? "" : entityPath + ".", cascadeRelations);
             foreach (ILinkPropertyInfo childLinkProperty in linksProperties)
             {
                 IRelationInfo relation = childLinkProperty.Relation;
@@ -1370,7 +1382,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                             //android中并不会封装外键到list关系对象中
                             SetForeignKeyValues(entity, childLinkProperty, item);
-                            SaveOrUpdateEntity(item, entityPath, cascadeRelations, map);
+                            SaveOrUpdateEntity(item, title, cascadeRelations, map);
 
                             Condition condition = GetKeyCondition(item.GetEntityKey());
                             junction.Add(condition);
@@ -1402,7 +1414,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                         if (childLinkProperty.Relation.RelationType == RelationType.OneOne)
                         {
-                            SaveOrUpdateEntity(item, entityPath, cascadeRelations, map);
+                            SaveOrUpdateEntity(item, title, cascadeRelations, map);
 
                             Condition c = GetKeyCondition(item.GetEntityKey());
                             keysCondition = c;

@@ -7,7 +7,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
         public sealed partial class GDOEntityGetter
         {
             /// <summary>
-            /// 取实体 InnerCollection 中的属性值，空字符串视为空值
+            /// 取实体 InnerCollection 中的属性值，空字符串视为空值；延迟加载而未取值的属性为 NHibernate 的未取值标记
             /// </summary>
             public object Get(object target)
             {
@@ -17,6 +17,10 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
                     return null;
                 }
                 IPropertyValue propertyValue = values[_propertyName];
+                if (propertyValue != null && propertyValue.IsLazy)
+                {
+                    return global::NHibernate.Intercept.LazyPropertyInitializer.UnfetchedProperty;
+                }
                 object value = propertyValue != null ? propertyValue.NativeValue : null;
                 if ("".Equals(value))
                 {

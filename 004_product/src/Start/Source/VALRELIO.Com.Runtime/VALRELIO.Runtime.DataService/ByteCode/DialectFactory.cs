@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Data.Common;
 using VALRELIO.Runtime.Core.Databases;
 using NHibernate.Util;
-using VALRELIO.Runtime.DataService.Common;
-using VALRELIO.Runtime.Core.Configuration;
 using VALRELIO.Runtime.Metadata.Model;
 using NHibernate.Dialect.Resolver;
-using VALRELIO.Runtime.DataService.Exceptions;
 using VALRELIO.Runtime.Common.Logging;
 
 namespace NHibernate.Dialect.Resolver
@@ -36,7 +33,7 @@ namespace NHibernate.Dialect.Resolver
         /// <param name="resolverName">解析器名称可以是完整类型名，或是类型+程序集名称</param>
         internal static void RegisterDialectResolver(string resolverName)
         {
-            Type resolverClass = null;
+            System.Type resolverClass = null;
             try
             {
                 resolverClass = NHibernate.Util.ReflectHelper.ClassForName(resolverName);

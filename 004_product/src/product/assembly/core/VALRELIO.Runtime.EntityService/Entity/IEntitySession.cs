@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Spring.Data.NHibernate;
-using VALRELIO.Runtime.Core.Exceptions;
+using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.EntityService.Common;
@@ -19,7 +19,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
         /// <summary>
         /// 取得内部的基于Nhibernat的数据库访问会话<cref>NHibernate.ISession</cref>接口
         /// </summary>
-        NHibernate.ISession InnerSession{get;}
+        global::NHibernate.ISession InnerSession{get;}
         
         /// <summary>
         /// 删除指定主键的实体对象

@@ -10,6 +10,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         new IEntitySession GetSession(bool batchUpdate);
 
-        NHibernate.ISessionFactory SessionFactory { get; }
+        global::NHibernate.ISessionFactory SessionFactory { get; }
     }
 }

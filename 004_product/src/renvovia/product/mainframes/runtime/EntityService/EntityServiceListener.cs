@@ -13,8 +13,8 @@ namespace VALRELIO.Runtime.EntityService
         public override void OnStart(RuntimeEventArgs e)
         {
             logger.WriteSystemLog(LogLevel.Info, "初始化NHibernate映射文件: OnStart");
-            InitNHibernate();
             MetaBinder.LoadHbm();
+            InitNHibernate();
         }
 
         private void InitNHibernate()
@@ -25,8 +25,8 @@ namespace VALRELIO.Runtime.EntityService
         public override void OnRefresh(RuntimeEventArgs e)
         {
             logger.WriteSystemLog(LogLevel.Info, "重新初始化NHibernate映射文件: OnRefresh");
-            InitNHibernate();
             MetaBinder.LoadHbm();
+            InitNHibernate();
         }
     }
 }

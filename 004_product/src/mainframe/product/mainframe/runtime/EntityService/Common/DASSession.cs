@@ -78,7 +78,10 @@ namespace VALRELIO.Runtime.EntityService.Common
                         return function();
                     });
                 }
-                Flush();
+                if (!isSelect)
+                {
+                    Flush();
+                }
                 Clear();
                 scope.Complete();
                 return result;

@@ -1,5 +1,4 @@
 using VALRELIO.Runtime.Core;
-using VALRELIO.Runtime.Core.Log;
 using VALRELIO.Runtime.EntityService.Entity;
 using NHibernate.Cfg;
 using NHibernate.Tool.hbm2ddl;
