@@ -321,6 +321,7 @@ namespace VALRELIO.Workflow.Tasks
         }
 
         private TaskControlItem _prevItem;
+        [SerializerIgnore]
         public TaskControlItem PrevItem
         {
             get { return _prevItem; }
@@ -389,7 +390,6 @@ namespace VALRELIO.Workflow.Tasks
         #endregion
     }
 
-    [Serializable]
     public partial class TaskControlItem
     {
         private bool _adhoc;

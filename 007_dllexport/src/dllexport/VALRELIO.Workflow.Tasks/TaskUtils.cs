@@ -44,6 +44,7 @@ namespace VALRELIO.Workflow.Tasks
     public enum TaskType
     {
         Process,
-        Task
+        Task,
+        Notification
     }
 }

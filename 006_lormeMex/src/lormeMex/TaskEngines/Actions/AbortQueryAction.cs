@@ -12,7 +12,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute()
         {
-            Task.Execute2(Executor, TaskStatus.Abort);
+            Task.Execute2(Executor, TaskStatus.Aborted);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
         {
             Task clone = new Task(true);
             task.CloneForNew(clone);
-            clone.Kind = TaskKind.Weak;
+            clone.Kind = TaskKind.Executor;
             clone.Parent = task;
             clone.SetExecutor(te);
         }

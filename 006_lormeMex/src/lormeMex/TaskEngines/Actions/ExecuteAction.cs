@@ -20,7 +20,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute()
         {
-            Task.Execute2(Executor, TaskStatus.Executing);
+            Task.Execute2(Executor, TaskStatus.Finished);
         }
 
     }

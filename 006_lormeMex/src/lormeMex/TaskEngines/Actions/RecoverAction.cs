@@ -42,7 +42,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                     father.Nexts[i].AddNextTask(recover);
             }
 
-            recover.Status = TaskStatus.WaitAdvance;
+            recover.Status = TaskStatus.Waiting;
             recover.Parent = father.Parent;
             recover.CreateTime = DateTime.Now;
 

@@ -22,7 +22,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             item.ClearUnKnowAttribute();
 
             item.Type = Task.Type;
-            item.Kind = TaskKind.Normal;
+            item.Kind = TaskKind.Task;
             item.MessageKind = Task.MessageKind;
 
             item.SetPrevItem((TaskControlItem)TaskControl);

@@ -364,7 +364,7 @@ namespace VALRELIO.Workflow.Tasks
                 this.NextID = null;
                 return;
             }
-            if (this._prevs.Contains(next)) return;
+            if (this._nexts.Contains(next)) return;
             this._nexts.Add(next);
             next._prevs.Add(this);
             if (this._nexts.Count == 1)
@@ -2232,7 +2232,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <param name="executor"></param>
         public void CancelChildren(TaskExecutor executor)
         {
-            for (int i = 0; i < this._children.Count - 1; i++) {
+            for (int i = 0; i < this._children.Count; i++) {
                 if (String.IsNullOrEmpty(this._children[i].ParentID)) continue;
                 if (this._children[i].Active)
                     this._children[i].Cancel(executor, null);
@@ -2714,8 +2714,6 @@ namespace VALRELIO.Workflow.Tasks
             this.CloneTokens(task, includeID);
 
             this.CloneTips(task, includeID);
-
-            this.CloneListeners(task, includeID);
 
             this.CloneUrgers(task, includeID);
         }

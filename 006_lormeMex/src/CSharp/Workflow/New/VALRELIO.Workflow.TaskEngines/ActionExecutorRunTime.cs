@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using VALRELIO.Workflow.Common;
 using VALRELIO.Workflow.Common.Actions;
 using VALRELIO.Workflow.Tasks;
-using VALRELIO.Workflow.Tasks.Model;
 
 namespace VALRELIO.Workflow.TaskEngines
 {
@@ -32,7 +31,7 @@ namespace VALRELIO.Workflow.TaskEngines
         void Cancel(Task task);
 
         void Open(Task task);
-        void Execute(Task task, TaskStatus status = TaskStatus.Pause);
+        void Execute(Task task, TaskStatus status = TaskStatus.Paused);
         void Recover(Task task);
         void Finish(Task task, TaskControl taskControl = null);
         void Timeout(Task task);

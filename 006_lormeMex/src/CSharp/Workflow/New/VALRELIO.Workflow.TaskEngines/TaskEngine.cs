@@ -3,7 +3,6 @@ using VALRELIO.Workflow.Common.Actions;
 using VALRELIO.Workflow.TaskEngines.Actions;
 using VALRELIO.Workflow.Tasks;
 using System.Collections.Generic;
-using VALRELIO.Workflow.Tasks.Model;
 
 namespace VALRELIO.Workflow.TaskEngines
 {
@@ -60,7 +59,7 @@ namespace VALRELIO.Workflow.TaskEngines
         public void TaskToTaskControlItem(Task task, TaskControlItem item, List<TaskExecutor> tes = null)
         {
             task.CopyAttributeTo(item, true);
-            item.Status = TaskStatus.Ready;
+            item.Status = TaskStatus.Standby;
 
             if (tes == null)
             {
@@ -92,8 +91,8 @@ namespace VALRELIO.Workflow.TaskEngines
         private void TaskControlItemToCCTask(TaskControlItem item, Task task)
         {
             item.Type = TaskType.Notification;
-            item.Kind = TaskKind.Ring;
-            item.MessageKind = MessageKind.General;
+            item.Kind = TaskKind.Task;
+            item.MessageKind = MessageKind.Task;
             item.AllocIndependent = true;
 
             if (string.IsNullOrEmpty(item.TipsMode) && task.Parent != null)
@@ -111,7 +110,7 @@ namespace VALRELIO.Workflow.TaskEngines
             else if (item.Executors.Count > 1)
             {
                 //此时需要产生children. 例外的几个task的值需要关心：其中children的值(Serial)
-                task.Kind = TaskKind.Ring;
+                task.Kind = TaskKind.Task;
 
                 Task prev = null;
                 for (int i = 0; i < item.Executors.Count; i++)
@@ -125,13 +124,13 @@ namespace VALRELIO.Workflow.TaskEngines
                     child.ParentID = null;
                     child.Parent = task;
 
-                    child.Kind = TaskKind.General;
+                    child.Kind = TaskKind.Executor;
                     child.SetExecutor(item.Executors[i]);
                     child.IsController = item.Executors[i].Controller;
                     child.CreatorIsTemp = true;//可以自动丢弃，孩子的处理与否对父无影响？
                     if (task.ExecutionMode == "serial")
                     {
-                        if (i > 0) child.Status = TaskStatus.Wait;
+                        if (i > 0) child.Status = TaskStatus.Waiting;
 
                         if (prev != null)
                             child.AddPervTask(prev);
@@ -213,7 +212,7 @@ namespace VALRELIO.Workflow.TaskEngines
         {
             item.CopyAttributeTo(task);
             task.SetCreator(Executor);
-            task.SetExecutor(item.Executors[0]);
+            task.SetExecutor(te);
         }
          
         public void TaskControlItemToTaskEx(TaskControlItem item, Task task, bool selfOnly = true)
@@ -280,7 +279,7 @@ namespace VALRELIO.Workflow.TaskEngines
                     task.Type = prevs[0].Type;
                     task.Kind = prevs[0].Kind;
 
-                    if (prevs[0].Active) task.Status = TaskStatus.Wait;
+                    if (prevs[0].Active) task.Status = TaskStatus.Waiting;
                 }
 
                 if (prevs.Count == 1) 
@@ -323,12 +322,12 @@ namespace VALRELIO.Workflow.TaskEngines
 
         public void Serial(Task task)
         {
-            task.Serial(Executor, TaskStatus.Pause);
+            task.Serial(Executor, TaskStatus.Paused);
         }
 
         public void Parallel(Task task)
         {
-            task.Parallel(Executor, TaskStatus.Pause);
+            task.Parallel(Executor, TaskStatus.Paused);
         }
 
         public void Open(Task task)
@@ -343,14 +342,14 @@ namespace VALRELIO.Workflow.TaskEngines
             task.Cancel(_executor, null);
         }
 
-        public void Execute(Task task, TaskStatus status = TaskStatus.Pause)
+        public void Execute(Task task, TaskStatus status = TaskStatus.Paused)
         {
             ExecuteAction action = new ExecuteAction();
             action.Status = status;
             DoAction(action, task);
         }
 
-        public void Complete(Task task, TaskStatus status = TaskStatus.Pause)
+        public void Complete(Task task, TaskStatus status = TaskStatus.Paused)
         {
             task.Complete(Executor, status);
         }
@@ -505,14 +504,14 @@ namespace VALRELIO.Workflow.TaskEngines
 
         public virtual void Pause(Task task, TaskControl taskControl = null)
         {
-            task.Execute2(Executor, TaskStatus.Active);
+            task.Pause(Executor);
         }
 
         public virtual void Play(Task task, TaskControl taskControl = null)
         {
-            if (task.Status == TaskStatus.Active
-                || task.Status == TaskStatus.Execute
-                || task.Status == TaskStatus.Open)
+            if (task.Status == TaskStatus.Paused
+                || task.Status == TaskStatus.Running
+                || task.Status == TaskStatus.Locked)
                 task.Play();
         }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 
+using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
 
 using VALRELIO.Workflow.Common;
@@ -134,7 +135,7 @@ namespace VALRELIO.Workflow.Tasks
                 }
                 else if (param is IEntity)
                 {
-                    parameter = ((IEntity)param).EntityKey.Value.ToString();
+                    parameter = ((IEntity)param).GetEntityKey().Value.ToString();
                 }
                 else if (param is IList) //实体数组
                 {
@@ -147,10 +148,10 @@ namespace VALRELIO.Workflow.Tasks
                     {
                         if (entities[0] is IEntity)
                         {
-                            parameter = ((IEntity)entities[0]).EntityKey.Value.ToString();
+                            parameter = ((IEntity)entities[0]).GetEntityKey().Value.ToString();
 
                             for (int i = 1; i < entities.Count; i++)
-                                parameter = string.Format("{0};{1}", parameter, ((IEntity)entities[i]).EntityKey.Value.ToString());
+                                parameter = string.Format("{0};{1}", parameter, ((IEntity)entities[i]).GetEntityKey().Value.ToString());
                         }
                     }
                 }

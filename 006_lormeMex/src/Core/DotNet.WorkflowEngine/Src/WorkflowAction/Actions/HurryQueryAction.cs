@@ -21,7 +21,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             itemNew.Topics = string.Format("催办: {0}", itemNew.Topics);
             itemNew.Type = Task.Type;
             itemNew.Kind = Task.Kind;
-            itemNew.MessageKind = MessageKind.Hurry;
+            itemNew.MessageKind = MessageKind.Message;
             itemNew.SetPrevItem(TaskControl);
             List<TaskExecutor> executors = new List<TaskExecutor>();
             Task.GetActiveExecutors2(executors);
