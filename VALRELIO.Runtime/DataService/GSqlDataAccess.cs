@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 
 namespace VALRELIO.Runtime.DataService
@@ -65,7 +68,81 @@ namespace VALRELIO.Runtime.DataService
         /// </summary>
         public static string Translate(string gsql)
         {
-            return gsql;
+            StringBuilder sql = new StringBuilder();
+            int pos = 0;
+            for (Match match = _token.Match(gsql); match.Success; match = _token.Match(gsql, pos))
+            {
+                sql.Append(gsql, pos, match.Index - pos);
+                pos = match.Index + match.Length;
+                if (!match.Groups[1].Success)
+                {
+                    sql.Append(match.Value);
+                    continue;
+                }
+                List<string> args = new List<string>();
+                pos = ReadArguments(gsql, pos, args);
+                string name = match.Groups[1].Value.ToUpperInvariant();
+                if (name == "TO_DATE" && args.Count == 2 && args[1].Trim().ToLowerInvariant() == "'ts'")
+                {
+                    sql.Append("CAST(").Append(args[0].Trim()).Append(" AS TIMESTAMP)");
+                }
+                else if (name == "TO_CHAR" && args.Count == 1)
+                {
+                    sql.Append("CAST(").Append(args[0].Trim()).Append(" AS VARCHAR)");
+                }
+                else if (name == "CONCAT")
+                {
+                    // || 保留 NULL：CONCAT('0', NULL) 为 NULL（树的根节点靠它识别）
+                    sql.Append("(").Append(string.Join(" || ", args.ConvertAll(a => a.Trim()))).Append(")");
+                }
+                else
+                {
+                    sql.Append(match.Groups[1].Value).Append("(").Append(string.Join(",", args)).Append(")");
+                }
+            }
+            return sql.Append(gsql, pos, gsql.Length - pos).ToString();
+        }
+
+        static readonly Regex _token = new Regex(@"'(?:[^']|'')*'|\b(to_date|to_char|concat)\s*\(", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// 从左括号之后读出函数的各个参数（各自已转换），返回右括号之后的位置
+        /// </summary>
+        static int ReadArguments(string gsql, int pos, List<string> args)
+        {
+            int depth = 0;
+            int start = pos;
+            for (; pos < gsql.Length; pos++)
+            {
+                char c = gsql[pos];
+                if (c == '\'')
+                {
+                    Match literal = _token.Match(gsql, pos);
+                    if (literal.Index != pos)
+                    {
+                        break;
+                    }
+                    pos += literal.Length - 1;
+                }
+                else if (c == '(')
+                {
+                    depth++;
+                }
+                else if (c == ')' && depth > 0)
+                {
+                    depth--;
+                }
+                else if ((c == ',' || c == ')') && depth == 0)
+                {
+                    args.Add(Translate(gsql.Substring(start, pos - start)));
+                    start = pos + 1;
+                    if (c == ')')
+                    {
+                        return pos + 1;
+                    }
+                }
+            }
+            throw new ArgumentException("000005$GSQL_PARENTHESIS_NOT_CLOSED:" + gsql);
         }
 
         public void Dispose()
