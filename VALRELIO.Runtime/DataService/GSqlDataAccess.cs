@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Npgsql;
@@ -84,7 +85,14 @@ namespace VALRELIO.Runtime.DataService
                 string name = match.Groups[1].Value.ToUpperInvariant();
                 if (name == "TO_DATE" && args.Count == 2 && args[1].Trim().ToLowerInvariant() == "'ts'")
                 {
-                    sql.Append("CAST(").Append(args[0].Trim()).Append(" AS TIMESTAMP)");
+                    // 时间按本进程的区域设置读取（与调用方的 DateTime.Parse 一致），再以 ISO 格式交给数据库
+                    string time = args[0].Trim();
+                    DateTime value;
+                    if (DateTime.TryParse(time.Trim('\'').Replace("''", "'"), out value))
+                    {
+                        time = "'" + value.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture) + "'";
+                    }
+                    sql.Append("CAST(").Append(time).Append(" AS TIMESTAMP)");
                 }
                 else if (name == "TO_CHAR" && args.Count == 1)
                 {
