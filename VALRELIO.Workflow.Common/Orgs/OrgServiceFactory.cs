@@ -1,12 +1,15 @@
-using VALRELIO.Workflow.Common;
-
 namespace VALRELIO.Workflow.Orgs
 {
     public static class OrgServiceFactory
     {
+        private static readonly IOrgService _orgService = new OrgService();
+
+        /// <summary>
+        /// 组织服务；只有一种组织（valrelio_org 的组织表），orgKind 不区分
+        /// </summary>
         public static IOrgService GetOrgService(string orgKind)
         {
-            throw new VALRELIOWorkflowException("000002$ORG_SERVICE_NOT_FOUND", orgKind);
+            return _orgService;
         }
     }
 }

@@ -184,7 +184,7 @@ namespace VALRELIO.Workflow.TaskEngines
 
         public static string GetCurrentUserName()
         {
-            return WorkflowContextManager.ManagedContext.CurrentContext.GetString("userFName", "", true);
+            return StringUtils.GetFileName(WorkflowContextManager.ManagedContext.CurrentContext.GetString("userFName", "", true), '/');
         }
 
         #region TaskMessageReceiver获得人员列表快捷函数
