@@ -58,11 +58,11 @@ namespace VALRELIO.Backend.Tests
             IImportHandler handler = ImportHandlerFactory.CreateImportHandler("count");
             ImportContext context = new ImportContext();
             context["time"] = "2026-12-10";
-            HandleResult result = handler.Execute(new List<IEntity>(), context);
+            HandleResult result = handler.Execute(new List<IEntity> { EntityFactory.CreateEntity("ET.OrderLine") }, context);
 
             Assert.IsType<CountingImportHandler>(handler);
             Assert.Equal("2026-12-10", result.Time);
-            Assert.Equal(0, result.ErrorRowCount);
+            Assert.Equal(1, result.PassRowCount);
         }
 
         [Fact]

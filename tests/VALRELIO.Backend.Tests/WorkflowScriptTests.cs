@@ -77,12 +77,12 @@ namespace VALRELIO.Backend.Tests
             return new TaskExecutor { ID = id };
         }
 
-        class Row : IEntity, IAccessor, IEntityKey
+        static IEntity Line(string id)
         {
-            public string Name;
-            public IEntityKey GetEntityKey() { return this; }
-            public object Value { get { return Name; } }
-            public object this[string name] { get { return name + ":" + Name; } }
+            IEntity line = EntityFactory.CreateEntity("ET.OrderLine");
+            line["Id"] = id;
+            line["Product"] = "p" + id;
+            return line;
         }
 
         [Fact]
@@ -158,9 +158,9 @@ namespace VALRELIO.Backend.Tests
             Assert.True(TaskOrgUtils.ExecutorsContainsByIDOnly(b, "770500011"));
             Assert.False(TaskOrgUtils.ExecutorsContainsByIDOnly(b, "770500012"));
 
-            IList names = TaskOrgUtils.GetEntitiesEnum(new List<Row> { new Row { Name = "x" }, new Row { Name = "y" } }, "F_NAME");
-            Assert.Equal(new object[] { "F_NAME:x", "F_NAME:y" }, (List<object>)names);
-            Assert.Equal("x;y", TaskOrgUtils.GetParameterString(new List<Row> { new Row { Name = "x" }, new Row { Name = "y" } }));
+            IList names = TaskOrgUtils.GetEntitiesEnum(new List<IEntity> { Line("x"), Line("y") }, "Product");
+            Assert.Equal(new object[] { "px", "py" }, (List<object>)names);
+            Assert.Equal("x;y", TaskOrgUtils.GetParameterString(new List<IEntity> { Line("x"), Line("y") }));
         }
 
         [Fact]
