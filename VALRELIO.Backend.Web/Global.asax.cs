@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using VALRELIO.Runtime.Core;
+using VALRELIO.Services.Identification.Server.Manager;
 
 namespace VALRELIO.Backend.Web
 {
@@ -9,6 +10,7 @@ namespace VALRELIO.Backend.Web
         protected void Application_Start(object sender, EventArgs e)
         {
             VALRELIORuntime.Start();
+            ServerManager.Startup();
         }
     }
 }

@@ -8,6 +8,8 @@ namespace VALRELIO.Runtime.Common.Logging
     {
         void WriteTraceLog(LogLevel level, string message);
 
+        void WriteTraceLog(LogLevel level, Action<FormatMessageHandler> formatMessageCallback);
+
         void WriteSystemLog(LogLevel level, string message);
 
         void WriteSystemLog(LogLevel level, Action<FormatMessageHandler> formatMessageCallback);

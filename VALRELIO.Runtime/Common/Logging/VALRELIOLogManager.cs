@@ -51,6 +51,11 @@ namespace VALRELIO.Runtime.Common.Logging
                 _write(level, message);
             }
 
+            public void WriteTraceLog(LogLevel level, Action<FormatMessageHandler> formatMessageCallback)
+            {
+                WriteSystemLog(level, formatMessageCallback);
+            }
+
             public void WriteSystemLog(LogLevel level, string message)
             {
                 _write(level, message);

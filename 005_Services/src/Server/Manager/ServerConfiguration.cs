@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using System.Security.Permissions;
 using VALRELIO.Services.Identification.IdException;
-using VALRELIO.Services.Identification.Config;
  
 
 namespace VALRELIO.Services.Identification.Server.Manager
@@ -28,7 +27,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                     }
                     else if (name.Equals("valrelio-default", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        configFile = Path.Combine(sd.Parent.Parent.FullName, @"services\IDServer\IDServer.config");
+                        configFile = Path.Combine(sd.Parent.Parent.FullName, "services", "IDServer", "IDServer.config");
                     }
                     else
                     {

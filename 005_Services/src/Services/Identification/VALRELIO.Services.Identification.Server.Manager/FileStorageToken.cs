@@ -22,7 +22,7 @@ namespace VALRELIO.Services.Identification.Server.Manager.Token
         public FileStorageToken()
         {
             DirectoryInfo directoryInfo = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            this.path = Path.Combine(directoryInfo.Parent.Parent.Parent.FullName, @"data\valrelio-default\FileStorage\DataFiles\temp\IDServer\storagetoken.xml");
+            this.path = Path.Combine(directoryInfo.Parent.Parent.Parent.FullName, "data", "valrelio-default", "FileStorage", "DataFiles", "temp", "IDServer", "storagetoken.xml");
             if(!Directory.Exists(Path.GetDirectoryName(path))){
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
             }

@@ -169,13 +169,13 @@ namespace VALRELIO.Services.Identification.Server.Manager
             ServerIdentifyStepResult result = new ServerIdentifyStepResult();
             result.Success = true;
             result.SessionID = _newSessionID();
-            ProviderObject provider = ServerManager.Providers.IdentifyProviderList[providerID];
+            ProviderObject provider = ServerManager.Providers.IdentifyProviderList.ContainsKey(providerID) ? ServerManager.Providers.IdentifyProviderList[providerID] : null;
             if (provider != null && provider.IdentifyProviderInstance != null)
             {
                 //严重错误节点：当初为简化认证器开发的一个设计（一个认证器数据认证只有一步）。这个节点只能取第一个
                 XmlNode InputNode = provider.InputXmlNode.FirstChild;
                 string StrindexValue = InputNode.Attributes["index"].Value;//取第一个index的值
-                result.StepResultXml = MakeProviderStepInputSchema(providerID, StrindexValue, _newSessionID(), langID, clientTag);
+                result.StepResultXml = MakeProviderStepInputSchema(providerID, StrindexValue, result.SessionID, langID, clientTag);
             }
             else
             {

@@ -321,7 +321,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                 ssoProvider = "TokenSSO";
             }
 
-            if (Providers.SSOProviderList[ssoProvider] != null)
+            if (Providers.SSOProviderList.ContainsKey(ssoProvider))
             {
                 if (string.IsNullOrEmpty(tokenID) == false)
                 {
