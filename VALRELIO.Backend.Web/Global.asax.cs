@@ -11,6 +11,12 @@ namespace VALRELIO.Backend.Web
         {
             VALRELIORuntime.Start();
             ServerManager.Startup();
+            StorageTokenManager.LoadTokens();
+        }
+
+        protected void Application_End(object sender, EventArgs e)
+        {
+            StorageTokenManager.SaveTokens();
         }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace VALRELIO.Services.Identification.User
 {
     /// <summary>票据存根：身份认证通过后在 ServerManager.ActiveTickets 中等待验证（一次）</summary>
@@ -6,6 +8,9 @@ namespace VALRELIO.Services.Identification.User
         string TicketString { get; set; }
 
         int LangID { get; set; }
+
+        /// <summary>过期时间，过期的票据由服务器的定时器移除</summary>
+        DateTime TicketTimeOut { get; set; }
     }
 
     public class UserTicketStub : IUserTicketStub
@@ -20,6 +25,8 @@ namespace VALRELIO.Services.Identification.User
         public string TicketString { get; set; }
 
         public int LangID { get; set; }
+
+        public DateTime TicketTimeOut { get; set; }
 
         public string UserID { get; private set; }
 

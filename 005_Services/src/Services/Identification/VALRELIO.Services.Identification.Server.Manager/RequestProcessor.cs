@@ -306,6 +306,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             IUserTicketStub ticket = new UserTicketStub(result, masterTokenID);
             ticket.LangID = LangContext.CurrentUserPreferenceLanguageID;
             ticket.TicketString = _newTicketString();
+            ticket.TicketTimeOut = DateTime.Now.AddMinutes(ServerManager.Config.TokenTimeOut);
             if (!ServerManager.ActiveTickets.Contains(ticket.TicketString))
             {
                 ServerManager.ActiveTickets.Add(ticket.TicketString, ticket);
@@ -323,7 +324,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
         private static void _addUserDataToCache(string sessionID, IUserData userData)
         {
-            if (!MemoryCache.Default.Contains(sessionID))
+            if (userData != null && !MemoryCache.Default.Contains(sessionID))
             {
                 CacheItemPolicy cacheItemPolicy = new CacheItemPolicy();
                 cacheItemPolicy.SlidingExpiration = TimeSpan.FromMinutes(20);

@@ -615,6 +615,16 @@ namespace VALRELIO.Services.Identification.Server.Manager
                             }
                         }
                         removeList.ForEach(key => { ServerManager.ActiveTokens.Remove(key); });
+
+                        var removeTickets = new List<string>();
+                        foreach (DictionaryEntry item in ServerManager.ActiveTickets)
+                        {
+                            if (((IUserTicketStub)item.Value).TicketTimeOut < DateTime.Now)
+                            {
+                                removeTickets.Add((string)item.Key);
+                            }
+                        }
+                        removeTickets.ForEach(key => { ServerManager.ActiveTickets.Remove(key); });
                     };
 
                     logger.WriteSystemLog(LogLevel.Critical, "身份认证服务启动完成");
