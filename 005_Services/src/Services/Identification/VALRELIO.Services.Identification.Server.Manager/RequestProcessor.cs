@@ -169,13 +169,13 @@ namespace VALRELIO.Services.Identification.Server.Manager
             ServerIdentifyStepResult result = new ServerIdentifyStepResult();
             result.Success = true;
             result.SessionID = _newSessionID();
-            ProviderObject provider = ServerManager.Providers.IdentifyProviderList[providerID];
+            ProviderObject provider = ServerManager.Providers.IdentifyProviderList.ContainsKey(providerID) ? ServerManager.Providers.IdentifyProviderList[providerID] : null;
             if (provider != null && provider.IdentifyProviderInstance != null)
             {
                 //严重错误节点：当初为简化认证器开发的一个设计（一个认证器数据认证只有一步）。这个节点只能取第一个
                 XmlNode InputNode = provider.InputXmlNode.FirstChild;
                 string StrindexValue = InputNode.Attributes["index"].Value;//取第一个index的值
-                result.StepResultXml = MakeProviderStepInputSchema(providerID, StrindexValue, _newSessionID(), langID, clientTag);
+                result.StepResultXml = MakeProviderStepInputSchema(providerID, StrindexValue, result.SessionID, langID, clientTag);
             }
             else
             {
@@ -306,6 +306,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             IUserTicketStub ticket = new UserTicketStub(result, masterTokenID);
             ticket.LangID = LangContext.CurrentUserPreferenceLanguageID;
             ticket.TicketString = _newTicketString();
+            ticket.TicketTimeOut = DateTime.Now.AddMinutes(ServerManager.Config.TokenTimeOut);
             if (!ServerManager.ActiveTickets.Contains(ticket.TicketString))
             {
                 ServerManager.ActiveTickets.Add(ticket.TicketString, ticket);
@@ -323,7 +324,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
         private static void _addUserDataToCache(string sessionID, IUserData userData)
         {
-            if (!MemoryCache.Default.Contains(sessionID))
+            if (userData != null && !MemoryCache.Default.Contains(sessionID))
             {
                 CacheItemPolicy cacheItemPolicy = new CacheItemPolicy();
                 cacheItemPolicy.SlidingExpiration = TimeSpan.FromMinutes(20);
