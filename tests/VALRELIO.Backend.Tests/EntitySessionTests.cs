@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Npgsql;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Core.Databases;
 using VALRELIO.Runtime.DataObject;
@@ -35,19 +34,6 @@ namespace VALRELIO.Backend.Tests
     /// </summary>
     public class EntitySessionTests : IClassFixture<EntitySessionFixture>
     {
-        const string ConnectionString = "Host=127.0.0.1;Port=5432;Database=valrelio;Username=valrelio;Password=valrelio";
-
-        static object Sql(string sql)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection(ConnectionString))
-            using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
-            {
-                connection.Open();
-                object value = command.ExecuteScalar();
-                return value is DBNull ? null : value;
-            }
-        }
-
         static IEntitySession Session()
         {
             return EntitySessionFactory.GetSessionFactory("default", true).GetSession();
@@ -91,22 +77,22 @@ namespace VALRELIO.Backend.Tests
 
         static object Column(string column, string table, object id)
         {
-            return Sql("select " + column + " from \"" + table + "\" where f_id = '" + id + "'");
+            return TestDb.Sql("select " + column + " from \"" + table + "\" where f_id = '" + id + "'");
         }
 
         [Fact]
         public void SchemaManagerDropsCreatesAndUpdatesTheTablesOfTheMetadata()
         {
             SchemaManager.DropSchema("default");
-            Assert.Null(Sql("select to_regclass('\"T_ET_ORDER\"')::text"));
+            Assert.Null(TestDb.Sql("select to_regclass('\"T_ET_ORDER\"')::text"));
 
             SchemaManager.CreateSchema("default");
-            Sql("alter table \"T_ET_EXT\" drop column f_note");
+            TestDb.Sql("alter table \"T_ET_EXT\" drop column f_note");
             SchemaManager.UpdateSchema("default");
 
-            Assert.Equal("\"T_ET_ORDER\"", Sql("select to_regclass('\"T_ET_ORDER\"')::text"));
-            Assert.Equal(1L, Sql("select count(*) from information_schema.columns where table_name = 'T_ET_EXT' and column_name = 'f_note'"));
-            Assert.Equal(2L, Sql("select count(*) from information_schema.columns where table_name = 'T_ET_PARTY' and column_name in ('f_age', 'f_entity_type')"));
+            Assert.Equal("\"T_ET_ORDER\"", TestDb.Sql("select to_regclass('\"T_ET_ORDER\"')::text"));
+            Assert.Equal(1L, TestDb.Sql("select count(*) from information_schema.columns where table_name = 'T_ET_EXT' and column_name = 'f_note'"));
+            Assert.Equal(2L, TestDb.Sql("select count(*) from information_schema.columns where table_name = 'T_ET_PARTY' and column_name in ('f_age', 'f_entity_type')"));
         }
 
         [Fact]
@@ -131,11 +117,11 @@ namespace VALRELIO.Backend.Tests
             }
 
             int id = (int)order["Id"];
-            Assert.Equal(2L, Sql("select count(*) from \"T_ET_LINE\" where f_order_id = " + id));
+            Assert.Equal(2L, TestDb.Sql("select count(*) from \"T_ET_LINE\" where f_order_id = " + id));
             Assert.Equal(32, ((string)((IEntity)order.GetList("Lines")[0])["Id"]).Length);
-            Assert.Equal("gift", Sql("select f_note from \"T_ET_EXT\" where f_id = " + id));
-            Assert.Equal("Pen", Sql("select f_title_en_us from \"T_ET_ORDER\" where f_id = " + id));
-            Assert.Equal("S", Sql("select f_category_k from \"T_ET_ORDER\" where f_id = " + id));
+            Assert.Equal("gift", TestDb.Sql("select f_note from \"T_ET_EXT\" where f_id = " + id));
+            Assert.Equal("Pen", TestDb.Sql("select f_title_en_us from \"T_ET_ORDER\" where f_id = " + id));
+            Assert.Equal("S", TestDb.Sql("select f_category_k from \"T_ET_ORDER\" where f_id = " + id));
             Assert.Equal("ET-C-INS", Column("f_customer_id", "T_ET_ORDER", id));
             Assert.Same(customer, order["Customer"]);
         }
@@ -186,7 +172,7 @@ namespace VALRELIO.Backend.Tests
             IEntity second = Inserted(NewOrder("ET-DEL2", "ink", "nib"));
             IEntity third = Inserted(NewOrder("ET-DEL3"));
             // the relation's metadata names this foreign key: give the generated constraint that name
-            Sql("do $$ begin execute (select 'alter table \"T_ET_ORDER\" rename constraint ' || quote_ident(conname) || ' to \"FK_ET_ORDER_CUSTOMER\"'"
+            TestDb.Sql("do $$ begin execute (select 'alter table \"T_ET_ORDER\" rename constraint ' || quote_ident(conname) || ' to \"FK_ET_ORDER_CUSTOMER\"'"
                 + " from pg_constraint where conrelid = '\"T_ET_ORDER\"'::regclass and confrelid = '\"T_ET_CUSTOMER\"'::regclass); end $$");
             using (IEntitySession session = Session())
             {
@@ -200,8 +186,8 @@ namespace VALRELIO.Backend.Tests
                 Assert.Equal(new object[] { "ET.Order", "ET.Customer", "Customer" }, violation.Parameters);
             }
 
-            Assert.Equal(0L, Sql("select count(*) from \"T_ET_ORDER\" where f_code like 'ET-DEL%'"));
-            Assert.Equal(0L, Sql("select count(*) from \"T_ET_LINE\" where f_order_id in (" + first["Id"] + "," + second["Id"] + ")"));
+            Assert.Equal(0L, TestDb.Sql("select count(*) from \"T_ET_ORDER\" where f_code like 'ET-DEL%'"));
+            Assert.Equal(0L, TestDb.Sql("select count(*) from \"T_ET_LINE\" where f_order_id in (" + first["Id"] + "," + second["Id"] + ")"));
             Assert.Null(Column("f_note", "T_ET_EXT", first["Id"]));
         }
 

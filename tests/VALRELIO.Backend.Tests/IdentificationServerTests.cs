@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.Caching;
 using System.Web;
 using System.Xml;
-using Npgsql;
 using VALRELIO.Services.Identification.Server.Identify;
 using VALRELIO.Services.Identification.Server.Manager;
 using Xunit;
@@ -20,24 +19,16 @@ namespace VALRELIO.Backend.Tests
 
         public IdentificationServerFixture()
         {
-            Execute(Cleanup + "insert into T_ORG_USER (F_USER_ID, F_CODE, F_NAME, F_STATE, F_PWD_MD5) values"
+            TestDb.Sql(Cleanup + "insert into T_ORG_USER (F_USER_ID, F_CODE, F_NAME, F_STATE, F_PWD_MD5) values"
                 + " (905101, 'idt_user', 'Id User', 0, md5('secret')), (905102, 'idt_gone', 'Id Gone', 1, md5('secret'));");
             ServerManager.Startup();
         }
 
         public void Dispose()
         {
-            Execute(Cleanup);
+            TestDb.Sql(Cleanup);
         }
 
-        static void Execute(string sql)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=valrelio;Username=valrelio;Password=valrelio"))
-            {
-                connection.Open();
-                new NpgsqlCommand(sql, connection).ExecuteNonQuery();
-            }
-        }
     }
 
     [CollectionDefinition("IdentificationServer")]

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Xml;
-using Npgsql;
 using VALRELIO.Services.Identification.Context;
 using Xunit;
 using OrgDataService = VALRELIO.Org.DataService.DataService;
@@ -51,22 +50,14 @@ namespace VALRELIO.Backend.Tests
 
         public OrgDataServiceTests()
         {
-            Execute(Cleanup + Rows);
+            TestDb.Sql(Cleanup + Rows);
         }
 
         public void Dispose()
         {
-            Execute(Cleanup);
+            TestDb.Sql(Cleanup);
         }
 
-        static void Execute(string sql)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=valrelio;Username=valrelio;Password=valrelio"))
-            {
-                connection.Open();
-                new NpgsqlCommand(sql, connection).ExecuteNonQuery();
-            }
-        }
 
         static XmlDocument Load(string xml)
         {

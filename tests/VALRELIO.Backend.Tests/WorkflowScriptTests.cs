@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Npgsql;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Workflow.Common.Context;
@@ -48,24 +47,16 @@ namespace VALRELIO.Backend.Tests
 
         public WorkflowScriptTests()
         {
-            Execute(Cleanup + Rows);
+            TestDb.Sql(Cleanup + Rows);
         }
 
         public void Dispose()
         {
-            Execute(Cleanup);
+            TestDb.Sql(Cleanup);
             IContext context = WorkflowContextManager.ManagedContext.CurrentContext;
             foreach (string key in new[] { "task", "taskRunTimeEngine", "userFID", "userFName" }) context.Set(key, null);
         }
 
-        static void Execute(string sql)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=valrelio;Username=valrelio;Password=valrelio"))
-            {
-                connection.Open();
-                new NpgsqlCommand(sql, connection).ExecuteNonQuery();
-            }
-        }
 
         static string[] Ids(List<TaskExecutor> executors)
         {
