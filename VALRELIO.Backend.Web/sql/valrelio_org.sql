@@ -19,7 +19,7 @@ CREATE TABLE IF NOT EXISTS T_ORG_DEPT (
     F_DEPT_ID bigint PRIMARY KEY,
     F_NAME varchar(200),
     F_CODE varchar(100),
-    F_FULL_DEPT_ID varchar(2000),
+    F_FULL_DEPT_ID varchar(2000),  -- ids from the root down, joined by "." (e.g. 1.2.3): the workflow org service reads it so
     F_FULL_DEPT_NAME varchar(4000),
     F_PARENT_DEPT_ID bigint,
     F_PARENT_NODE_ID bigint,
