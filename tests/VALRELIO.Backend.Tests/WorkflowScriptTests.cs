@@ -191,6 +191,8 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal("李四", ScriptEngine.RunScriptByString("getCEName()"));
             Assert.Equal(D2 + "/770500011.S", ScriptEngine.RunScriptByString("getFlowCreator()[0].ID"));
             Assert.Equal(D2 + "/770500011.S", ScriptEngine.RunScriptByString("getPrevTE('U1')[0].ID"));
+            Assert.Equal(D4 + "/770500012.S", ScriptEngine.RunScriptByString("getATE('curr')[0].ID"));
+            Assert.True(ScriptEngine.RunScriptByBool("getPrevTE('curr').Count == 1", null));
             Assert.Equal(D4 + "/770500012.S", ScriptEngine.RunScriptByString("getAFEs()[0].ID"));
             Assert.True(ScriptEngine.RunScriptByBool("containsByID(getATE(''), '770500011.S') == false && !doingAction('advance')", null));
         }

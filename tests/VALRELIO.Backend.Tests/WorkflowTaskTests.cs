@@ -116,18 +116,31 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal(TaskStatus.Running, next.Status);
             Assert.Equal(new[] { Dept + "102.S", Dept + "103.S" }, next.Children.ConvertAll(c => c.ExecutorFullID));
             Assert.Equal(4, ChangedTasks(root).Count);
+        }
 
-            //the prophet keeps the predefined item as JSON: a prophet loaded with that content reads it back
-            TaskProphet loaded = new TaskProphet(false);
-            root.Prophets[0].CloneTo((AttributeObject)loaded);
-            root.ClearProphets();
-            loaded.SetTaskOnly(root);
-            TaskControl tc2 = _engine.AdvanceQuery(next.Children[0]);
+        [Fact]
+        public void AdvanceQueryOnTheCloneProposesThePredefinedStep()
+        {
+            Task root = Start(null, "101");
+            TaskControl tc = _engine.AdvanceQuery(root.CloneFlow(root.ID));
+            tc.NextItems[0].Name = "审核";
+            tc.NextItems[0].AddExecutor(Person("102"));
+            TaskControlItem archive = new TaskControlItem { Name = "归档", ProcessCode = "P1", UnitCode = "U3" };
+            archive.AddExecutor(Person("104"));
+            tc.Predefineds.Add(archive);
+            _engine.Advance(root, tc);
+            root.Reset2();
+
+            Task next = root.Nexts[0];
+            TaskControl tc2 = _engine.AdvanceQuery(next.CloneFlow(next.ID));
             TaskControlItem predefined = Assert.Single(tc2.NextItems);
             Assert.Equal("归档", predefined.Name);
             Assert.Equal("P1.U3", predefined.UnitFCode);
             Assert.Equal(Dept + "104.S", Assert.Single(predefined.Executors).ID);
-            Assert.Equal(TaskStatus.Canceled, next.Children[1].Status);
+            Assert.Equal(TaskStatus.Running, next.Status);
+
+            _engine.Advance(next, tc2);
+            Assert.Equal("归档", Assert.Single(next.Nexts).Name);
         }
 
         [Fact]
@@ -256,6 +269,24 @@ namespace VALRELIO.Backend.Tests
             _engine.Cancel(canceled);
             Assert.Equal(TaskStatus.Canceled, canceled.Status);
             Assert.All(canceled.Children, c => Assert.Equal(TaskStatus.Canceled, c.Status));
+        }
+
+        [Fact]
+        public void CompletionWithNoStatusEndsTheTask()
+        {
+            Task completed = Flow("102");
+            ((TaskEngine)_engine).Complete(completed);
+            Assert.Equal(TaskStatus.Finished, completed.Status);
+            Assert.False(completed.Active);
+
+            Task serial = Start("serial", "101", "102");
+            _engine.Serial(serial.Children[0]);
+            Assert.Equal(TaskStatus.Finished, serial.Children[0].Status);
+            Assert.Equal(TaskStatus.Running, serial.Children[1].Status);
+
+            Task parallel = Start("parallel", "101", "102");
+            _engine.Parallel(parallel.Children[0]);
+            Assert.Equal(TaskStatus.Finished, parallel.Children[0].Status);
         }
 
         [Fact]

@@ -2654,6 +2654,17 @@ namespace VALRELIO.Workflow.Tasks
             }
 
         }
+        public void CloneProphets(Task task, bool includeID = true)
+        {
+            string ids = "";
+            if (!includeID) ids = "F_ID";
+            for (int i = 0; i < this._prophets.Count; i++)
+            {
+                TaskProphet prophet = new TaskProphet(includeID);
+                this._prophets[i].CloneTo(prophet, new string[] { ids });
+                prophet.Task = task;
+            }
+        }
         public void CloneTips(Task task, bool includeID = true)
         {
             string ids = "";
@@ -2712,6 +2723,8 @@ namespace VALRELIO.Workflow.Tasks
             this.CloneVariables(task, includeID);
 
             this.CloneTokens(task, includeID);
+
+            this.CloneProphets(task, includeID);
 
             this.CloneTips(task, includeID);
 
@@ -3308,7 +3321,7 @@ namespace VALRELIO.Workflow.Tasks
             {
                 this.GetPrevUserTasks(tasks,false, true);
             }
-            else if (string.IsNullOrEmpty("curr"))
+            else if (unit.Equals("curr"))
             {
                 tasks.Add(this);
             }

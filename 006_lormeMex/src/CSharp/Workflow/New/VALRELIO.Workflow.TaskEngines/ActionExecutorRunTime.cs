@@ -31,7 +31,7 @@ namespace VALRELIO.Workflow.TaskEngines
         void Cancel(Task task);
 
         void Open(Task task);
-        void Execute(Task task, TaskStatus status = TaskStatus.Paused);
+        void Execute(Task task, TaskStatus status = TaskStatus.Finished);
         void Recover(Task task);
         void Finish(Task task, TaskControl taskControl = null);
         void Timeout(Task task);

@@ -322,12 +322,12 @@ namespace VALRELIO.Workflow.TaskEngines
 
         public void Serial(Task task)
         {
-            task.Serial(Executor, TaskStatus.Paused);
+            task.Serial(Executor, TaskStatus.Finished);
         }
 
         public void Parallel(Task task)
         {
-            task.Parallel(Executor, TaskStatus.Paused);
+            task.Parallel(Executor, TaskStatus.Finished);
         }
 
         public void Open(Task task)
@@ -342,14 +342,14 @@ namespace VALRELIO.Workflow.TaskEngines
             task.Cancel(_executor, null);
         }
 
-        public void Execute(Task task, TaskStatus status = TaskStatus.Paused)
+        public void Execute(Task task, TaskStatus status = TaskStatus.Finished)
         {
             ExecuteAction action = new ExecuteAction();
             action.Status = status;
             DoAction(action, task);
         }
 
-        public void Complete(Task task, TaskStatus status = TaskStatus.Paused)
+        public void Complete(Task task, TaskStatus status = TaskStatus.Finished)
         {
             task.Complete(Executor, status);
         }
