@@ -129,6 +129,7 @@ namespace VALRELIO.Backend.Tests
         [Fact]
         public void UpdateCascadesToComposeChildrenAndUpdatesByKeyAndByCondition()
         {
+            IEntity customer = Customer("ET-C-UPD");
             IEntity order = NewOrder("ET-UPD", "pen", "ink");
             IEntity ext = EntityFactory.CreateEntity("ET.OrderExt");
             ext["Note"] = "a";
@@ -151,18 +152,55 @@ namespace VALRELIO.Backend.Tests
                 Assert.Null(Column("f_product", "T_ET_LINE", pen["Id"]));
                 Assert.Equal(1, session.Update(order.GetEntityKey(), new Dictionary<string, object> { { "Code", "ET-UPD2" } }));
                 Assert.Equal(2, session.Update("ET.OrderLine", new Dictionary<string, object> { { "Quantity", 9 } }, Condition.Equal("Head", loaded)));
+                MultilingualString motto = new MultilingualString();
+                motto.SetValue("Always", "en_US");
+                Assert.Equal(1, session.Update(customer.GetEntityKey(), new Dictionary<string, object> { { "Motto", motto } }));
             }
 
             Assert.Equal("ET-UPD2", Column("f_code", "T_ET_ORDER", order["Id"]));
             Assert.Equal("nib", Column("f_product", "T_ET_LINE", line["Id"]));
             Assert.Equal(9, Column("f_quantity", "T_ET_LINE", line["Id"]));
             Assert.Equal("b", Column("f_note", "T_ET_EXT", order["Id"]));
+            Assert.Equal("Always", Column("f_motto_en_us", "T_ET_CUSTOMER", customer["Id"]));
+        }
+
+        [Fact]
+        public void UpdateCascadesOnlyToTheNamedRelations()
+        {
+            IEntity order = NewOrder("ET-CAS", "pen", "ink");
+            IEntity ext = EntityFactory.CreateEntity("ET.OrderExt");
+            ext["Note"] = "a";
+            order["Ext"] = ext;
+            Inserted(order);
+            IEntity line = EntityFactory.CreateEntity("ET.OrderLine");
+            line["Product"] = "nib";
+            using (IEntitySession session = Session())
+            {
+                IEntity loaded = session.SelectOne(order.GetEntityKey());
+                IList lines = loaded.GetList("Lines");
+                IEntity pen = lines.Cast<IEntity>().Single(l => (string)l["Product"] == "pen");
+                lines.Remove(pen);
+                lines.Add(line);
+                ((IEntity)loaded["Ext"])["Note"] = "b";
+                session.Update(loaded, "Lines");
+
+                Assert.Null(Column("f_product", "T_ET_LINE", pen["Id"]));
+            }
+
+            Assert.Equal(2L, TestDb.Sql("select count(*) from \"T_ET_LINE\" where f_order_id = " + order["Id"]));
+            Assert.Equal("nib", Column("f_product", "T_ET_LINE", line["Id"]));
+            Assert.Equal("a", Column("f_note", "T_ET_EXT", order["Id"]));
         }
 
         [Fact]
         public void DeleteCascadesOverComposeChildrenAndReportsForeignKeyViolations()
         {
-            IEntity customer = Customer("ET-C-DEL");
+            IEntity customer = EntityFactory.CreateEntity("ET.Customer");
+            customer["Id"] = "ET-C-DEL";
+            IEntity contact = EntityFactory.CreateEntity("ET.Contact");
+            contact["Name"] = "Bob";
+            customer.GetList("Contacts").Add(contact);
+            Inserted(customer);
             IEntity first = NewOrder("ET-DEL1", "pen");
             IEntity ext = EntityFactory.CreateEntity("ET.OrderExt");
             ext["Note"] = "x";
@@ -171,9 +209,6 @@ namespace VALRELIO.Backend.Tests
             Inserted(first);
             IEntity second = Inserted(NewOrder("ET-DEL2", "ink", "nib"));
             IEntity third = Inserted(NewOrder("ET-DEL3"));
-            // the relation's metadata names this foreign key: give the generated constraint that name
-            TestDb.Sql("do $$ begin execute (select 'alter table \"T_ET_ORDER\" rename constraint ' || quote_ident(conname) || ' to \"FK_ET_ORDER_CUSTOMER\"'"
-                + " from pg_constraint where conrelid = '\"T_ET_ORDER\"'::regclass and confrelid = '\"T_ET_CUSTOMER\"'::regclass); end $$");
             using (IEntitySession session = Session())
             {
                 VALRELIODasForeignKeyException violation = Assert.Throws<VALRELIODasForeignKeyException>(() => session.Delete(customer));
@@ -189,6 +224,7 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal(0L, TestDb.Sql("select count(*) from \"T_ET_ORDER\" where f_code like 'ET-DEL%'"));
             Assert.Equal(0L, TestDb.Sql("select count(*) from \"T_ET_LINE\" where f_order_id in (" + first["Id"] + "," + second["Id"] + ")"));
             Assert.Null(Column("f_note", "T_ET_EXT", first["Id"]));
+            Assert.Null(Column("f_name", "T_ET_CONTACT", contact["Id"]));
         }
 
         [Fact]

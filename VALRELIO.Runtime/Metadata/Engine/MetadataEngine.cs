@@ -401,7 +401,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
                 }
             }
 
-            internal string ForeignKeyName { get; private set; }
+            public string ForeignKeyName { get; private set; }
 
             public string FullName { get; private set; }
 

@@ -138,6 +138,8 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
         IPersistentEntityInfo DestinationEntity { get; }
 
         ILinkPropertyInfo ColumnMappingProperty { get; }
+
+        string ForeignKeyName { get; }
     }
 
     /// <summary>

@@ -98,7 +98,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         {
                             var currentCultureValue = value1 == null ? null : value1.GetValue(culture);
 
-                            if (currentCultureValue != null && propInfo.DataType.BasicType == BasicDataType.String
+                            if (currentCultureValue != null && (propInfo.DataType.BasicType == BasicDataType.String || propInfo.DataType.BasicType == BasicDataType.MultilingualString)
                                 && ((string)currentCultureValue).Length > 0)
                             {
                                 string paraName = "P" + parameters.Count;

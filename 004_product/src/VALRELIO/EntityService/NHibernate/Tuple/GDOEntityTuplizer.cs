@@ -22,6 +22,14 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Tuple
             return new GDOEntityInstantiator(persistentClass.EntityName);
         }
 
+        /// <summary>
+        /// 条件值为主键值而非实体时（如多对一属性等于主键），主键值即为标识；NHibernate 只对基元类型的主键值这样做
+        /// </summary>
+        protected override object GetIdentifierPropertyValue(object entity)
+        {
+            return entity is IEntity ? base.GetIdentifierPropertyValue(entity) : entity;
+        }
+
         private class GDOEntityInstantiator : IInstantiator
         {
             private readonly string _entityName;

@@ -650,6 +650,8 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
         private const String ATTR_INSERT = "insert";
 
+        private const String ATTR_FOREIGN_KEY = "foreign-key";
+
 
 
         internal LinkPropertyTranslator(ILinkPropertyInfo propertyInfo, HBMTranslateContext context) :
@@ -784,6 +786,10 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                 eleManyToOne.SetAttribute(ATTR_UPDATE, "false");
             }
             eleManyToOne.SetAttribute(ATTR_CLASS, propertyInfo.DataType.FullTypeName);
+            if (propertyInfo.Relation.ForeignKeyName != null)
+            {
+                eleManyToOne.SetAttribute(ATTR_FOREIGN_KEY, propertyInfo.Relation.ForeignKeyName);
+            }
             var translator = new LinkPropertyColumnTranslator(propertyInfo.Relation,
                                                               new HBMTranslateContext(context,
                                                                                       eleManyToOne));
