@@ -137,6 +137,7 @@ namespace VALRELIO.Backend.Tests
             XmlDocument xml = Login("idt_user", "secret");
             Assert.Equal("True", xml.DocumentElement.GetAttribute("finished"));
             Assert.True(ServerManager.ActiveTickets.ContainsKey(xml.DocumentElement.GetAttribute("ticket")));
+            Assert.Equal("True", Login("IDT_User", "secret").DocumentElement.GetAttribute("finished"));
         }
 
         [Fact]

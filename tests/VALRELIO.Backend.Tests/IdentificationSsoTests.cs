@@ -136,7 +136,7 @@ namespace VALRELIO.Backend.Tests
         }
 
         [Fact]
-        public void TheTimerDropsExpiredTokensAndTickets()
+        public void TheTimerDropsExpiredTokens()
         {
             string configFile = ServerConfiguration.IDServerConfigFile;
             string config = File.ReadAllText(configFile);
@@ -144,19 +144,12 @@ namespace VALRELIO.Backend.Tests
             {
                 File.WriteAllText(configFile, config.Replace("tokenTimeOut=\"120\"", "tokenTimeOut=\"1\""));
                 ServerManager.Startup();
-                IUserData user = (IUserData)ServerManager.Users["idt_user"];
-                IUserTicketStub expired = RequestProcessor.MakeNewIdentifiedUserTicketStub(user);
-                expired.TicketTimeOut = DateTime.Now.AddMinutes(-1);
-                IUserTicketStub live = RequestProcessor.MakeNewIdentifiedUserTicketStub(user);
-                live.TicketTimeOut = DateTime.Now.AddMinutes(10);
                 ServerManager.ActiveTokens["idt_live"] = ExpiringToken("idt_live", 10);
                 ServerManager.ActiveTokens["idt_expired"] = ExpiringToken("idt_expired", -1);
 
                 Thread.Sleep(TimeSpan.FromSeconds(62));
                 Assert.False(ServerManager.ActiveTokens.ContainsKey("idt_expired"));
-                Assert.False(ServerManager.ActiveTickets.ContainsKey(expired.TicketString));
                 Assert.True(ServerManager.ActiveTokens.ContainsKey("idt_live"));
-                Assert.True(ServerManager.ActiveTickets.ContainsKey(live.TicketString));
                 ServerManager.ActiveTokens.Remove("idt_live");
             }
             finally

@@ -306,7 +306,6 @@ namespace VALRELIO.Services.Identification.Server.Manager
             IUserTicketStub ticket = new UserTicketStub(result, masterTokenID);
             ticket.LangID = LangContext.CurrentUserPreferenceLanguageID;
             ticket.TicketString = _newTicketString();
-            ticket.TicketTimeOut = DateTime.Now.AddMinutes(ServerManager.Config.TokenTimeOut);
             if (!ServerManager.ActiveTickets.Contains(ticket.TicketString))
             {
                 ServerManager.ActiveTickets.Add(ticket.TicketString, ticket);

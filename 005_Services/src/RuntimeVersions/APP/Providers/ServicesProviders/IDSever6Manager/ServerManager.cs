@@ -596,6 +596,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
                     logger.WriteSystemLog(LogLevel.Critical, "身份认证服务 Providers 加载完毕");
 
+                    ServerManager.Users = new Hashtable(Config.UserCodeCaseInsensitive ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
                     foreach (var provider in Providers.DataSourceProviderList.Values)
                     {
                         provider.ProcessServerStartup(ServerManager.Users);
@@ -615,16 +616,6 @@ namespace VALRELIO.Services.Identification.Server.Manager
                             }
                         }
                         removeList.ForEach(key => { ServerManager.ActiveTokens.Remove(key); });
-
-                        var removeTickets = new List<string>();
-                        foreach (DictionaryEntry item in ServerManager.ActiveTickets)
-                        {
-                            if (((IUserTicketStub)item.Value).TicketTimeOut < DateTime.Now)
-                            {
-                                removeTickets.Add((string)item.Key);
-                            }
-                        }
-                        removeTickets.ForEach(key => { ServerManager.ActiveTickets.Remove(key); });
                     };
 
                     logger.WriteSystemLog(LogLevel.Critical, "身份认证服务启动完成");
