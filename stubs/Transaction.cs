@@ -16,8 +16,6 @@ namespace Spring.Transaction
     public interface ITransactionDefinition
     {
         TransactionPropagation PropagationBehavior { get; }
-
-        string Name { get; }
     }
 
     public interface ITransactionStatus
@@ -42,12 +40,9 @@ namespace Spring.Transaction.Support
         public DefaultTransactionDefinition(TransactionPropagation propagationBehavior, string name)
         {
             PropagationBehavior = propagationBehavior;
-            Name = name;
         }
 
         public TransactionPropagation PropagationBehavior { get; private set; }
-
-        public string Name { get; private set; }
     }
 
     public interface ITransactionSynchronization

@@ -10,9 +10,6 @@ namespace VALRELIO.Runtime.Config
     {
         public SectionAttribute(string sectionName)
         {
-            SectionName = sectionName;
         }
-
-        public string SectionName { get; private set; }
     }
 }

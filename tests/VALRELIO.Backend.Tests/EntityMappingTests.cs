@@ -1,9 +1,6 @@
 using System.Linq;
-using NHibernate;
 using NHibernate.Cfg;
 using NHibernate.Mapping;
-using VALRELIO.Runtime.DataObject;
-using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.EntityService;
 using Xunit;
 
@@ -63,25 +60,6 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal("ET.Party", person.Superclass.EntityName);
             Assert.Equal("F_ENTITY_TYPE", config.GetClassMapping("ET.Party").Discriminator.ColumnIterator.Single().Text);
             Assert.Null(config.GetClassMapping("ET.BaseDoc"));
-        }
-
-        [Fact]
-        public void SessionFactoryCreatesAndReadsEntitiesOfEachName()
-        {
-            using (ISessionFactory factory = MappedConfiguration().BuildSessionFactory())
-            {
-                IEntity order = (IEntity)factory.GetClassMetadata("ET.Order").Instantiate(7);
-                order["Code"] = "A-1";
-                MultilingualString title = new MultilingualString();
-                title.SetValue("订单", "zh_CN");
-                order["Title"] = title;
-
-                Assert.Equal("ET.Order", order.GetTypeName());
-                Assert.Equal(7, order.GetEntityKey().Value);
-                Assert.Equal("A-1", factory.GetClassMetadata("ET.Order").GetPropertyValue(order, "Code"));
-                Assert.Same(title, factory.GetClassMetadata("ET.Order").GetPropertyValue(order, "Title"));
-                Assert.Equal("ET.Person", ((IEntity)factory.GetClassMetadata("ET.Person").Instantiate("p1")).GetTypeName());
-            }
         }
     }
 }

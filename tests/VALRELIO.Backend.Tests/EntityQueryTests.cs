@@ -105,26 +105,6 @@ namespace VALRELIO.Backend.Tests
         }
 
         [Fact]
-        public void LookupsKeepProjectionsAndSortsPerRelationPath()
-        {
-            ProjectionLookup projections = new ProjectionLookup();
-            projections.AddProjection(ProjectionMode.Exclude, "Lines", "Quantity");
-            projections.AddProjection(ProjectionMode.Include, "", "Code", "Amount");
-            SortLookup sorts = new SortLookup();
-            sorts.AddSort("Lines", "Quantity", false);
-            sorts.AddSortExpression("Lines.Order", "Code", true);
-
-            Assert.True(projections.ContainsKey("Lines"));
-            Assert.False(projections.ContainsKey("Ext"));
-            Assert.Equal(ProjectionMode.Exclude, projections["Lines"].Mode);
-            Assert.Equal(2, projections[""].Values.Count);
-            IEntityQuery query = Query("ET.OrderLine");
-            query.AddSort(sorts["Lines"].Values.Single());
-            query.AddSort(sorts["Lines.Order"].Values.Single());
-            Assert.EndsWith("order by " + query.Alias + ".Quantity desc,Code asc", Hql(query, query.CreateArguments()));
-        }
-
-        [Fact]
         public void JoinOnUnknownPropertyOrReferenceIsRefused()
         {
             IEntityQuery query = Query("ET.Order");

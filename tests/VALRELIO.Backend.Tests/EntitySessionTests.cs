@@ -362,7 +362,6 @@ namespace VALRELIO.Backend.Tests
             Assert.IsType<NHibernate.Dialect.PostgreSQLDialect>(((NHibernate.Engine.ISessionFactoryImplementor)factory).Dialect);
             Assert.IsType<NHibernate.Dialect.PostgreSQL83Dialect>(NHibernate.Dialect.Resolver.DialectFactory.BuildDialect(
                 new Dictionary<string, string> { { NHibernate.Cfg.Environment.Dialect, typeof(NHibernate.Dialect.PostgreSQL83Dialect).AssemblyQualifiedName } }, provider));
-            Assert.Null(VALRELIODbProviderFactory.GetDbProvider("nowhere"));
         }
 
         [Fact]

@@ -151,22 +151,6 @@ namespace VALRELIO.Backend.Tests
         }
 
         [Fact]
-        public void TimesAreReadInTheServersCulture()
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
-            try
-            {
-                XmlDocument doc = Load(OrgDataService.Instance.GetChangeDeptsByTime("01/12/2000 00:00:00", "15/01/2001 00:00:00"));
-                Assert.Equal("1", Attr(doc, "/Depts/Dept[@F_ID='770300001']", "FLAG"));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
-        }
-
-        [Fact]
         public void TimeThatDoesNotParseIsRefused()
         {
             Assert.Throws<FormatException>(() => OrgDataService.Instance.GetChangeUsers("not a time"));

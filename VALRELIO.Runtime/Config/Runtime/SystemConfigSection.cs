@@ -6,7 +6,6 @@ namespace VALRELIO.Runtime.Config.Runtime
     /// <summary>
     /// valrelio.config 的 system 节：&lt;system&gt;&lt;appSettings&gt;&lt;add key value/&gt;&lt;/appSettings&gt;&lt;/system&gt;
     /// </summary>
-    [Section("system")]
     [XmlRoot("system", Namespace = "http://www.braletor.com/valrelio/6.0/xsd")]
     public class SystemConfigSection : VALRELIOConfigurationSection
     {

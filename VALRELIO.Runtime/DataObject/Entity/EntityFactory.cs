@@ -40,16 +40,8 @@ namespace VALRELIO.Runtime.DataObject.Entity.Collections
     [Serializable]
     public class EntityList : List<object>, IEntityList
     {
-        private readonly string _entityName;
-
         public EntityList(string entityName)
         {
-            _entityName = entityName;
-        }
-
-        public string EntityName
-        {
-            get { return _entityName; }
         }
 
         public void Merge(IEnumerable items)

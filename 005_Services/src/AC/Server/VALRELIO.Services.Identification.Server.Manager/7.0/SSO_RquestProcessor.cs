@@ -150,11 +150,9 @@ namespace VALRELIO.Services.Identification.Server.Manager
                 && ssoLogonResult != null
                 && ssoLogonResult.Success)
             {
-                var ssoTicket = ssoLogonResult.ResultUser == null ? ServerManager.ActiveTickets[ssoLogonResult.TicketString ?? string.Empty] as UserTicketStub : null;
-                string ssoUserCode = ssoLogonResult.ResultUser != null ? ssoLogonResult.ResultUser.UserCode : (ssoTicket != null ? ssoTicket.UserCode : string.Empty);
                 if (!tempSPIO.IsEnableAdminLogin ||
-                    !(String.Compare(ssoUserCode, "admin", true) == 0
-                    || String.Compare(ssoUserCode, "administrator", true) == 0))
+                    !(String.Compare(ssoLogonResult.ResultUser.UserCode, "admin", true) == 0
+                    || String.Compare(ssoLogonResult.ResultUser.UserCode, "administrator", true) == 0))
                 {
                     _clearTempSession();
                     return null;
