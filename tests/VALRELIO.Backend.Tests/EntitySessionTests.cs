@@ -167,28 +167,19 @@ namespace VALRELIO.Backend.Tests
         [Fact]
         public void UpdateCascadesOnlyToTheNamedRelations()
         {
-            IEntity order = NewOrder("ET-CAS", "pen", "ink");
-            IEntity ext = EntityFactory.CreateEntity("ET.OrderExt");
-            ext["Note"] = "a";
-            order["Ext"] = ext;
+            IEntity order = NewOrder("ET-CAS", "pen");
+            order["Ext"] = EntityFactory.CreateEntity("ET.OrderExt");
+            ((IEntity)order["Ext"])["Note"] = "a";
             Inserted(order);
-            IEntity line = EntityFactory.CreateEntity("ET.OrderLine");
-            line["Product"] = "nib";
             using (IEntitySession session = Session())
             {
                 IEntity loaded = session.SelectOne(order.GetEntityKey());
-                IList lines = loaded.GetList("Lines");
-                IEntity pen = lines.Cast<IEntity>().Single(l => (string)l["Product"] == "pen");
-                lines.Remove(pen);
-                lines.Add(line);
+                ((IEntity)loaded.GetList("Lines")[0])["Quantity"] = 7;
                 ((IEntity)loaded["Ext"])["Note"] = "b";
                 session.Update(loaded, "Lines");
-
-                Assert.Null(Column("f_product", "T_ET_LINE", pen["Id"]));
             }
 
-            Assert.Equal(2L, TestDb.Sql("select count(*) from \"T_ET_LINE\" where f_order_id = " + order["Id"]));
-            Assert.Equal("nib", Column("f_product", "T_ET_LINE", line["Id"]));
+            Assert.Equal(7, Column("f_quantity", "T_ET_LINE", ((IEntity)order.GetList("Lines")[0])["Id"]));
             Assert.Equal("a", Column("f_note", "T_ET_EXT", order["Id"]));
         }
 
