@@ -5,6 +5,7 @@ using System.Web;
 using System.Xml;
 using VALRELIO.Services.Identification.Server.Identify;
 using VALRELIO.Services.Identification.Server.Manager;
+using VALRELIO.Services.Identification.Server.Provider;
 using Xunit;
 
 namespace VALRELIO.Backend.Tests
@@ -34,6 +35,23 @@ namespace VALRELIO.Backend.Tests
     [CollectionDefinition("IdentificationServer")]
     public class IdentificationServerCollection : ICollectionFixture<IdentificationServerFixture>
     {
+    }
+
+    /// <summary>A login method that fills in the user code of the form it sends.</summary>
+    public class PresetUserCodeProvider : IIdentifyProvider
+    {
+        public void ProcessInputNodeSchema(XmlNode inputNode, string providerID, string step, string sessionID, int langID, string clientTag)
+        {
+            if (inputNode.Attributes["type"].Value == "Text")
+            {
+                ((XmlElement)inputNode).SetAttribute("value", "idt_preset");
+            }
+        }
+
+        public ServerIdentifyStepResult ProcessClientData(XmlNode clientData, string sessionID, string identifyStep, string providerType)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     [Collection("IdentificationServer")]
@@ -129,6 +147,23 @@ namespace VALRELIO.Backend.Tests
 
             XmlDocument unknown = Identify("<request command=\"3\" lang=\"2052\" provider=\"idt_none\" />");
             Assert.Equal("False", unknown.DocumentElement.GetAttribute("success"));
+        }
+
+        [Fact]
+        public void SelectProviderSendsTheInputsAsTheProviderPreparesThem()
+        {
+            ProviderObject provider = ServerManager.Providers.IdentifyProviderList["password"];
+            IIdentifyProvider password = provider.IdentifyProviderInstance;
+            provider.IdentifyProviderInstance = new PresetUserCodeProvider();
+            try
+            {
+                Assert.Equal("idt_preset", ((XmlElement)SelectPassword().SelectSingleNode("//input[@id='userCode']")).GetAttribute("value"));
+                Assert.Equal("", ((XmlElement)provider.InputXmlNode.SelectSingleNode("step/inputs/input[@id='userCode']")).GetAttribute("value"));
+            }
+            finally
+            {
+                provider.IdentifyProviderInstance = password;
+            }
         }
 
         [Fact]

@@ -21,8 +21,20 @@ namespace VALRELIO.Backend.Tests
 
         static IServerProcessResult Sso(string query, StringWriter output)
         {
-            HttpRequest request = new HttpRequest("httpRequest.ashx", "http://localhost/httpRequest.ashx", "cmd=10&" + query);
-            return ServerManager.ProcessSSORequest(request, new HttpResponse(output));
+            return Sso(query, new HttpResponse(output));
+        }
+
+        static IServerProcessResult Sso(string query, HttpResponse response)
+        {
+            HttpContext context = new HttpContext(new HttpRequest("httpRequest.ashx", "http://localhost/httpRequest.ashx", "cmd=10&" + query), response);
+            return ServerManager.ProcessSSORequest(context.Request, response);
+        }
+
+        static string SsoRedirect(string service)
+        {
+            HttpResponse response = new HttpResponse(new StringWriter());
+            Sso("sso=1&ssoProvider=TokenSSO&token=" + NewToken() + "&service=" + HttpUtility.UrlEncode(service), response);
+            return response.RedirectLocation;
         }
 
         static XmlElement Response(string xml)
@@ -47,6 +59,13 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal(result.TicketString, Response(output.ToString()).GetAttribute("ticket"));
 
             Assert.False(Sso("sso=1&ssoProvider=TokenSSO&token=idt_unknown", new StringWriter()).Success);
+        }
+
+        [Fact]
+        public void SsoRedirectsWithTheTicketOnlyToAServiceOnTheServersHost()
+        {
+            Assert.StartsWith("http://localhost/app?x=1&ticket=T-", SsoRedirect("http://localhost/app?x=1"));
+            Assert.Null(SsoRedirect("http://idt.example/app"));
         }
 
         [Fact]

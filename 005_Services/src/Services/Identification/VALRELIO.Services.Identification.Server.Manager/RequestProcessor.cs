@@ -131,7 +131,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                     if (node.Name == "input")
                     {
                         XmlNode resourceNode = UpdateStepInputSchemaNodeResource(node, provider);
-                        provider.IdentifyProviderInstance.ProcessInputNodeSchema(node, providerID, step, sessionID, langID, clientTag);
+                        provider.IdentifyProviderInstance.ProcessInputNodeSchema(resourceNode, providerID, step, sessionID, langID, clientTag);
                         sb.Append(resourceNode.OuterXml);
                     }
                 }

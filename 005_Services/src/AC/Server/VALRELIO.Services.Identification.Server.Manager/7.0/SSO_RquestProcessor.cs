@@ -65,10 +65,11 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
                 response.Write(ExtendIServerProcessResult.ToXmlDocument(result).OuterXml);
             }
-            // （2）如果服务定位
+            // （2）如果服务定位：只跳转到本服务器所在主机上的Service
             else
             {
-                if (result.Success)
+                Uri serviceUri;
+                if (result.Success && Uri.TryCreate(request.Url, param_Service, out serviceUri) && serviceUri.Host == request.Url.Host)
                 {
                     string ticket = result.TicketString;
                     if (param_Service.IndexOf("?") >= 0)
