@@ -87,12 +87,12 @@ namespace VALRELIO.Backend.Tests
         }
 
         [Fact]
-        public void UpdateTokenTimeOutExtendsAKnownToken()
+        public void UpdateTokenTimeOutSetsAKnownTokensTimeOutFromNow()
         {
             string token = NewToken();
-            DateTime timeOut = ((IUserToken)ServerManager.ActiveTokens[token]).TokenTimeOut;
+            DateTime now = DateTime.Now;
             Assert.Equal("True", Response(ServerManager.ProcessUpdateTokenTimeOut(token, 30)).GetAttribute("success"));
-            Assert.Equal(timeOut.AddMinutes(30), ((IUserToken)ServerManager.ActiveTokens[token]).TokenTimeOut);
+            Assert.InRange(((IUserToken)ServerManager.ActiveTokens[token]).TokenTimeOut, now.AddMinutes(30), DateTime.Now.AddMinutes(30));
             Assert.Equal("404", Response(ServerManager.ProcessUpdateTokenTimeOut("idt_unknown", 30)).GetAttribute("errorCode"));
         }
 

@@ -184,9 +184,10 @@ namespace VALRELIO.Services.Identification.Server.Manager
             {
                 int rvport = 21855;
                 XmlAttribute ta = _configDoc.DocumentElement.Attributes["ValrelioClientHostPort"];
-                if (ta != null)
+                int port;
+                if (ta != null && int.TryParse(ta.Value, out port))
                 {
-                     int.TryParse( ta.Value,out rvport);
+                    rvport = port;
                 }
                 return rvport;
             }

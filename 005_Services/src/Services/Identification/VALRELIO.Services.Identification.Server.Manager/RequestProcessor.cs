@@ -194,7 +194,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             ProviderManager providerManager = ServerManager.Providers;
             if (!string.IsNullOrEmpty(request.AddCodeType))
             {
-                IAdditionalCodeProvider acp = providerManager.AdditionalCodeProviderList[request.AddCodeType];
+                IAdditionalCodeProvider acp = providerManager.AdditionalCodeProviderList.ContainsKey(request.AddCodeType) ? providerManager.AdditionalCodeProviderList[request.AddCodeType] : null;
                 if (acp != null)
                 {
                     bool success = acp.ValidateAdditionalCode(request.AddCodeInfo);

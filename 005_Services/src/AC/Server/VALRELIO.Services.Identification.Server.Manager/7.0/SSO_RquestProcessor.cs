@@ -151,7 +151,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                 && ssoLogonResult != null
                 && ssoLogonResult.Success)
             {
-                if (!tempSPIO.IsEnableAdminLogin ||
+                if (!tempSPIO.IsEnableAdminLogin || ssoLogonResult.ResultUser == null ||
                     !(String.Compare(ssoLogonResult.ResultUser.UserCode, "admin", true) == 0
                     || String.Compare(ssoLogonResult.ResultUser.UserCode, "administrator", true) == 0))
                 {

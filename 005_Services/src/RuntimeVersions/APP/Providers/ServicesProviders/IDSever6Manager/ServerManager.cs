@@ -159,7 +159,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             {
                 var userToken = ActiveTokens[tokenID] as IUserToken;
                 userToken.TimeoutMinutes = timeOut;
-                userToken.TokenTimeOut = userToken.TokenTimeOut.AddMinutes(timeOut);
+                userToken.TokenTimeOut = DateTime.Now.AddMinutes(timeOut);
                 var result = ServerManager.MakeResponseXml(true).OuterXml;
 
                 logger.WriteTraceLog(LogLevel.Trace, m => m("身份认证服务 ProcessUpdateTokenTimeOut: result={0}", result));
