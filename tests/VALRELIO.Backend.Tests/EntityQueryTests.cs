@@ -7,6 +7,7 @@ using VALRELIO.Runtime.EntityService.Common;
 using VALRELIO.Runtime.EntityService.Conditions;
 using VALRELIO.Runtime.EntityService.Projections;
 using VALRELIO.Runtime.EntityService.Query;
+using VALRELIO.Runtime.EntityService.Utils;
 using Xunit;
 
 namespace VALRELIO.Backend.Tests
@@ -113,6 +114,25 @@ namespace VALRELIO.Backend.Tests
             VALRELIODasException reference = Assert.Throws<VALRELIODasException>(() => query.AddJoin("Customer", JoinType.InnerJoin, "nobody"));
             Assert.Equal(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY, property.ErrorCode);
             Assert.Equal(DasErrorCode.CANNOT_FIND_REFERENCE_ENTITY_IN_ENTITY_QUERY, reference.ErrorCode);
+        }
+
+        [Fact]
+        public void ProjectionListFindsItsPropertyAmongExpressionsAndNestedLists()
+        {
+            ProjectionList list = Projection.List().Add(Projection.NewExpression("count(*)")).Add(Projection.List()).Add(Projection.NewSelectProjection("Code"));
+
+            Assert.True(list.Contains("Code"));
+            Assert.False(list.Contains("Amount"));
+        }
+
+        [Fact]
+        public void StringWritersAppendTheRangeFromStartToEnd()
+        {
+            IIntentedStringWriter indented = new IntentedStringWriterImpl().Append("order by F_CODE, F_ID", 9, 15);
+            IIntentedStringWriter simple = new SimpleIntentedStringWriterImpl().Append("where {0} = 1", 6, 9);
+
+            Assert.Equal("F_CODE", indented.ToString());
+            Assert.Equal("{0}", simple.ToString());
         }
     }
 }

@@ -118,6 +118,11 @@ namespace VALRELIO.Runtime.EntityService.Projections
                 var d = (IQueryPropertyInfo)propertyInfo;
                 bool isMd5 = d.ExtData.HasExtendData("S_PropertyToUpper");
 
+                if (isMd5)
+                {
+                    _toUpper = d.ExtData.GetBoolean("S_PropertyToUpper", false);
+                }
+
                 if (!isMd5 && d.Mappings.Count > 0)
                 {
                     var firstMap = d.Mappings[0];

@@ -338,14 +338,13 @@ namespace VALRELIO.Runtime.EntityService.Query
         {
             var condition = this.Condition;
 
-            if (condition == null)
+            string gConditionString = null;
+
+            if (condition != null)
             {
-                return;
+                condition.DatabaseName = this.DatabaseName;
+                gConditionString = condition.ToGSQLString(this.Entity);
             }
-
-            condition.DatabaseName = this.DatabaseName;
-
-            string gConditionString = condition.ToGSQLString(this.Entity);
            
             if (!string.IsNullOrEmpty(gConditionString) || !string.IsNullOrEmpty(this._dynamicWhere))
             {

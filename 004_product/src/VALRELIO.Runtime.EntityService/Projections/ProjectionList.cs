@@ -43,8 +43,8 @@ namespace VALRELIO.Runtime.EntityService.Projections
         {
             foreach (var proj in _elements)
             {
-                SelectProjection sp = (SelectProjection)proj;
-                if (sp.PropertyName == propertyName)
+                SelectProjection sp = proj as SelectProjection;
+                if (sp != null && sp.PropertyName == propertyName)
                     return true;
             }
             return false;

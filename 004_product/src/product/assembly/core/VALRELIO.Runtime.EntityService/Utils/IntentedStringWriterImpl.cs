@@ -64,7 +64,7 @@ namespace VALRELIO.Runtime.EntityService.Utils
         public override IIntentedStringWriter Append(string csq, int start, int end)
         {
             OutputIntents();
-            _writer.Write(csq, start, end);
+            _writer.Write(csq.Substring(start, end - start));
             return this;
         }
 
@@ -94,19 +94,19 @@ namespace VALRELIO.Runtime.EntityService.Utils
 
         public override IIntentedStringWriter AppendLine(char c)
         {
-            _writer.Write(c);
+            Append(c);
             return AppendLine(true);
         }
 
         public override IIntentedStringWriter AppendLine(string csq)
         {
-            _writer.Write(csq);
+            Append(csq);
             return AppendLine(true); 
         }
 
         public override IIntentedStringWriter AppendLine(string csq, int start, int end)
         {
-            _writer.Write(csq, start, end);
+            Append(csq, start, end);
             return AppendLine(true);
         }
 

@@ -32,7 +32,7 @@ namespace VALRELIO.Runtime.EntityService.Utils
 
         public override IIntentedStringWriter Append(string csq, int start, int end)
         {
-            _writer.Write(csq, start, end);
+            _writer.Write(csq.Substring(start, end - start));
             return this;
         }
 
