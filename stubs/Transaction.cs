@@ -1,7 +1,8 @@
 // Stand-in for Spring.NET's transaction abstraction (Spring.Transaction, Spring.Transaction.Support): only the members
 // VALRELIO's DefaultTransactionScope and the entity service's connection provider call. SynchronizationTransactionManager
 // keeps the transaction on the thread: Required opens one when none is active, resources (e.g. a database connection with
-// its transaction) register as synchronizations and are committed or rolled back when the outermost scope ends.
+// its transaction) register as synchronizations and are committed or rolled back when the outermost scope ends; as in
+// Spring.NET, a resource bound to the thread stays bound until its own code unbinds it.
 using System;
 using System.Collections.Generic;
 
@@ -45,9 +46,22 @@ namespace Spring.Transaction.Support
         public TransactionPropagation PropagationBehavior { get; private set; }
     }
 
+    public enum TransactionSynchronizationStatus
+    {
+        Committed,
+        Rolledback
+    }
+
     public interface ITransactionSynchronization
     {
-        void AfterCompletion(bool committed);
+        void AfterCompletion(TransactionSynchronizationStatus status);
+    }
+
+    public abstract class TransactionSynchronizationAdapter : ITransactionSynchronization
+    {
+        public virtual void AfterCompletion(TransactionSynchronizationStatus status)
+        {
+        }
     }
 
     public static class TransactionSynchronizationManager
@@ -76,20 +90,29 @@ namespace Spring.Transaction.Support
 
         public static void BindResource(object key, object value)
         {
+            if (_resources == null)
+            {
+                _resources = new Dictionary<object, object>();
+            }
             _resources.Add(key, value);
+        }
+
+        public static object UnbindResource(object key)
+        {
+            object value = _resources[key];
+            _resources.Remove(key);
+            return value;
         }
 
         internal static void InitSynchronization()
         {
             _synchronizations = new List<ITransactionSynchronization>();
-            _resources = new Dictionary<object, object>();
         }
 
         internal static List<ITransactionSynchronization> ClearSynchronization()
         {
             List<ITransactionSynchronization> synchronizations = _synchronizations;
             _synchronizations = null;
-            _resources = null;
             return synchronizations;
         }
     }
@@ -142,7 +165,7 @@ namespace Spring.Transaction.Support
         {
             foreach (ITransactionSynchronization synchronization in TransactionSynchronizationManager.ClearSynchronization())
             {
-                synchronization.AfterCompletion(committed);
+                synchronization.AfterCompletion(committed ? TransactionSynchronizationStatus.Committed : TransactionSynchronizationStatus.Rolledback);
             }
         }
 

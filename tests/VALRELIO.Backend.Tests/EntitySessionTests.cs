@@ -242,6 +242,11 @@ namespace VALRELIO.Backend.Tests
                 all.AddSort(Sort.Asc("Code"));
                 IList<IEntity> page = session.SelectList<IEntity>(all, 1, 1);
                 IEntity expanded = session.SelectList<IEntity>(all)[0];
+                IEntityQuery customers = (IEntityQuery)QueryFactory.Create("ET.Customer");
+                customers.AddCondition(Condition.Equal("Id", "ET-C-SEL"));
+                ProjectionLookup names = new ProjectionLookup();
+                names.AddProjection(ProjectionMode.Include, "", "Name");
+                IEntity named = session.SelectList<IEntity>(customers, names).Single();
                 session.ExpandRelations(expanded, "Lines");
                 session.ExpandLobProperties(expanded, "Memo");
 
@@ -253,7 +258,32 @@ namespace VALRELIO.Backend.Tests
                 Assert.Equal("ET-SEL2", page.Single()["Code"]);
                 Assert.Equal(3, expanded.GetList("Lines").Count);
                 Assert.Equal("long text", expanded["Memo"]);
+                Assert.Equal("ET-C-SEL", named["Id"]);
             }
+        }
+
+        [Fact]
+        public void UpdateByKeyClearsAMultilingualPropertySetToNull()
+        {
+            IEntity customer = Customer("ET-C-NUL");
+            MultilingualString motto = new MultilingualString();
+            motto.SetValue("Hi", "en_US");
+            using (IEntitySession session = Session())
+            {
+                session.Update(customer.GetEntityKey(), new Dictionary<string, object> { { "Motto", motto } });
+                Assert.Equal(1, session.Update(customer.GetEntityKey(), new Dictionary<string, object> { { "Motto", null } }));
+            }
+
+            Assert.Null(Column("f_motto_en_us", "T_ET_CUSTOMER", customer["Id"]));
+        }
+
+        [Fact]
+        public void ALaterTransactionOnTheThreadGetsAFreshConnection()
+        {
+            Inserted(NewOrder("ET-TX1"));
+            Inserted(NewOrder("ET-TX2"));
+
+            Assert.Equal(2L, TestDb.Sql("select count(*) from \"T_ET_ORDER\" where f_code in ('ET-TX1', 'ET-TX2')"));
         }
 
         [Fact]

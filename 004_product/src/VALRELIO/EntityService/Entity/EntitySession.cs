@@ -111,6 +111,15 @@ namespace VALRELIO.Runtime.EntityService.Entity
                                 parameters.Add(paraName, currentCultureValue);
                                 count++;
                             }
+                            else
+                            {
+                                if (count > 0)
+                                {
+                                    setStr.Append(",");
+                                }
+                                setStr.AppendFormat(" {0} = null ", propName + "." + culture);
+                                count++;
+                            }
                         }
                     }
                     //字典类型

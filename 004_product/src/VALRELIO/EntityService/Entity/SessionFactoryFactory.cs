@@ -126,7 +126,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ConnectionHolder holder = (ConnectionHolder)TransactionSynchronizationManager.GetResource(connectionString);
             if (holder == null)
             {
-                holder = new ConnectionHolder(base.GetConnection(connectionString));
+                holder = new ConnectionHolder(connectionString, base.GetConnection(connectionString));
                 TransactionSynchronizationManager.BindResource(connectionString, holder);
                 TransactionSynchronizationManager.RegisterSynchronization(holder);
             }
@@ -142,23 +142,25 @@ namespace VALRELIO.Runtime.EntityService.Entity
             }
         }
 
-        private class ConnectionHolder : ITransactionSynchronization
+        private class ConnectionHolder : TransactionSynchronizationAdapter
         {
             private readonly DbTransaction _transaction;
+            private readonly string _connectionString;
 
-            public ConnectionHolder(DbConnection connection)
+            public ConnectionHolder(string connectionString, DbConnection connection)
             {
+                _connectionString = connectionString;
                 Connection = connection;
                 _transaction = connection.BeginTransaction();
             }
 
             public DbConnection Connection { get; private set; }
 
-            public void AfterCompletion(bool committed)
+            public override void AfterCompletion(TransactionSynchronizationStatus status)
             {
                 try
                 {
-                    if (committed)
+                    if (status == TransactionSynchronizationStatus.Committed)
                     {
                         _transaction.Commit();
                     }
@@ -169,6 +171,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
                 finally
                 {
+                    TransactionSynchronizationManager.UnbindResource(_connectionString);
                     Connection.Dispose();
                 }
             }

@@ -732,6 +732,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 IPersistentEntityInfo oppEntityInfo = entityQuery.Entity;
                 string currentEntityPath = string.Empty;
 
+                PrepareProjectionLookup(oppEntityInfo, currentEntityPath, projections);
+
                 // 处理一对一扩展关联，采用左关联；集合关系和一对多关联关系由Expandor默认处理或通过ExpandRelations处理
                 foreach (ILinkPropertyInfo link in oppEntityInfo.GetAllLinkProperties())
                 {
@@ -743,7 +745,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         }
                         else
                         {
-                            PrepareProjectionLookup(oppEntityInfo, currentEntityPath, projections);
                             GetProjectionList(link.OppositeEntity, projections, ref pList, currentEntityPath, link.Name, false);
                             entityQuery.Projection = pList;
                         }

@@ -56,10 +56,7 @@ namespace VALRELIO.Runtime.EntityService.Common
         {
             ExecuteWithTransaction<Object>(() =>
             {
-                _counters.InvokeAndModifyPerformanceCount(() =>
-                {
-                    action();
-                });
+                action();
                 return null;
             }, isSelect, options, transactionName);
         }
