@@ -111,7 +111,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                                 parameters.Add(paraName, currentCultureValue);
                                 count++;
                             }
-                            else
+                            else if (value1 == null || "".Equals(currentCultureValue))
                             {
                                 if (count > 0)
                                 {
