@@ -78,7 +78,8 @@ namespace VALRELIO.Backend.Tests
                 Tuple.Create(Condition.LikeExpression(a + ".Product", Condition.PrepareLikePattern("50%_off", "default") + "%", true),
                     a + ".Product like :P0 escape '\\'", new object[] { "50\\%\\_off%" }),
                 Tuple.Create(Condition.Raw("F_PRODUCT = :p and Quantity > 5 and upper(guid) like 'Q%'", new Dictionary<string, object> { { "p", "pen" } }, true),
-                    a + ".Product = :P0 and " + a + ".Quantity > 5 and upper(" + a + ".guid) like 'Q%'", new object[] { "pen" })
+                    a + ".Product = :P0 and " + a + ".Quantity > 5 and upper(" + a + ".guid) like 'Q%'", new object[] { "pen" }),
+                Tuple.Create(Condition.In("Quantity", new int[0]), "1=0", new object[0])
             };
             foreach (var c in cases)
             {
@@ -88,6 +89,43 @@ namespace VALRELIO.Backend.Tests
                 Assert.EndsWith(" where (" + c.Item2 + ")", Hql(q, args));
                 Assert.Equal(c.Item3, args.Select(arg => arg.Value));
             }
+        }
+
+        [Fact]
+        public void ContainsOfAPlainStringTestsTheCultureOfTheProperty()
+        {
+            IEntityQuery query = Query("ET.Order");
+            query.AddCondition(Condition.Contains("Title", "a", "en_US"));
+
+            Assert.EndsWith(" where ((" + query.Alias + ".Title.en_US like '%,a,%'))", Hql(query, query.CreateArguments()));
+        }
+
+        [Fact]
+        public void ACloneTakesItsConditionsAloneAndExpressionSortsKeepTheirCalls()
+        {
+            IEntityQuery query = Query("ET.OrderLine");
+            string a = query.Alias;
+            query.AddCondition(Condition.Equal("Product", "pen"));
+            IEntityQuery clone = query.Clone();
+            clone.AddCondition(Condition.GreatThan("Quantity", 2));
+
+            Assert.EndsWith(" where (" + a + ".Product = :P0)", Hql(query, query.CreateArguments()));
+            Assert.EndsWith(" where ((" + a + ".Product = :P0) and " + a + ".Quantity > :P1)", Hql(clone, clone.CreateArguments()));
+            Assert.Equal("coalesce(F_A, F_B) desc", Sort.DescExpression("coalesce(F_A, F_B)").ToGSQLString(null));
+        }
+
+        [Fact]
+        public void LookupsFindTheRootPathAndClearOnlyAPathThatExists()
+        {
+            ProjectionLookup lookup = new ProjectionLookup();
+            lookup.AddProjection(ProjectionMode.Include, "", "Code");
+            lookup.AddProjection(ProjectionMode.Include, "Lines", "Product");
+            lookup.Clear("Customer");
+            lookup.Clear("Lines.Head");
+
+            Assert.True(lookup.ContainsKey(""));
+            Assert.Single(lookup[""].Values);
+            Assert.Single(lookup["Lines"].Values);
         }
 
         [Fact]

@@ -66,6 +66,10 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             {
                 paramNames.Add(paramList.Add(value).SqlParameterName);
             }
+            if (paramNames.Count == 0)
+            {
+                return "1=0";
+            }
 
             sb.Append(property)
                 .Append(" in ")
@@ -90,6 +94,10 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             foreach (var value in _values)
             {
                 convertedValues.Add(Condition.ConvertToGSqlLiteral(value));
+            }
+            if (convertedValues.Count == 0)
+            {
+                return "1=0";
             }
 
             sb.Append(property)

@@ -147,7 +147,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         /// <returns>假如访问过去的属性值不存在，则返回null</returns>
         protected IList<TValue> GetValues(string relationPath)
         {
-            string[] nodes = relationPath.Split('.');
+            string[] nodes = relationPath == "" ? new string[0] : relationPath.Split('.');
 
             IList<TValue> values = this.GetValues(nodes);
 
@@ -237,7 +237,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         /// <param name="relationPath">访问关系路径</param>
         public void Clear(string relationPath)
         {
-            string[] nodes = relationPath.Split('.');
+            string[] nodes = relationPath == "" ? new string[0] : relationPath.Split('.');
 
             this.Clear(nodes);
         }
@@ -256,7 +256,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
                 if (subnode == null)
                 {
-                    break;
+                    return;
                 }
 
                 node = subnode;

@@ -338,7 +338,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                 result._sorts.Add(sort);
 	        }
             result._entityInfo = _entityInfo;
-            result._junction = _junction;
+            result._junction = Condition.Conjunction().Add(_junction);
             result._orderDisabled = _orderDisabled;
             result._alias = _alias;
             result.DatabaseName = DatabaseName;

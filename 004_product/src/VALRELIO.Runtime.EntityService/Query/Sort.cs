@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using VALRELIO.Runtime.Metadata.Model.Entity;
@@ -74,9 +75,20 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             if (proj.Contains(','))
             {
-                string[] parts = proj.Split(',');
+                List<string> parts = new List<string>();
+                int depth = 0, start = 0;
+                for (int i = 0; i < proj.Length; i++)
+                {
+                    depth += proj[i] == '(' ? 1 : proj[i] == ')' ? -1 : 0;
+                    if (proj[i] == ',' && depth == 0)
+                    {
+                        parts.Add(proj.Substring(start, i - start));
+                        start = i + 1;
+                    }
+                }
+                parts.Add(proj.Substring(start));
                 StringBuilder stb = new StringBuilder();
-                for (int i = 0; i < parts.Length; i++)
+                for (int i = 0; i < parts.Count; i++)
                 {
                     if (i > 0) stb.Append(", ");
                     stb.Append(parts[i]).Append(sort);

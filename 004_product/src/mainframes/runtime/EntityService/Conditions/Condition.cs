@@ -429,7 +429,7 @@ namespace VALRELIO.Runtime.EntityService.Conditions
                 }
                 else
                 {
-                    return Contains(propertyName, valrelioEnum.Value);
+                    return Contains(Projection.New(propertyName, cultureKey), valrelioEnum.Value);
                 }
             }
             else if (value is DataDict)
@@ -440,6 +440,10 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             {
                 //分解数据字典列表
                 childConditions.AddRange((value as DataDictList).ToArray());
+            }
+            else if (value is string)
+            {
+                childConditions.Add(value);
             }
 
             Junction junction = null;
@@ -456,14 +460,14 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             {
                 foreach (DataDict child in childConditions)
                 {
-                    junction.Add(Contains(propertyName, child));
+                    junction.Add(Contains(Projection.New(propertyName, cultureKey), child));
                 }
             }
             else
             {
                 foreach (string child in childConditions)
                 {
-                    junction.Add(Contains(propertyName, child));
+                    junction.Add(Contains(Projection.New(propertyName, cultureKey), child));
                 }
             }
             return junction;
@@ -472,20 +476,20 @@ namespace VALRELIO.Runtime.EntityService.Conditions
         /// <summary>
         /// 枚举或数据字典为空、或为空字符串时，不会构建查询该属性的条件
         /// </summary>
-        /// <param name="propertyName"></param>
+        /// <param name="projection"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        private static Condition Contains(String propertyName, object value)
+        private static Condition Contains(Projection projection, object value)
         {
             //查找数据字典
             if (value is IDataDictInternal)
             {
                 //数据字典，value会被 .ToString() 转换成字符串，也就是屏蔽了传入的数据字典
-                return new SimpleCondition { Projection = Projection.New(propertyName, null), Op = " like ", Value = value };
+                return new SimpleCondition { Projection = projection, Op = " like ", Value = value };
             }
             else
             {
-                return new ProjectionCondition { Left = Projection.New(propertyName, null), Right = Projection.NewExpression(string.Format("'%{0}{1}{0}%'", ",", ((string)value ?? string.Empty).Replace("'", "''"))), Op = " like " };
+                return new ProjectionCondition { Left = projection, Right = Projection.NewExpression(string.Format("'%{0}{1}{0}%'", ",", ((string)value ?? string.Empty).Replace("'", "''"))), Op = " like " };
             }
         }
 
