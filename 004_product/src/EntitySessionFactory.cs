@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 using VALRELIO.Runtime.Core.Databases;
@@ -18,7 +19,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
     {
         #region 静态属性
 
-        private static Dictionary<string, IEntitySessionFactory> entitySessionFactories;
+        private static ConcurrentDictionary<string, IEntitySessionFactory> entitySessionFactories;
 
         private static readonly IGTPLog logger;
 
@@ -59,7 +60,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
         static EntitySessionFactory()
         {
             logger = VALRELIOLogManager.GetLogger<DASSession>();
-			entitySessionFactories = new Dictionary<string, IEntitySessionFactory>(20);
+			entitySessionFactories = new ConcurrentDictionary<string, IEntitySessionFactory>();
         }
 
         protected override IDASSession InnerGetSession(bool batchUpdate)
@@ -97,6 +98,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                     logger.WriteTraceLog(LogLevel.Warn, "没有找到数据源实例");
                     throw new VALRELIODasException("000034$CAN_NOT_FOUND_DB_PROVIDER", dsName);
                 }
+                return null;
             }
 
             IEntitySessionFactory entitySessionFactory;
@@ -109,7 +111,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 					{
 						NH.ISessionFactory sessionFactory = SessionFactoryFactory.GetSessionFactory(dsName, throwOnNotExist);
 						entitySessionFactory = new EntitySessionFactory(sessionFactory, dbProvider);
-						entitySessionFactories.Add(dsName, entitySessionFactory);
+						entitySessionFactories.TryAdd(dsName, entitySessionFactory);
 					}
 				}
             }

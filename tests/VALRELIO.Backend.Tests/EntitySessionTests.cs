@@ -130,6 +130,10 @@ namespace VALRELIO.Backend.Tests
         public void UpdateCascadesToComposeChildrenAndUpdatesByKeyAndByCondition()
         {
             IEntity customer = Customer("ET-C-UPD");
+            IEntity other = NewOrder("ET-UPD-O");
+            other["Ext"] = EntityFactory.CreateEntity("ET.OrderExt");
+            ((IEntity)other["Ext"])["Note"] = "o";
+            Inserted(other);
             IEntity order = NewOrder("ET-UPD", "pen", "ink");
             IEntity ext = EntityFactory.CreateEntity("ET.OrderExt");
             ext["Note"] = "a";
@@ -161,6 +165,7 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal("nib", Column("f_product", "T_ET_LINE", line["Id"]));
             Assert.Equal(9, Column("f_quantity", "T_ET_LINE", line["Id"]));
             Assert.Equal("b", Column("f_note", "T_ET_EXT", order["Id"]));
+            Assert.Equal("o", Column("f_note", "T_ET_EXT", other["Id"]));
             Assert.Equal("Always", Column("f_motto_en_us", "T_ET_CUSTOMER", customer["Id"]));
         }
 
@@ -356,6 +361,20 @@ namespace VALRELIO.Backend.Tests
         }
 
         [Fact]
+        public void RefreshTakesANullColumnBack()
+        {
+            IEntity order = Inserted(NewOrder("ET-REF"));
+            using (NHibernate.ISession session = EntitySessionFactory.GetSessionFactory("default", true).SessionFactory.OpenSession())
+            {
+                IEntity loaded = (IEntity)session.Get("ET.Order", order["Id"]);
+                TestDb.Sql("update \"T_ET_ORDER\" set f_code = null where f_id = " + order["Id"]);
+                session.Refresh(loaded);
+
+                Assert.Null(loaded["Code"]);
+            }
+        }
+
+        [Fact]
         public void UnknownEntityAndMissingAssignedKeyAreRefused()
         {
             IEntity order = Inserted(NewOrder("ET-ERR"));
@@ -367,6 +386,7 @@ namespace VALRELIO.Backend.Tests
                 VALRELIODasException missingKey = Assert.Throws<VALRELIODasException>(() => session.Update(loaded));
 
                 Assert.Equal("000015$ENTITY_META_NOT_FOUND", unknown.ErrorCode);
+                Assert.Null(EntitySessionFactory.GetSessionFactory("ET-nowhere", false));
                 Assert.Equal("000037$NO_PRIMARY_KEY_IN_ASSIGNED_MODE", missingKey.ErrorCode);
             }
         }

@@ -30,8 +30,8 @@ namespace NHibernate.Dialect.Resolver
                 catch (DbException ex)
                 {
                      logger.WriteTraceLog(LogLevel.EXCEPTION, 
-                         "不能打开指定的数据库，数据连接为: "+ connection.ConnectionString);
-                     throw new VALRELIODasException(ex, "000038$DAS_DB_CAN_NOT_OPEN_CONNECTION", connection.ConnectionString);
+                         "不能打开指定的数据库，数据连接为: "+ connection.DataSource + "/" + connection.Database);
+                     throw new VALRELIODasException(ex, "000038$DAS_DB_CAN_NOT_OPEN_CONNECTION", connection.DataSource + "/" + connection.Database);
                 }
                 DataTable sqlMetaTable = connection.GetSchema("DataSourceInformation");
                 sqlMetaData = sqlMetaTable.Rows[0];

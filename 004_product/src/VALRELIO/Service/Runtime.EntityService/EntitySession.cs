@@ -1455,6 +1455,10 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         Condition propertyCondition = Condition.Equal(propertyName, entity);
                         junction.Add(propertyCondition);
                     }
+                    else
+                    {
+                        junction.Add(Condition.Equal(oppEntityInfo.EntityKey.PropertyName, entity.GetEntityKey().Value));
+                    }
 
                     InnerDelete(oppEntityInfo.FullName, junction);
                 }

@@ -136,7 +136,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
                     target1 = value;
                 }
 
-                if (target1 != null)
+                if (target1 != null || value == null)
                 {
                     if (entity is IVersionedPropertyAccessorImplementor)
                     {
