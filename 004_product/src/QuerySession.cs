@@ -132,7 +132,12 @@ namespace VALRELIO.Runtime.EntityService.Sql
                 try
                 {
                     executor.AttachSession(_session);
-                    return executor.QueryForList<T>(parameters);
+                    IList<T> list = executor.QueryForList<T>(parameters);
+                    for (int i = 0; i < offset && list.Count > 0; i++)
+                    {
+                        list.RemoveAt(0);
+                    }
+                    return list;
                 }
                 finally
                 {
@@ -215,7 +220,12 @@ namespace VALRELIO.Runtime.EntityService.Sql
                 try
                 {
                     executor.AttachSession(_session);
-                    return executor.QueryForList(parameters);
+                    IList list = executor.QueryForList(parameters);
+                    for (int i = 0; i < offset && list.Count > 0; i++)
+                    {
+                        list.RemoveAt(0);
+                    }
+                    return list;
                 }
                 finally
                 {
@@ -227,14 +237,10 @@ namespace VALRELIO.Runtime.EntityService.Sql
         private static string GetPagedString(int offset, int limit)
         {
             StringBuilder mPagedString = new StringBuilder(20);
-            //sqlserver2008 top使用方式
+            //sqlserver2008 top使用方式：top 没有起始行，取前 offset + limit 行，由调用方略去前 offset 行
             if (limit > 0)
             {
-                mPagedString.Append(" top ").Append(limit);
-                if (offset > 0)
-                {
-                    mPagedString.Append(" offset ").Append(offset);
-                }
+                mPagedString.Append(" top ").Append(offset > 0 ? offset + limit : limit);
                 mPagedString.Append(" ");
             }
 

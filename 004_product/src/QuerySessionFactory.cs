@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 using VALRELIO.Runtime.Core.Databases;
@@ -12,7 +13,7 @@ namespace VALRELIO.Runtime.EntityService.Sql
         /// <summary>
         /// 缓存已经实例化的IqlSessionFactory类
         /// </summary>
-        private static Dictionary<string, IQuerySessionFactory> namedSqlSessionFactories = new Dictionary<string, IQuerySessionFactory>(20);
+        private static ConcurrentDictionary<string, IQuerySessionFactory> namedSqlSessionFactories = new ConcurrentDictionary<string, IQuerySessionFactory>();
         #endregion
 
         #region member fields
@@ -74,6 +75,7 @@ namespace VALRELIO.Runtime.EntityService.Sql
                 {
                     throw new VALRELIODasException("000034$CAN_NOT_FOUND_DB_PROVIDER", dsName);
                 }
+                return null;
             }
             IQuerySessionFactory factory;
             if (!namedSqlSessionFactories.TryGetValue(dsName, out factory))
@@ -84,7 +86,7 @@ namespace VALRELIO.Runtime.EntityService.Sql
                     {
                         INamedSqlMappingFactory mappingFactory = NamedSqlMappingFactoryFactory.GetNamedSqlFactory(dsName, throwOnNotExist);
                         factory = new QuerySessionFactory(mappingFactory, dbProvider);
-                        namedSqlSessionFactories.Add(dsName, factory);
+                        namedSqlSessionFactories.TryAdd(dsName, factory);
                     }
                 }
             }

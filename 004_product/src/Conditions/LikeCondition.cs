@@ -12,6 +12,8 @@ namespace VALRELIO.Runtime.EntityService.Conditions
 
         private bool? _escape = null;
 
+        private bool _prepared;
+
         private DsMatchMode _matchMode = DsMatchMode.Raw;
 
         #endregion
@@ -89,7 +91,7 @@ namespace VALRELIO.Runtime.EntityService.Conditions
 
             if (bPrepared)
             {
-                _escape = bPrepared;
+                _prepared = bPrepared;
             }
 
             sb.Append(fPost);
@@ -105,7 +107,7 @@ namespace VALRELIO.Runtime.EntityService.Conditions
         #endregion
         protected override void BuildSuffixString(StringBuilder builder)
         {
-            if (_escape != null && _escape.Value)
+            if (_prepared || (_escape != null && _escape.Value))
             {
                 builder.Append(" escape '\\'");
             }

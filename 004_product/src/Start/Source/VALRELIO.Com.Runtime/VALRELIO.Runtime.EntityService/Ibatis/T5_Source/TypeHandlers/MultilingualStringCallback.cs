@@ -29,7 +29,15 @@ namespace VALRELIO.Runtime.EntityService.Ibatis.TypeHandlers
             {
                 //1.构造用于返回的ADO.NET 2.0数据表表头名称
                 string columnName = getter.ColumnName + "_" + cultureKey;
-                int ordinal = reader.GetOrdinal(columnName);
+                int ordinal;
+                try
+                {
+                    ordinal = reader.GetOrdinal(columnName);
+                }
+                catch (IndexOutOfRangeException)
+                {
+                    ordinal = -1;
+                }
                 if (ordinal < 0)
                     mstr.SetValue("", cultureKey);
                 else
