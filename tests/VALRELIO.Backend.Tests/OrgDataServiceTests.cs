@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Xml;
+using VALRELIO.Org.DataService.Entities;
 using VALRELIO.Services.Identification.Context;
 using Xunit;
 using OrgDataService = VALRELIO.Org.DataService.DataService;
@@ -86,6 +87,31 @@ namespace VALRELIO.Backend.Tests
             Assert.Equal("770300041|770300022|770300032", role.RoleId + "|" + role.UserRelId + "|" + role.RolrGroupId);
             Assert.Equal("770300031", Assert.Single(rels.PrimaryRoleGroups).Value.RoleGroupParentID);
             Assert.Equal("770300031", Assert.Single(rels.UserRelRoleGroupIdList).Key);
+        }
+
+        [Fact]
+        public void UserRelsOfUsersWithAPostButNoMainDept()
+        {
+            TestDb.Sql("insert into T_ORG_USER_REL values (770300023, 770300012, 770300002, 0, 0, 0, 0, '2001-03-01', '2001-03-01')," +
+                " (770300024, 770300012, 770300003, 0, 1, 0, 0, '2001-03-01', '2001-03-01'), (770300025, 770300013, 770300003, 0, 1, 0, 0, '2001-03-01', '2001-03-01');" +
+                "insert into T_ORG_ROLE_CACHE_USER values (770300053, 770300013, 770300041, 770300025);");
+
+            OrgUserRelInfo rels = OrgDataService.Instance.GetUserRels(770300012);
+            Assert.Null(rels.PrimaryDept);
+            Assert.Equal("770300003", Assert.Single(rels.UserRelDeptIdList["770300002"].DeptPost).DeptId);
+
+            rels = OrgDataService.Instance.GetUserRels(770300013);
+            Assert.Equal(new[] { "770300041" }, rels.UserRelDeptIdList["770300003"].RoleList);
+            Assert.Equal(new[] { "770300001", "770300002", "770300003" }, new System.Collections.Generic.SortedSet<string>(rels.UserRelFullDept.Keys));
+        }
+
+        [Fact]
+        public void ParentItemsRunUpToTheRoot()
+        {
+            RelationItem root = new RelationItem { ObjectId = "1" };
+            RelationItem dept = new RelationItem { ObjectId = "2", ParentItem = root };
+
+            Assert.Equal(new[] { dept, root }, new RelationItem { ObjectId = "3", ParentItem = dept }.GetAllParentItem());
         }
 
         [Fact]

@@ -201,7 +201,7 @@ namespace VALRELIO.Org.DataService
                         {
                             orgUserRel.PrimaryDept = deptInfo;
                         }
-                        if (row["F_REL_TYPE"] != null && (row["F_REL_TYPE"].ToString().Equals("1")))
+                        if (row["F_REL_TYPE"] != null && (row["F_REL_TYPE"].ToString().Equals("1")) && orgDeptId.ContainsKey(row["F_PARENT_NODE_ID"].ToString()))
                         {
                             // this department is post. Query the role and assigned roles.
                             List<string> roles = null;
@@ -226,7 +226,7 @@ namespace VALRELIO.Org.DataService
                             listDeptInfo.Add(deptInfo);
 
                             orgDeptId[row["F_PARENT_NODE_ID"].ToString()].DeptPost = listDeptInfo;
-                            if (row["F_PARENT_NODE_ID"].ToString() == orgUserRel.PrimaryDept.DeptId)
+                            if (orgUserRel.PrimaryDept != null && row["F_PARENT_NODE_ID"].ToString() == orgUserRel.PrimaryDept.DeptId)
                             {
                                 orgUserRel.PrimaryDept.DeptPost = listDeptInfo;
                             }

@@ -52,7 +52,7 @@ namespace VALRELIO.Org.DataService.Entities
             RelationItem parent = this;
             while (parent.ParentItem != null)
             {
-                reval.Add(parent);
+                reval.Add(parent.ParentItem);
                 parent = parent.ParentItem;
             }
             return reval;
