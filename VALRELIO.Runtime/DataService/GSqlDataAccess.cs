@@ -176,9 +176,9 @@ namespace VALRELIO.Runtime.DataService
             using (GSqlDataAccess access = GSqlDataAccessFactory.GetDataAccess(DefaultDataSource))
             {
                 access._executeScalar("create sequence if not exists " + name.Trim('\''));
-                long last = Convert.ToInt64(access._executeScalar(count == 1
+                long last = Convert.ToInt64(access._executeScalar((count == 1
                     ? "select nextval(" + name + ")"
-                    : "select setval(" + name + ", nextval(" + name + ") + " + (count - 1) + ")"));
+                    : "select setval(" + name + ", nextval(" + name + ") + " + (count - 1) + ")") + " from pg_advisory_xact_lock(" + name + "::regclass::oid::int8)"));
                 return last - count + 1;
             }
         }

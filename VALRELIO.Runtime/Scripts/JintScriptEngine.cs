@@ -131,6 +131,10 @@ namespace VALRELIO.Runtime.Scripts
             {
                 return false;
             }
+            catch (OverflowException)
+            {
+                return false;
+            }
         }
     }
 }

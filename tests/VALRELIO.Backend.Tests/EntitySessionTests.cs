@@ -1,12 +1,15 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Core.Databases;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.DataObject.Enums;
+using VALRELIO.Runtime.DataService;
 using VALRELIO.Runtime.EntityService;
 using VALRELIO.Runtime.EntityService.Common;
 using VALRELIO.Runtime.EntityService.Conditions;
@@ -329,6 +332,35 @@ namespace VALRELIO.Backend.Tests
                 Assert.Equal(sequence + 4, session.GetNextSequence("ET.TestSequence"));
             }
             Assert.Equal("ET-SAV1", Column("f_code", "T_ET_ORDER", order["Id"]));
+        }
+
+        [Fact]
+        public void SequenceBlocksTakenAtOnceDoNotOverlap()
+        {
+            GSqlDataAccess.GetNextSequence("ET.BlockSequence");
+            ConcurrentBag<long> ids = new ConcurrentBag<long>();
+            Thread[] threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    long first = GSqlDataAccess.GetNextSequence("ET.BlockSequence", 5);
+                    for (long id = first; id < first + 5; id++)
+                    {
+                        ids.Add(id);
+                    }
+                }
+            })).ToArray();
+            Array.ForEach(threads, t => t.Start());
+            Array.ForEach(threads, t => t.Join());
+            Assert.Equal(4000, ids.Distinct().Count());
+        }
+
+        [Fact]
+        public void EntityWithATableNamedLikeItselfTakesItsKeyFromTheSequence()
+        {
+            IEntity note = EntityFactory.CreateEntity("ET.T_ET_NOTE");
+            note["Text"] = "hello";
+            Assert.Equal("hello", Column("f_text", "T_ET_NOTE", Inserted(note)["Id"]));
         }
 
         [Fact]

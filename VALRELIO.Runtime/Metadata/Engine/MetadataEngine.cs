@@ -60,10 +60,13 @@ namespace VALRELIO.Runtime.Metadata.Engine
             foreach (EntityInfo entity in _entities)
             {
                 string table = entity.TableName;
-                if (table != null && !_objects.ContainsKey(table))
+                if (table != null && !_tables.Any(t => t.FullName == table))
                 {
                     DataTableInfo tableInfo = new DataTableInfo { FullName = table, DbTableName = table.Substring(table.LastIndexOf('.') + 1) };
-                    _objects.Add(table, tableInfo);
+                    if (!_objects.ContainsKey(table))
+                    {
+                        _objects.Add(table, tableInfo);
+                    }
                     _tables.Add(tableInfo);
                 }
             }
@@ -115,7 +118,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
         public T TryGetObject<T>(string fullName) where T : class, IRootMetadataObject
         {
             IRootMetadataObject rootObject;
-            return fullName != null && _objects.TryGetValue(fullName, out rootObject) ? rootObject as T : null;
+            return fullName != null && _objects.TryGetValue(fullName, out rootObject) ? rootObject as T ?? _tables.FirstOrDefault(t => t.FullName == fullName) as T : null;
         }
 
         public bool HasObject(string fullName)
