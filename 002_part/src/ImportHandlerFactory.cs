@@ -23,7 +23,7 @@ namespace VALRELIO.AppFrame.Common
 
         public static IImportHandler CreateImportHandler(string key)
         {
-            if (_handlers.ContainsKey(key))
+            if (_handlers != null && _handlers.ContainsKey(key))
             {
                 Type ct = RuntimeResolver.ResolveRuntimeType(_handlers[key], true);
                 return Activator.CreateInstance(ct) as IImportHandler;

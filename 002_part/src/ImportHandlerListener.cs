@@ -22,6 +22,7 @@ namespace VALRELIO.AppFrame.Common
             else
             {
                 logger.EndWriteTraceLog(t, LogLevel.ERROR, "未找到配置文件节点");
+                return;
             }
             logger.EndWriteTraceLog(t, LogLevel.DEBUG, "结束初始化导入处理器");
         }
