@@ -345,6 +345,72 @@ namespace VALRELIO.Backend.Tests
         }
 
         [Fact]
+        public void ExtendedConversionAndMustSelectCount()
+        {
+            TaskControlItem item = new TaskControlItem { Name = "会签", ExecutorCount = 2 };
+            item.AddExecutor(Person("101"));
+            item.AddExecutor(Person("102"));
+            Task task = new Task(true);
+            ((TaskEngine)_engine).TaskControlItemToTaskEx(item, task);
+            Assert.Equal(Dept + "101.S", task.ExecutorFullID);
+
+            TaskControlItem next = new TaskControlItem();
+            next.SetPrevItem(new TaskControlItem { MustSelect = false, MustSelectCount = 2 });
+            Assert.True(next.MustSelect);
+        }
+
+        [Fact]
+        public void ClonesCopyVariablesAndLeaveTheSourceTokens()
+        {
+            Task serial = Start("serial", "101", "102");
+            new TaskVariable { Name = "金额", Value = "100", Type = "int" }.Task = serial;
+            Task listeners = new Task(false);
+            serial.CloneListeners(listeners);
+            Assert.Equal("金额", Assert.Single(listeners.Variables).Name);
+
+            TaskToken token = new TaskToken { FromTask = serial.Children[0], ToTask = serial.Children[1] };
+            token.Task = serial;
+            Task copy = serial.Clone(true);
+            Assert.Same(serial.Children[1], token.ToTask);
+            Assert.Same(copy.Children[1], Assert.Single(copy.Tokens).ToTask);
+        }
+
+        [Fact]
+        public void PrevTerminatorsAndNamelessCancelAndCompletion()
+        {
+            Task task = Flow("102");
+            Assert.Equal(Dept + "100.S", Assert.Single(task.GetPrevTaskTerminators("prev")).ID);
+
+            Task top = Start(null, "101");
+            top.Cancel2(Person("100"));
+            Assert.Equal(TaskStatus.Canceled, top.Status);
+
+            Task parent = new Task(true) { CExecutorName = "101;102" };
+            Task child = new Task(true) { Parent = parent };
+            child.Finish(Person("101"));
+            Assert.Equal("101", parent.TerminatorName);
+            Assert.Equal("102", parent.CExecutorName);
+        }
+
+        [Fact]
+        public void TriggersAndVariablesLoadBackWhatTheySave()
+        {
+            TaskControlItem holder = new TaskControlItem();
+            holder.SetTrigger(new[]
+            {
+                new TriggerJsonObject { id = "t1", text = "提交", rk = "k", hk = true, dlg = true, url = "http://host/a" },
+                new TriggerJsonObject { id = "t2", rt = "r2" }
+            });
+            TriggerJsonObject[] back = holder.GetTrigger();
+            Assert.Equal(new[] { "t1", "t2" }, Array.ConvertAll(back, t => t.id));
+            Assert.Equal(new[] { "提交", "k", "http://host/a", "r2" }, new[] { back[0].text, back[0].rk, back[0].url, back[1].rt });
+            Assert.True(back[0].hk && back[0].dlg);
+
+            TaskVariable variable = new TaskVariable(false) { VariableString = new TaskVariable(false) { Name = "v", Value = "a=1,b", Type = "string" }.VariableString };
+            Assert.Equal(new[] { "v", "a=1,b", "string" }, new[] { variable.Name, variable.Value, variable.Type });
+        }
+
+        [Fact]
         public void ActingOnAnInactiveTaskFails()
         {
             Task task = Flow("102");

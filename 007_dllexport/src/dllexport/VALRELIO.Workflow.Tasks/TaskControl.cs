@@ -307,7 +307,7 @@ namespace VALRELIO.Workflow.Tasks
             {
                 if (_prevItem.Nexts.Count <= _prevItem.MustSelectCount)
                 {
-                    MustSelect = false;
+                    MustSelect = true;
                     return;
                 }
                 MustSelect = false;

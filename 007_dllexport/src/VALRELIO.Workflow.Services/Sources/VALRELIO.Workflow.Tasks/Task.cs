@@ -1734,7 +1734,7 @@ namespace VALRELIO.Workflow.Tasks
         }
         private void DoRefreshCExecutorName(string value)
         {
-            if (string.IsNullOrEmpty(this.CExecutorName)) return;
+            if (string.IsNullOrEmpty(this.CExecutorName) || string.IsNullOrEmpty(value)) return;
             if (value.Contains(";"))
             {
                 string[] names = value.Split(new char[] { ';' });
@@ -2217,7 +2217,7 @@ namespace VALRELIO.Workflow.Tasks
         public void Cancel2(TaskExecutor executor, Task parent = null)
         {
             this.Cancel(executor, parent);
-            if (String.IsNullOrEmpty(this.ExecutorName)) return;
+            if (String.IsNullOrEmpty(this.ExecutorName) || this.Parent == null) return;
             this.DoRefreshParentExecutorName3(this.ExecutorName, false);
         }
         public void Cancel3(TaskExecutor executor, Task parent = null) {
@@ -2683,7 +2683,7 @@ namespace VALRELIO.Workflow.Tasks
             for (int i = 0; i < this._variables.Count; i++)
             {
                 TaskVariable var = new TaskVariable(includeID);
-                this._tokens[i].CloneTo(var, new string[] { ids });
+                this._variables[i].CloneTo(var, new string[] { ids });
                 var.Task = task;
             }
         }
@@ -2846,9 +2846,9 @@ namespace VALRELIO.Workflow.Tasks
                         value._nexts.Add(next);
                         next._prevs.Add(value);
                     }
-                    for (int i = 0; i < this._tokens.Count; i++)
+                    for (int i = 0; i < value._tokens.Count; i++)
                     {
-                        TaskToken token = this._tokens[i];
+                        TaskToken token = value._tokens[i];
                         if (!String.IsNullOrEmpty(token.FromTaskID))
                         {
                             Task from = tasks[token.FromTaskID];
@@ -3371,11 +3371,11 @@ namespace VALRELIO.Workflow.Tasks
             {
                 this.GetPrevUserTasks(tasks,false, true);
             }
-            else if (string.IsNullOrEmpty("prev"))
+            else if (unit.Equals("prev"))
             {
                 this.GetPrevUserTasks(tasks, false, true);
             }
-            else if (string.IsNullOrEmpty("null"))
+            else if (unit.Equals("null"))
             {
                 this.GetPrevUserTasks(tasks, false, true);
             }

@@ -220,7 +220,7 @@ namespace VALRELIO.Workflow.TaskEngines
             item.CopyAttributeTo(task);
             task.SetCreator(Executor);
 
-            if (item.Executors.Count == 1) task.SetExecutor(item.Executors[0]);
+            if (item.Executors.Count > 0) task.SetExecutor(item.Executors[0]);
 
             //Prev第一个可以为自己
             for (int i = 1; i < item.ExecutorCount; i++)
