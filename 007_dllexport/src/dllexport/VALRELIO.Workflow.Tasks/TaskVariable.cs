@@ -61,11 +61,11 @@ namespace VALRELIO.Workflow.Tasks
 
         private void DoLoadFromString(string str)
         {
-            var strs = str.Split('=');
+            var strs = str.Split(new[] { '=' }, 2);
             Name = strs[0];
-            var strs1 = strs[1].Split(',');
-            Value = strs1[0];
-            Type = strs1[1];
+            var a = strs[1].LastIndexOf(',');
+            Value = strs[1].Substring(0, a);
+            Type = strs[1].Substring(a + 1);
         }
 
         private string DoSaveToString()

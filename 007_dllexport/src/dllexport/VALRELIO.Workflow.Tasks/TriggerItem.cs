@@ -41,7 +41,7 @@ namespace VALRELIO.Workflow.Tasks
         public string hk2
         {
             get { return _hk.ToString(); }
-            set { _hk = value.Equals("true"); }
+            set { _hk = value.Equals("1") || value.Equals("true", StringComparison.OrdinalIgnoreCase); }
         }
         public bool dlg
         {
@@ -52,7 +52,7 @@ namespace VALRELIO.Workflow.Tasks
         public string dlg2
         {
             get { return _dlg.ToString(); }
-            set { _dlg = value.Equals("true"); }
+            set { _dlg = value.Equals("1") || value.Equals("true", StringComparison.OrdinalIgnoreCase); }
         }
 
         public string url
@@ -73,7 +73,7 @@ namespace VALRELIO.Workflow.Tasks
             if (hk) r = String.Format("{0},\"hk\":{1}", r, "1");
             if (dlg) r = String.Format("{0},\"dlg\":{1}", r, "1");
             if (!String.IsNullOrEmpty(url))
-                r = String.Format("{0},\"url\":{1}", r, url);
+                r = String.Format("{0},\"url\":\"{1}\"", r, url);
 
             r = String.Format("{{{0}}}", r);
             return r;
@@ -134,11 +134,11 @@ namespace VALRELIO.Workflow.Tasks
 
         public static void LoadFromString2(TriggerJsonObject obj, String str)
         {
-            var str1 = str.Substring(1, str.Length - 1);
+            var str1 = str.Substring(1, str.Length - 2);
             var ss = str1.Split(',');
             for (var a = 0; a < ss.Length; a++)
             {
-                var sss = ss[a].Split(':');
+                var sss = ss[a].Split(new[] { ':' }, 2);
                 switch (sss[0])
                 {
                     case "\"id\"":
@@ -168,7 +168,7 @@ namespace VALRELIO.Workflow.Tasks
 
         public static TriggerJsonObject[] LoadFromString(String str)
         {
-            var str1 = str.Substring(1, str.Length - 1);
+            var str1 = str.Substring(1, str.Length - 2);
             str1 = str1.Replace("},", "};");
             var ss = str1.Split(';');
             var list = new List<TriggerJsonObject>();
