@@ -291,7 +291,7 @@ namespace VALRELIO.Workflow.Orgs
             {
                 string suffix = StringUtils.GetFileSuffix2(id);
                 Dictionary<string, List<long>> parsed = DoParse(id);
-                if (suffix == "S") list.AddRange(GetPersonByID(id, true));
+                if (suffix == "S") list.AddRange(StringUtils.GetFileDir2(id) == null ? GetPersonByID(id, true) : DoPersons("r.F_USER_ID in " + DoIn(DoGet(parsed, "S")) + " and r.F_DEPT_ID in " + DoIn(DoDeptIds(id))));
                 else if (suffix == "O") list.AddRange(DoUnits("g.F_DEPT_GROUP_ID in " + DoIn(DoGet(parsed, "O"))));
                 else if (suffix == "R" || suffix == "DR") list.AddRange(DoRoles(DoGet(parsed, suffix), suffix));
                 else if (suffix == "P") list.AddRange(DoDeptList(DoGet(parsed, "P"), "P"));

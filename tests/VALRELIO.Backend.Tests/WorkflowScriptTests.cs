@@ -90,6 +90,7 @@ namespace VALRELIO.Backend.Tests
             Assert.Empty(TaskOrgUtils.GetPersonInOrg(D2, "770500012"));
             Assert.Equal(new[] { D2 + "/770500011.S", D2 + "/770500013.S" }, Ids(TaskOrgUtils.GetOrgOrPersonByID("770500002", true, false)));
             Assert.Equal(new[] { D2 + "/770500011.S" }, Ids(TaskOrgUtils.GetOrgOrPersonByID("770500011.S", false, false)));
+            Assert.Equal(new[] { P3 + "/770500011.S" }, Ids(TaskOrgUtils.GetOrgByID(P3 + "/770500011.S")));
         }
 
         [Fact]
