@@ -191,9 +191,9 @@ namespace VALRELIO.Workflow.Common
         {
             if (value != null && value.Length > length)
             {
-                value = value.Substring(0, length);
+                value = value.Substring(0, length + 1);
                 int a = value.LastIndexOf(';');
-                if (a > 0) value = value.Substring(0, a);
+                value = value.Substring(0, a > 0 ? a : length);
             }
             DoSetValue(name, value);
         }

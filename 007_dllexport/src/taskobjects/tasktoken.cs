@@ -154,6 +154,8 @@ namespace VALRELIO.Workflow.Tasks
 		/// </summary>
 		/// <param name="str"></param>
 		void DoLoadVariablesByString( string str ) {
+			_variables.Clear();
+			if( string.IsNullOrEmpty( str ) )return;
 			string[] txtList = str.Split( ';' );
 			for( int i = 0; i < txtList.Length; i++ ) {
 				TaskVariable valueObj = new TaskVariable( true );

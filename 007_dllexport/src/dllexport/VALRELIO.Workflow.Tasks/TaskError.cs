@@ -16,7 +16,7 @@ namespace VALRELIO.Workflow.Tasks
         public const string TASK_IN_ACTIVE = "000006$TASK_IN_ACTIVE";
         public const string NOT_FOUND_PREV_TASK = "000007$NOT_FOUND_PREV_TASK";
         public const string NOT_FOUND_CHILD_TASK = "000008$NOT_FOUND_CHILD_TASK";
-        public const string NOT_FOUND_ADVANCE_ITEM = "000008$NOT_FOUND_ADVANCE_ITEM";
+        public const string NOT_FOUND_ADVANCE_ITEM = "000011$NOT_FOUND_ADVANCE_ITEM";
         public const string NOT_FOUND_ADVANCE_ITEM2 = "000009$NOT_FOUND_ADVANCE_ITEM2";
         public const string UNKNOW_PARAMETER_TYPE = "000010$UNKNOW_PARAMETER_TYPE";
         public const string TASK_EXECUTOR_MUST = "000012$TASK_EXECUTOR_MUST";

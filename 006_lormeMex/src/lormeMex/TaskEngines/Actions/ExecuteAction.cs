@@ -5,7 +5,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 {
     public class ExecuteAction: TaskAction
     {
-        private TaskStatus _status;
+        private TaskStatus _status = TaskStatus.Finished;
 
         public TaskStatus Status
         {
@@ -20,7 +20,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute()
         {
-            Task.Execute2(Executor, TaskStatus.Finished);
+            Task.Execute2(Executor, _status);
         }
 
     }

@@ -842,7 +842,7 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            bool finded = false;
+            bool finded = true;
 
             Dictionary<string, TaskExecutor> dict = new Dictionary<string, TaskExecutor>();
 
@@ -899,7 +899,7 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            bool finded = false;
+            bool finded = true;
 
             Dictionary<string, TaskExecutor> dict = new Dictionary<string, TaskExecutor>();
 
