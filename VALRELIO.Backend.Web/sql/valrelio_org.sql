@@ -1,4 +1,4 @@
--- Org tables read by 003_VALRELIOOrg DataService (data source "valrelio_org"); safe to apply again.
+-- Org tables read by VALRELIO.Org.DataService (data source "valrelio_org"); safe to apply again.
 
 CREATE TABLE IF NOT EXISTS T_ORG_VIEW_TYPE (
     F_ID bigint PRIMARY KEY,
