@@ -156,8 +156,7 @@ namespace VALRELIO.Workflow.Scripts
 
         public object Run(IScriptContext context, String script)
         {
-            object rs = _engine.Run(context, script);
-            return rs;
+            return _engine.Run(context, script);
         }
 
         public static IScriptContext CreateScriptContext(Dictionary<string, object> parameters = null)
@@ -182,12 +181,10 @@ namespace VALRELIO.Workflow.Scripts
 
         public static object RunScript(string script, IScriptContext context)
         {
-            IScriptContext context1 = context;
-            if (context1 == null)
-                context1 = CreateScriptContext(null);
+            if (context == null)
+                context = CreateScriptContext(null);
             ScriptEngine eng = new ScriptEngine();
-            object rs = eng.Run(context1, script);
-            return rs;
+            return eng.Run(context, script);
         }
 
         public static T RunScript2<T>(string script, IScriptContext context)
@@ -203,8 +200,7 @@ namespace VALRELIO.Workflow.Scripts
             IScriptContext context = CreateScriptContext(null);
             for (int i = 0; i < parameters.Length; i++)
             {
-                Dictionary<string, object> param = parameters[i];
-                DictionaryToScriptContext(param, context);
+                DictionaryToScriptContext(parameters[i], context);
             }
             return RunScript2<T>(script, context);
         }
