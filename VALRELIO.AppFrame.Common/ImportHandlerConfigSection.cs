@@ -27,7 +27,7 @@ namespace VALRELIO.AppFrame.Common
             set { handlers = value; }
         }
 
-        private static ImportHandlerConfigSection _fromXmlElement(XmlElement node)
+        private static ImportHandlerConfigSection FromXmlElement(XmlElement node)
         {
             using (StringReader sr = new StringReader(node.OuterXml))
             {
@@ -56,7 +56,7 @@ namespace VALRELIO.AppFrame.Common
                     {
                         return null;
                     }
-                    _config = ImportHandlerConfigSection._fromXmlElement((XmlElement)node);
+                    _config = FromXmlElement((XmlElement)node);
                 }
                 return _config;
             }

@@ -25,8 +25,8 @@ namespace VALRELIO.AppFrame.Common
         {
             if (_handlers != null && _handlers.ContainsKey(key))
             {
-                Type ct = RuntimeResolver.ResolveRuntimeType(_handlers[key], true);
-                return Activator.CreateInstance(ct) as IImportHandler;
+                Type handlerType = RuntimeResolver.ResolveRuntimeType(_handlers[key], true);
+                return Activator.CreateInstance(handlerType) as IImportHandler;
             }
             else
             {
