@@ -274,19 +274,19 @@ namespace VALRELIO.Org.DataService.Entities
         /// <summary>
         /// 构建用户关系链
         /// </summary>
-        internal void BulidUserRelationChain()
+        internal void BuildUserRelationChain()
         {
             //1.构建部门用户关系链
-            BulidDeptUserRelationChain();
+            BuildDeptUserRelationChain();
             //2.构建角色组用户关系链
-            BulidRoleUserRelationChain();
+            BuildRoleUserRelationChain();
             //3.构建交叉节点
-            BulidCrossItem();
+            BuildCrossItem();
         }
         /// <summary>
         /// 构建部门用户关系链
         /// </summary>
-        private void BulidDeptUserRelationChain()
+        private void BuildDeptUserRelationChain()
         {
             List<RelationItem> directlyItems = new List<RelationItem>();
             //从根节点往叶子节点遍历
@@ -332,7 +332,7 @@ namespace VALRELIO.Org.DataService.Entities
         /// <summary>
         /// 构建角色组用户关系链
         /// </summary>
-        private void BulidRoleUserRelationChain()
+        private void BuildRoleUserRelationChain()
         {
             List<RelationItem> ActorItems = new List<RelationItem>();
             //从根节点往叶子节点遍历
@@ -387,7 +387,7 @@ namespace VALRELIO.Org.DataService.Entities
         /// <summary>
         /// 将交叉节点放置到集合中
         /// </summary>
-        private void BulidCrossItem()
+        private void BuildCrossItem()
         {
             string key;
             foreach (var item in userInfoItems.Values)
