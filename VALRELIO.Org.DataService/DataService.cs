@@ -939,7 +939,7 @@ namespace VALRELIO.Org.DataService
 
                 if (ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
                 {
-                    chanegGroupXml(dtPara, xmlDoc, ds);
+                    changeGroupXml(dtPara, xmlDoc, ds);
                 }
 
                 XmlElement root = xmlDoc.DocumentElement;
@@ -977,7 +977,7 @@ namespace VALRELIO.Org.DataService
 
                 if (ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
                 {
-                    chanegGroupXml(dtPara, xmlDoc, ds);
+                    changeGroupXml(dtPara, xmlDoc, ds);
                 }
 
 
@@ -995,7 +995,7 @@ namespace VALRELIO.Org.DataService
 
 
 
-        private void chanegGroupXml(DateTime comdt, XmlDocument xmlDoc, DataSet ds)
+        private void changeGroupXml(DateTime comdt, XmlDocument xmlDoc, DataSet ds)
         {
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
