@@ -4,10 +4,9 @@ namespace VALRELIO.Org.DataService.Entities
     {
         public static string format = "_{0}_{1}";
 
-        public static string GetKey(string parm1, string parm2)
+        public static string GetKey(string objType, string objId)
         {
-            string reval = string.Format(format, parm1, parm2);
-            return reval;
+            return string.Format(format, objType, objId);
         }
     }
 }

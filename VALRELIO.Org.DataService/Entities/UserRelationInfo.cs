@@ -193,7 +193,7 @@ namespace VALRELIO.Org.DataService.Entities
         /// <param name="objType">节点类型</param>
         public RelationItem GetItemById(String objId, OrgObjectType objType)
         { 
-            var reval=userInfoItems
+            return userInfoItems
                     .Where(temp =>
                     {
                         //objType为部门或者岗位是同时查询
@@ -206,7 +206,6 @@ namespace VALRELIO.Org.DataService.Entities
                     })
                     .Select(temp => temp.Value)
                     .First();
-            return reval;
         }
         /// <summary>
         ///  获取部门下所有岗位
