@@ -837,11 +837,11 @@ namespace VALRELIO.Org.DataService
                 xaName.Value = dr["NAME"].ToString();
                 xnNewNode.Attributes.Append(xaName);
 
-                XmlNode xnChildDept = xdDoc.CreateElement("ChildGroups");
-                xnNewNode.AppendChild(xnChildDept);
+                XmlNode xnChildGroup = xdDoc.CreateElement("ChildGroups");
+                xnNewNode.AppendChild(xnChildGroup);
 
-                XmlNode xnChildUser = xdDoc.CreateElement("ChildRoles");
-                xnNewNode.AppendChild(xnChildUser);
+                XmlNode xnChildRole = xdDoc.CreateElement("ChildRoles");
+                xnNewNode.AppendChild(xnChildRole);
 
                 DataRow[] drsChild = dr.GetChildRows("relRoleTree");
                 foreach (DataRow drChild in drsChild)
@@ -850,11 +850,11 @@ namespace VALRELIO.Org.DataService
 
                     if (strChildType.Equals("0"))
                     {
-                        AddRoleTreeNode(drChild, xnChildDept);
+                        AddRoleTreeNode(drChild, xnChildGroup);
                     }
                     else
                     {
-                        AddRoleTreeNode(drChild, xnChildUser);
+                        AddRoleTreeNode(drChild, xnChildRole);
                     }
                 }
             }
@@ -923,8 +923,8 @@ namespace VALRELIO.Org.DataService
             DateTime dtPara = System.DateTime.Parse(StrDate);
 
             XmlDocument xmlDoc = new XmlDocument();
-            XmlNode OrgTreeNode = xmlDoc.CreateElement("RoleGroups");
-            xmlDoc.AppendChild(OrgTreeNode);
+            XmlNode RoleGroupsNode = xmlDoc.CreateElement("RoleGroups");
+            xmlDoc.AppendChild(RoleGroupsNode);
 
             GSqlDataAccess dataService = GSqlDataAccessFactory.GetDataAccess("valrelio_org");
 
@@ -961,8 +961,8 @@ namespace VALRELIO.Org.DataService
             DateTime dtPara = System.DateTime.Parse(StrBeginTime);
 
             XmlDocument xmlDoc = new XmlDocument();
-            XmlNode OrgTreeNode = xmlDoc.CreateElement("RoleGroups");
-            xmlDoc.AppendChild(OrgTreeNode);
+            XmlNode RoleGroupsNode = xmlDoc.CreateElement("RoleGroups");
+            xmlDoc.AppendChild(RoleGroupsNode);
 
             GSqlDataAccess dataService = GSqlDataAccessFactory.GetDataAccess("valrelio_org");
             try
@@ -1052,11 +1052,11 @@ namespace VALRELIO.Org.DataService
         /// </summary>
         private void AddRoleChangeTreeNode(DataRow dr, XmlNode xnParentNode, DateTime comdt)
         {
-            bool isType = dr["type"].ToString() == "1";
+            bool isRole = dr["type"].ToString() == "1";
 
             XmlDocument xdDoc = xnParentNode.OwnerDocument;
 
-            XmlNode xnNewNode = xdDoc.CreateElement(isType ? "Role" : "User");
+            XmlNode xnNewNode = xdDoc.CreateElement(isRole ? "Role" : "User");
             xnParentNode.AppendChild(xnNewNode);
 
             //创建特性 并赋值        
@@ -1064,7 +1064,7 @@ namespace VALRELIO.Org.DataService
             xaTemp.Value = dr["FID"].ToString();
             xnNewNode.Attributes.Append(xaTemp);
             //为Role添加F_ID 和FLAG
-            if (isType)
+            if (isRole)
             {
                 XmlAttribute xaName = xdDoc.CreateAttribute("Name");
                 xaName.Value = dr["NAME"].ToString();
@@ -1216,8 +1216,8 @@ namespace VALRELIO.Org.DataService
         {
             XmlDocument m_Doc = new XmlDocument();
             m_Doc.LoadXml("<RoleGroupAndRoles>" + GetChangeRoleGroups(StrRoleGroupDate) + GetChangeRoles(StrRoleDate) + "</RoleGroupAndRoles>");
-            XmlElement rroot = m_Doc.DocumentElement;
-            rroot.SetAttribute("Time", System.DateTime.Now.ToString());
+            XmlElement root = m_Doc.DocumentElement;
+            root.SetAttribute("Time", System.DateTime.Now.ToString());
             return m_Doc.InnerXml;
         }
 
