@@ -73,7 +73,7 @@ namespace VALRELIO.Org.DataService
                     {
                         RoleGroupInfo rlg = new RoleGroupInfo();
                         rlg.RoleGroupID = row["F_ROLE_GROUP_ID"].ToString();
-                        rlg.RoleGroupName = row["F_NAME"].ToString(); ;
+                        rlg.RoleGroupName = row["F_NAME"].ToString();
                         rlg.RoleGroupParentID = row["F_PARENT_ROLE_GROUP_ID"].ToString();
                         rlg.RoleGroupFullID = row["F_FULL_ROLE_GROUP_ID"].ToString();
                         if (row["F_PARENT_ROLE_GROUP_ID"] != null)
