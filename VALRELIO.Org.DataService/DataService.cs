@@ -165,7 +165,7 @@ namespace VALRELIO.Org.DataService
                 #region 用户岗位
 
                 sql = new StringBuilder();
-                String str = "select TD.*, TU.F_USER_REL_ID, TU.F_REL_TYPE, TU.F_IS_MAIN_REL "
+                String deptSqlFormat = "select TD.*, TU.F_USER_REL_ID, TU.F_REL_TYPE, TU.F_IS_MAIN_REL "
                         + "from (select T0.F_NAME, T0.F_DEPT_ID,T0.F_CODE,T0.F_FULL_DEPT_ID,T0.F_FULL_DEPT_NAME, T0.F_PARENT_DEPT_ID, T0.F_PARENT_NODE_ID "
                         + "FROM T_ORG_DEPT_REL T1 "
                             + "inner join T_ORG_DEPT T0 on T0.F_DEPT_ID = T1.F_PARENT_ID "
@@ -176,7 +176,7 @@ namespace VALRELIO.Org.DataService
                         + "FROM T_ORG_USER_REL T3 "
                             + "inner join T_ORG_DEPT T4 on T3.F_DEPT_ID = T4.F_DEPT_ID and T3.F_STATE =0 and T3.F_USER_ID = {0} "
                         + ") TD left outer join T_ORG_USER_REL TU on TU.F_DEPT_ID  = TD.F_DEPT_ID" + " and TU.F_STATE = 0" + " and F_USER_ID ={0}" + " order by F_REL_TYPE";
-                sql.AppendFormat(str, userId);
+                sql.AppendFormat(deptSqlFormat, userId);
 
                 ds = dataService.SelectDataSet(sql.ToString());
 
