@@ -73,7 +73,7 @@ namespace VALRELIO.Org.DataService
                     {
                         RoleGroupInfo rlg = new RoleGroupInfo();
                         rlg.RoleGroupID = row["F_ROLE_GROUP_ID"].ToString();
-                        rlg.RoleGroupName = row["F_NAME"].ToString(); ;
+                        rlg.RoleGroupName = row["F_NAME"].ToString();
                         rlg.RoleGroupParentID = row["F_PARENT_ROLE_GROUP_ID"].ToString();
                         rlg.RoleGroupFullID = row["F_FULL_ROLE_GROUP_ID"].ToString();
                         if (row["F_PARENT_ROLE_GROUP_ID"] != null)
@@ -165,7 +165,7 @@ namespace VALRELIO.Org.DataService
                 #region 用户岗位
 
                 sql = new StringBuilder();
-                String str = "select TD.*, TU.F_USER_REL_ID, TU.F_REL_TYPE, TU.F_IS_MAIN_REL "
+                String deptSqlFormat = "select TD.*, TU.F_USER_REL_ID, TU.F_REL_TYPE, TU.F_IS_MAIN_REL "
                         + "from (select T0.F_NAME, T0.F_DEPT_ID,T0.F_CODE,T0.F_FULL_DEPT_ID,T0.F_FULL_DEPT_NAME, T0.F_PARENT_DEPT_ID, T0.F_PARENT_NODE_ID "
                         + "FROM T_ORG_DEPT_REL T1 "
                             + "inner join T_ORG_DEPT T0 on T0.F_DEPT_ID = T1.F_PARENT_ID "
@@ -176,7 +176,7 @@ namespace VALRELIO.Org.DataService
                         + "FROM T_ORG_USER_REL T3 "
                             + "inner join T_ORG_DEPT T4 on T3.F_DEPT_ID = T4.F_DEPT_ID and T3.F_STATE =0 and T3.F_USER_ID = {0} "
                         + ") TD left outer join T_ORG_USER_REL TU on TU.F_DEPT_ID  = TD.F_DEPT_ID" + " and TU.F_STATE = 0" + " and F_USER_ID ={0}" + " order by F_REL_TYPE";
-                sql.AppendFormat(str, userId);
+                sql.AppendFormat(deptSqlFormat, userId);
 
                 ds = dataService.SelectDataSet(sql.ToString());
 
@@ -837,11 +837,11 @@ namespace VALRELIO.Org.DataService
                 xaName.Value = dr["NAME"].ToString();
                 xnNewNode.Attributes.Append(xaName);
 
-                XmlNode xnChildDept = xdDoc.CreateElement("ChildGroups");
-                xnNewNode.AppendChild(xnChildDept);
+                XmlNode xnChildGroup = xdDoc.CreateElement("ChildGroups");
+                xnNewNode.AppendChild(xnChildGroup);
 
-                XmlNode xnChildUser = xdDoc.CreateElement("ChildRoles");
-                xnNewNode.AppendChild(xnChildUser);
+                XmlNode xnChildRole = xdDoc.CreateElement("ChildRoles");
+                xnNewNode.AppendChild(xnChildRole);
 
                 DataRow[] drsChild = dr.GetChildRows("relRoleTree");
                 foreach (DataRow drChild in drsChild)
@@ -850,11 +850,11 @@ namespace VALRELIO.Org.DataService
 
                     if (strChildType.Equals("0"))
                     {
-                        AddRoleTreeNode(drChild, xnChildDept);
+                        AddRoleTreeNode(drChild, xnChildGroup);
                     }
                     else
                     {
-                        AddRoleTreeNode(drChild, xnChildUser);
+                        AddRoleTreeNode(drChild, xnChildRole);
                     }
                 }
             }
@@ -923,8 +923,8 @@ namespace VALRELIO.Org.DataService
             DateTime dtPara = System.DateTime.Parse(StrDate);
 
             XmlDocument xmlDoc = new XmlDocument();
-            XmlNode OrgTreeNode = xmlDoc.CreateElement("RoleGroups");
-            xmlDoc.AppendChild(OrgTreeNode);
+            XmlNode RoleGroupsNode = xmlDoc.CreateElement("RoleGroups");
+            xmlDoc.AppendChild(RoleGroupsNode);
 
             GSqlDataAccess dataService = GSqlDataAccessFactory.GetDataAccess("valrelio_org");
 
@@ -939,7 +939,7 @@ namespace VALRELIO.Org.DataService
 
                 if (ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
                 {
-                    chanegGroupXml(dtPara, xmlDoc, ds);
+                    changeGroupXml(dtPara, xmlDoc, ds);
                 }
 
                 XmlElement root = xmlDoc.DocumentElement;
@@ -961,8 +961,8 @@ namespace VALRELIO.Org.DataService
             DateTime dtPara = System.DateTime.Parse(StrBeginTime);
 
             XmlDocument xmlDoc = new XmlDocument();
-            XmlNode OrgTreeNode = xmlDoc.CreateElement("RoleGroups");
-            xmlDoc.AppendChild(OrgTreeNode);
+            XmlNode RoleGroupsNode = xmlDoc.CreateElement("RoleGroups");
+            xmlDoc.AppendChild(RoleGroupsNode);
 
             GSqlDataAccess dataService = GSqlDataAccessFactory.GetDataAccess("valrelio_org");
             try
@@ -977,7 +977,7 @@ namespace VALRELIO.Org.DataService
 
                 if (ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
                 {
-                    chanegGroupXml(dtPara, xmlDoc, ds);
+                    changeGroupXml(dtPara, xmlDoc, ds);
                 }
 
 
@@ -995,7 +995,7 @@ namespace VALRELIO.Org.DataService
 
 
 
-        private void chanegGroupXml(DateTime comdt, XmlDocument xmlDoc, DataSet ds)
+        private void changeGroupXml(DateTime comdt, XmlDocument xmlDoc, DataSet ds)
         {
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
@@ -1052,11 +1052,11 @@ namespace VALRELIO.Org.DataService
         /// </summary>
         private void AddRoleChangeTreeNode(DataRow dr, XmlNode xnParentNode, DateTime comdt)
         {
-            bool isType = dr["type"].ToString() == "1";
+            bool isRole = dr["type"].ToString() == "1";
 
             XmlDocument xdDoc = xnParentNode.OwnerDocument;
 
-            XmlNode xnNewNode = xdDoc.CreateElement(isType ? "Role" : "User");
+            XmlNode xnNewNode = xdDoc.CreateElement(isRole ? "Role" : "User");
             xnParentNode.AppendChild(xnNewNode);
 
             //创建特性 并赋值        
@@ -1064,7 +1064,7 @@ namespace VALRELIO.Org.DataService
             xaTemp.Value = dr["FID"].ToString();
             xnNewNode.Attributes.Append(xaTemp);
             //为Role添加F_ID 和FLAG
-            if (isType)
+            if (isRole)
             {
                 XmlAttribute xaName = xdDoc.CreateAttribute("Name");
                 xaName.Value = dr["NAME"].ToString();
@@ -1216,8 +1216,8 @@ namespace VALRELIO.Org.DataService
         {
             XmlDocument m_Doc = new XmlDocument();
             m_Doc.LoadXml("<RoleGroupAndRoles>" + GetChangeRoleGroups(StrRoleGroupDate) + GetChangeRoles(StrRoleDate) + "</RoleGroupAndRoles>");
-            XmlElement rroot = m_Doc.DocumentElement;
-            rroot.SetAttribute("Time", System.DateTime.Now.ToString());
+            XmlElement root = m_Doc.DocumentElement;
+            root.SetAttribute("Time", System.DateTime.Now.ToString());
             return m_Doc.InnerXml;
         }
 

@@ -193,7 +193,7 @@ namespace VALRELIO.Org.DataService.Entities
         /// <param name="objType">节点类型</param>
         public RelationItem GetItemById(String objId, OrgObjectType objType)
         { 
-            var reval=userInfoItems
+            return userInfoItems
                     .Where(temp =>
                     {
                         //objType为部门或者岗位是同时查询
@@ -206,7 +206,6 @@ namespace VALRELIO.Org.DataService.Entities
                     })
                     .Select(temp => temp.Value)
                     .First();
-            return reval;
         }
         /// <summary>
         ///  获取部门下所有岗位
@@ -274,19 +273,19 @@ namespace VALRELIO.Org.DataService.Entities
         /// <summary>
         /// 构建用户关系链
         /// </summary>
-        internal void BulidUserRelationChain()
+        internal void BuildUserRelationChain()
         {
             //1.构建部门用户关系链
-            BulidDeptUserRelationChain();
+            BuildDeptUserRelationChain();
             //2.构建角色组用户关系链
-            BulidRoleUserRelationChain();
+            BuildRoleUserRelationChain();
             //3.构建交叉节点
-            BulidCrossItem();
+            BuildCrossItem();
         }
         /// <summary>
         /// 构建部门用户关系链
         /// </summary>
-        private void BulidDeptUserRelationChain()
+        private void BuildDeptUserRelationChain()
         {
             List<RelationItem> directlyItems = new List<RelationItem>();
             //从根节点往叶子节点遍历
@@ -332,7 +331,7 @@ namespace VALRELIO.Org.DataService.Entities
         /// <summary>
         /// 构建角色组用户关系链
         /// </summary>
-        private void BulidRoleUserRelationChain()
+        private void BuildRoleUserRelationChain()
         {
             List<RelationItem> ActorItems = new List<RelationItem>();
             //从根节点往叶子节点遍历
@@ -387,7 +386,7 @@ namespace VALRELIO.Org.DataService.Entities
         /// <summary>
         /// 将交叉节点放置到集合中
         /// </summary>
-        private void BulidCrossItem()
+        private void BuildCrossItem()
         {
             string key;
             foreach (var item in userInfoItems.Values)
