@@ -621,7 +621,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         private void InnerInsert0(IEntity parentEntity, IRelationInfo relation, IEntity subEntity, Dictionary<IEntity, Dictionary<string, object>> map)
         {
-            bool autoGenerageKey = true;
+            bool autoGenerateKey = true;
             if (relation.IsBidirectional)
             {
                 subEntity[relation.DestinationPropertyName] = parentEntity;
@@ -634,7 +634,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
                 else
                 {
-                    autoGenerageKey = false;
+                    autoGenerateKey = false;
                     // 一对一单向关联关系
                     string name = relation.SourceEntity.Name;
                     subEntity[name] = parentEntity;
@@ -647,7 +647,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 ((IBaseEntity)parentEntity).AcceptChanges();
             }
 
-            InnerInsert0(subEntity, map, autoGenerageKey);
+            InnerInsert0(subEntity, map, autoGenerateKey);
         }
 
         #region ExpandPropertyMethods
@@ -1324,7 +1324,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
             IPersistentEntityInfo meta = helper.GetPersistentEntityInfo(entityName);
 
-            IPropertyInfo[] allPropertys = meta.GetAllProperties();
+            IPropertyInfo[] allProperties = meta.GetAllProperties();
 
             int returnValue = -1;
 
@@ -1332,7 +1332,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
             // now update principal entity and its properties
             IEntityKeyInfo ekeyInfo = meta.EntityKey;
-            foreach (IPropertyInfo p in allPropertys)
+            foreach (IPropertyInfo p in allProperties)
             {
                 string name = p.Name;
 
@@ -1578,7 +1578,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             return _session.CreateQuery(hql).SetParameters(args).ExecuteUpdate();
         }
 
-        private void DeleteRelation(ILinkPropertyInfo linkProperty, Condition parentCondtion)
+        private void DeleteRelation(ILinkPropertyInfo linkProperty, Condition parentCondition)
         {
             IRelationInfo relation = linkProperty.Relation;
             string childEntityName = relation.DestinationEntityName;
@@ -1590,7 +1590,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 string keyPropertyName = relation.DestinationPropertyName;
 
-                childCondition = GetChildDeleteCondition(keyPropertyName, parentCondtion, relation);
+                childCondition = GetChildDeleteCondition(keyPropertyName, parentCondition, relation);
             }
             else
             {
@@ -1603,7 +1603,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 else
                 {
                     keyPropertyName = (relation.DestinationEntity).EntityKey.PropertyName;
-                    childCondition = GetChildDeleteCondition(keyPropertyName, parentCondtion, relation);
+                    childCondition = GetChildDeleteCondition(keyPropertyName, parentCondition, relation);
                 }
             }
 
@@ -1615,12 +1615,12 @@ namespace VALRELIO.Runtime.EntityService.Entity
             InnerDelete0(childEntityName, childCondition);
         }
 
-        private Condition GetChildDeleteCondition(string propertyName, Condition parentCondtion, IRelationInfo relation)
+        private Condition GetChildDeleteCondition(string propertyName, Condition parentCondition, IRelationInfo relation)
         {
             Condition childCondition = null;
-            if (parentCondtion is KeySimpleCondition)
+            if (parentCondition is KeySimpleCondition)
             {
-                childCondition = Condition.Equal(propertyName, ((KeySimpleCondition)parentCondtion).Value);
+                childCondition = Condition.Equal(propertyName, ((KeySimpleCondition)parentCondition).Value);
             }
             else
             {
@@ -1628,9 +1628,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                 query.Projection = Projection.NewExpression(query.Alias);
 
-                if (parentCondtion != null)
+                if (parentCondition != null)
                 {
-                    query.AddCondition(parentCondtion);
+                    query.AddCondition(parentCondition);
                 }
 
                 childCondition = new SubQueryCondition
@@ -1770,8 +1770,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 case EntityState.Added:
                     SetForeignKeyValues(parentEntity, linkProperty, childEntity);
-                    var isAutoGenerageKey = linkProperty.Relation.RelationType != RelationType.OneOne;
-                    InnerInsert(childEntity, isAutoGenerageKey);
+                    var isAutoGenerateKey = linkProperty.Relation.RelationType != RelationType.OneOne;
+                    InnerInsert(childEntity, isAutoGenerateKey);
                     break;
                 case EntityState.Deleted:
                     Condition condition = GetKeyCondition(childEntity.GetEntityKey());

@@ -17,7 +17,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
     public interface IEntitySession: IDASSession
     {
         /// <summary>
-        /// 取得内部的基于Nhibernat的数据库访问会话<cref>NHibernate.ISession</cref>接口
+        /// 取得内部的基于NHibernate的数据库访问会话<cref>NHibernate.ISession</cref>接口
         /// </summary>
         global::NHibernate.ISession InnerSession{get;}
         

@@ -10,7 +10,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM
     internal static class NHibernateTypeResolver
     {
         #region Protected Static Methods
-        private static IType ResolverType(IPersistentPropertyInfo pi)
+        private static IType ResolveType(IPersistentPropertyInfo pi)
         {
             DataType dataType=pi.DataType;
             bool isUnicode = pi.IsUnicode;
@@ -56,11 +56,11 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM
             }
         }
         #endregion
-        public static String ResolverNHibernateTypeName(IPersistentPropertyInfo type)
+        public static String ResolveNHibernateTypeName(IPersistentPropertyInfo property)
         {
-            IType rel = ResolverType(type);
-            if (rel == null) return null;
-            return rel.Name;
+            IType type = ResolveType(property);
+            if (type == null) return null;
+            return type.Name;
         }
 
     }

@@ -120,7 +120,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             CreateTuplizer(thisContext);
 
             //根元素映入主键属性
-            bool mappingKeyIsOneToOneRelationDestionationEntity = TranslateEntityKey(
+            bool mappingKeyIsOneToOneRelationDestinationEntity = TranslateEntityKey(
                 thisContext
                 );
 
@@ -134,7 +134,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
 
             TranslateOtherProperties(thisContext,
-                                     mappingKeyIsOneToOneRelationDestionationEntity,
+                                     mappingKeyIsOneToOneRelationDestinationEntity,
                                      true
                 );
         }
@@ -159,7 +159,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             CreateTuplizer(thisContext);
 
             //根元素映入主键属性
-            bool mappingKeyIsOneToOneRelationDestionationEntity = TranslateEntityKey(
+            bool mappingKeyIsOneToOneRelationDestinationEntity = TranslateEntityKey(
                 thisContext
                 );
 
@@ -174,7 +174,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
             //根元素映入关联
 
-            TranslateOtherProperties(thisContext, mappingKeyIsOneToOneRelationDestionationEntity, true);
+            TranslateOtherProperties(thisContext, mappingKeyIsOneToOneRelationDestinationEntity, true);
         }
 
         /// <summary>
@@ -193,11 +193,11 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
             var thisContext = new HBMTranslateContext(_context, subclassElement);
             CreateTuplizer(thisContext);
-            bool mappingKeyIsOneToOneRelationDestionationEntity = TranslateEntityKey(
+            bool mappingKeyIsOneToOneRelationDestinationEntity = TranslateEntityKey(
                 thisContext, false);
             TranslatePersistentProperties(thisContext, false);
 
-            TranslateOtherProperties(thisContext, mappingKeyIsOneToOneRelationDestionationEntity, false);
+            TranslateOtherProperties(thisContext, mappingKeyIsOneToOneRelationDestinationEntity, false);
         }
 
         protected virtual String GetEntityName()
@@ -238,7 +238,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             var translator = new KeyPropertyTranslator(propertyInfo, ELEMENT_ID, context);
             translator.Context.Data.Add("includeParent", includeParent);
             translator.Translate(); // 主键始终映射到本级. 主键有生成策略配置，需配置在本级
-            return translator.IsOneToOneRelationDestionationEntity;
+            return translator.IsOneToOneRelationDestinationEntity;
         }
 
         private void TranslatePersistentProperties(HBMTranslateContext context, bool includeParent)
@@ -292,9 +292,9 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
         /// 处理其他映射信息，由子类定义
         /// </summary>
         /// <param name="context"></param>
-        /// <param name="oneToOneRelationDestionationEntity"></param>
+        /// <param name="oneToOneRelationDestinationEntity"></param>
         protected abstract void TranslateOtherProperties(HBMTranslateContext context,
-                                                         bool oneToOneRelationDestionationEntity,
+                                                         bool oneToOneRelationDestinationEntity,
                                                          bool includeParent);
 
         protected abstract String GetMappedTableName();
@@ -360,7 +360,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
         private readonly String _elementName;
 
-        private bool _isOneToOneRelationDestionationEntity;
+        private bool _isOneToOneRelationDestinationEntity;
 
         public KeyPropertyTranslator(IPersistentPropertyInfo propertyInfo,
             String elementName, HBMTranslateContext context) : base(propertyInfo, context)
@@ -371,9 +371,9 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
         /// <summary>
         /// 当前实体是1对1关联中的被关联实体吗？
         /// </summary>
-        public bool IsOneToOneRelationDestionationEntity
+        public bool IsOneToOneRelationDestinationEntity
         {
-            get { return _isOneToOneRelationDestionationEntity; }
+            get { return _isOneToOneRelationDestinationEntity; }
         }
 
         public override void Translate()
@@ -396,7 +396,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                                                       : relationInfo.SourceEntity.Name;
                     oneToOneSourceEntityName = relationInfo.SourceEntityName;
                     Context.Data.Add("OneToOneRelation", relationInfo);
-                    _isOneToOneRelationDestionationEntity = true;
+                    _isOneToOneRelationDestinationEntity = true;
                     cancel = true;
                 }
             },
@@ -412,7 +412,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             TranslateProperty(keyPropertyElement); //有1级的name属性
 
             //key属性的类型
-            String nhType = NHibernateTypeResolver.ResolverNHibernateTypeName(pi);
+            String nhType = NHibernateTypeResolver.ResolveNHibernateTypeName(pi);
             if (nhType != null)
             {
                 keyPropertyElement.SetAttribute(ATTR_TYPE, nhType);
@@ -425,7 +425,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                                                                                 keyPropertyElement)
                 );
             propertyColumnTranslator.Translate(); // key属性依然映入本级
-            if (_isOneToOneRelationDestionationEntity)
+            if (_isOneToOneRelationDestinationEntity)
             {
                 generatorElement.SetAttribute(ATTR_CLASS, "foreign");
                 XmlElement paramElement = Context.CreateElement(ELEMENT_PARAM);
@@ -919,7 +919,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
             protected override void TranslateOtherProperties(HBMTranslateContext context,
                                                              bool
-                                                                 oneToOneRelationDestionationEntity,
+                                                                 oneToOneRelationDestinationEntity,
                                                              bool includeParent)
             {
                 //根元素映入关联
@@ -927,7 +927,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
                 //需要根据relation判断是否需要插入Bidirection的1对1映射
                 TranslateOneToOneLogicBidirectionalRelation(context,
-                                                            oneToOneRelationDestionationEntity);
+                                                            oneToOneRelationDestinationEntity);
             }
 
 
@@ -938,11 +938,11 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             /// </p>
             /// </summary>
             /// <param name="context"></param>
-            /// <param name="oneToOneRelationDestionationEntity"></param>
+            /// <param name="oneToOneRelationDestinationEntity"></param>
             private void TranslateOneToOneLogicBidirectionalRelation(HBMTranslateContext context,
-                bool oneToOneRelationDestionationEntity)
+                bool oneToOneRelationDestinationEntity)
             {
-                if (oneToOneRelationDestionationEntity)
+                if (oneToOneRelationDestinationEntity)
                 {
                     IRelationInfo relationInfo =
                         (IRelationInfo) context.Data["OneToOneRelation"];

@@ -107,7 +107,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
             else
             {
-                string nhType = NHibernateTypeResolver.ResolverNHibernateTypeName(property);
+                string nhType = NHibernateTypeResolver.ResolveNHibernateTypeName(property);
                 if (nhType != null)
                 {
                     elem.SetAttribute(ELEMENT_TYPE, nhType);
