@@ -499,14 +499,14 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 foreach (KeyValuePair<IEntity, Dictionary<string, object>> pair in map)
                 {
-                    IEntity targetEnt0 = pair.Key;
+                    IEntity targetEntity = pair.Key;
                     foreach (KeyValuePair<string, object> itemPair in pair.Value)
                     {
                         string key = itemPair.Key;
                         object value = itemPair.Value;
                         if ((value is Array))
                         {
-                            var collection = targetEnt0.GetList(key);
+                            var collection = targetEntity.GetList(key);
                             IList itemList = value as IList;
 
                             for (int i = 0; i < itemList.Count; i++)
@@ -516,7 +516,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         }
                         else
                         {
-                            targetEnt0[key] = value;
+                            targetEntity[key] = value;
                         }
                     }
                 }
@@ -661,8 +661,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ExecuteWithTransaction(
                 () =>
                 {
-                    PropertyExpandor ex = new PropertyExpandor(this);
-                    ex.ExpandRelations(entity, meta);
+                    PropertyExpandor expandor = new PropertyExpandor(this);
+                    expandor.ExpandRelations(entity, meta);
                 }, true, PropagationOption.Supports, methodName);
         }
 
@@ -676,8 +676,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ExecuteWithTransaction(
                 () =>
                 {
-                    PropertyExpandor ex = new PropertyExpandor(this);
-                    ex.ExpandRelations(entity, meta, relationProperties);
+                    PropertyExpandor expandor = new PropertyExpandor(this);
+                    expandor.ExpandRelations(entity, meta, relationProperties);
                 }, true, PropagationOption.Supports, methodName);
         }
 
@@ -691,8 +691,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ExecuteWithTransaction(
                 () =>
                 {
-                    PropertyExpandor ex = new PropertyExpandor(this);
-                    ex.ExpandLobProperties(entity, meta, lobProperties);
+                    PropertyExpandor expandor = new PropertyExpandor(this);
+                    expandor.ExpandLobProperties(entity, meta, lobProperties);
                 }, true, PropagationOption.Supports, methodName);
         }
         #endregion
@@ -704,9 +704,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         public IList<T> SelectList<T>(IEntityQuery entityQuery, int begin, int length, ProjectionLookup projections = null) where T : IEntity
         {
-            List<T> _result = new List<T>();
-            SelectList(entityQuery, begin, length, _result, projections);
-            return _result;
+            List<T> result = new List<T>();
+            SelectList(entityQuery, begin, length, result, projections);
+            return result;
         }
 
         public IList SelectList(IEntityQuery entityQuery, ProjectionLookup projections = null)
@@ -716,9 +716,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         public IList SelectList(IEntityQuery entityQuery, int begin, int length, ProjectionLookup projections = null)
         {
-            IList _result = new ArrayList();
-            SelectList(entityQuery, begin, length, _result, projections);
-            return _result;
+            IList result = new ArrayList();
+            SelectList(entityQuery, begin, length, result, projections);
+            return result;
         }
 
         private void SelectList(IEntityQuery entityQuery, int begin, int length, IList results, ProjectionLookup projections)
@@ -1284,24 +1284,24 @@ namespace VALRELIO.Runtime.EntityService.Entity
             Dictionary<IEntity, Dictionary<string, object>> map = new Dictionary<IEntity, Dictionary<string, object>>();
             try
             {
-                string key = "InnerUpdate(IEntity, string[])";
+                string methodName = "InnerUpdate(IEntity, string[])";
                 return this.ExecuteWithTransaction(() =>
                 {
                     return InnerUpdate0(entity, null, cascadeRelations, map);
-                }, false, PropagationOption.Required, key);
+                }, false, PropagationOption.Required, methodName);
             }
             finally
             {
                 foreach (KeyValuePair<IEntity, Dictionary<string, object>> pair in map)
                 {
-                    IEntity targetEnt0 = pair.Key;
+                    IEntity targetEntity = pair.Key;
                     foreach (KeyValuePair<string, object> itemPair in pair.Value)
                     {
-                        string key1 = itemPair.Key;
+                        string key = itemPair.Key;
                         object value = itemPair.Value;
                         if ((value is Array))
                         {
-                            IEntityList collection = targetEnt0[key1] as IEntityList;
+                            IEntityList collection = targetEntity[key] as IEntityList;
                             IList itemList = value as IList;
 
                             for (int i = 0; i < itemList.Count; i++)
@@ -1311,7 +1311,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         }
                         else
                         {
-                            targetEnt0[key1] = value;
+                            targetEntity[key] = value;
                         }
                     }
                 }
@@ -1343,8 +1343,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                 if (p is ILinkPropertyInfo)
                 {
-                    ILinkPropertyInfo _link = (ILinkPropertyInfo)p;
-                    if (_link.IsCompose || _link.IsCollection)
+                    ILinkPropertyInfo link = (ILinkPropertyInfo)p;
+                    if (link.IsCompose || link.IsCollection)
                     {
                         continue;
                     }
@@ -1391,17 +1391,17 @@ namespace VALRELIO.Runtime.EntityService.Entity
                     }
                     else
                     {
-                        IEntity[] canMserila = new IEntity[children.Count];
+                        IEntity[] originalChildren = new IEntity[children.Count];
                         for (int i = 0; i < children.Count; i++)
                         {
                             IEntity item = children[i] as IEntity;
-                            canMserila[i] = item;
+                            originalChildren[i] = item;
                             SetForeignKeyValues(entity, childLinkProperty, item);
 
                             IEntity inSession = (IEntity)_session.Load(item.GetTypeName(), item.GetEntityKey().Value);
                             children[i] = inSession;
                         }
-                        replacedProperties.Add(childLinkProperty.Name, canMserila);
+                        replacedProperties.Add(childLinkProperty.Name, originalChildren);
                     }
                     keysCondition = junction;
                 }
@@ -1583,7 +1583,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
             IRelationInfo relation = linkProperty.Relation;
             string childEntityName = relation.DestinationEntityName;
 
-            IList<ILinkPropertyInfo> childlinkProperties = GetCascadeProperties(childEntityName);
+            IList<ILinkPropertyInfo> childLinkProperties = GetCascadeProperties(childEntityName);
 
             Condition childCondition = null;
             if (relation.IsBidirectional)
@@ -1607,9 +1607,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
             }
 
-            foreach (ILinkPropertyInfo childlinkProperty in childlinkProperties)
+            foreach (ILinkPropertyInfo childLinkProperty in childLinkProperties)
             {
-                DeleteRelation(childlinkProperty, childCondition);
+                DeleteRelation(childLinkProperty, childCondition);
             }
 
             InnerDelete0(childEntityName, childCondition);
@@ -1719,10 +1719,10 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
             }
 
-            int r1 = -1;
+            int result = -1;
             if (changes.Count > 0)
             {
-                r1 = Update(entity.GetEntityKey(), changes);
+                result = Update(entity.GetEntityKey(), changes);
             }
 
             foreach (ILinkPropertyInfo link in links)
@@ -1753,7 +1753,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
             }
 
-            return r1;
+            return result;
         }
 
         private void InnerSaveChildChanges(IEntity parentEntity, ChangeSummary childChangeSummary, ILinkPropertyInfo linkProperty)
@@ -1829,30 +1829,30 @@ namespace VALRELIO.Runtime.EntityService.Entity
             private void ExpandRelations(IEntity entity, IPersistentEntityInfo meta, ILinkPropertyInfo[] relationProperties)
             {
                 // Split associate relations
-                IList<ILinkPropertyInfo> _singleLinkProperties = new List<ILinkPropertyInfo>();
-                IList<ILinkPropertyInfo> _manyLinkProperties = new List<ILinkPropertyInfo>();
+                IList<ILinkPropertyInfo> singleLinkProperties = new List<ILinkPropertyInfo>();
+                IList<ILinkPropertyInfo> manyLinkProperties = new List<ILinkPropertyInfo>();
                 foreach (var link in relationProperties)
                 {
                     if (link.IsCollection)
                     {
-                        _manyLinkProperties.Add(link);
+                        manyLinkProperties.Add(link);
                     }
                     else if (!link.IsAbstracted)
                     {
-                        _singleLinkProperties.Add(link);
+                        singleLinkProperties.Add(link);
                     }
                 }
 
                 // Expand one-one aggregation property
-                if (_singleLinkProperties.Count > 0)
+                if (singleLinkProperties.Count > 0)
                 {
-                    ExpandOneLinkProperties(entity, meta, _singleLinkProperties);
+                    ExpandOneLinkProperties(entity, meta, singleLinkProperties);
                 }
 
                 // Expand associate collection property
-                if (_manyLinkProperties.Count > 0)
+                if (manyLinkProperties.Count > 0)
                 {
-                    ExpandManyLinkProperties(entity, _manyLinkProperties);
+                    ExpandManyLinkProperties(entity, manyLinkProperties);
                 }
             }
 
