@@ -101,7 +101,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
         {
             get
             {
-                SessionFactoryImpl factory = (SessionFactoryImpl) _session.SessionFactory;
                 // NHibernate 5 的驱动不再给出分隔符，各驱动原先都是 ";"
                 return ";";
             }
@@ -294,8 +293,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
         {
             if (ex is ADOException)
             {
-                ADOException hibernateException = ((ADOException)ex);
-                string sql = hibernateException.SqlString;
                 ex = SessionFactoryUtils.ConvertAdoAccessException(this.AdoExceptionTranslator, (ADOException)ex);
             }
             else if (ex is global::NHibernate.HibernateException)
@@ -411,9 +408,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 throw new VALRELIODasException("000014$ENTITY_KEY_META_NOT_FOUND", meta.FullName);
             }
 
-            var condition = Condition.KeyEqualConditionExpression(keyPropertyName, key.Value);
-
-            return condition;
+            return Condition.KeyEqualConditionExpression(keyPropertyName, key.Value);
         }
 
         private bool IsKeyAssigned(IEntity entity, IEntityKeyInfo keyInfo)
@@ -454,7 +449,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 cmd = CreateBatcherSqlCommand(entityQuery);
                 string sql = cmd.CommandText;
                 cmd.CommandText = "select Count(*) as row_count From(" + sql + ") t_src";
-                ISessionFactoryImplementor factory = (ISessionFactoryImplementor)_session.SessionFactory;
                 int ret = 0;
                 ExecuteReader(cmd, s, (reader) =>
                 {
@@ -549,7 +543,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 IPropertyInfo keyProperty = meta[keyInfo.PropertyName];
 
                 VALRELIO.Runtime.Metadata.Model.DataType dataType = keyProperty.DataType;
-                System.Type runtimeType = dataType.BasicRuntimeType;
                 switch (dataType.BasicType)
                 {
                     case (BasicDataType.Integer):
@@ -780,15 +773,13 @@ namespace VALRELIO.Runtime.EntityService.Entity
         public T SelectOne<T>(IEntityKey key, SortLookup sorts = null,
                           ProjectionLookup projections = null) where T : IEntity
         {
-            IEntity rt = SelectOne(key, sorts, projections);
-            return (T) rt;
+            return (T) SelectOne(key, sorts, projections);
         }
 
         public T SelectOne<T>(IEntityQuery entityQuery, SortLookup sorts = null, ProjectionLookup projections = null)
             where T : IEntity
         {
-            IEntity rt = SelectOne(entityQuery, sorts, projections);
-            return (T) rt;
+            return (T) SelectOne(entityQuery, sorts, projections);
         }
 
 
@@ -1306,7 +1297,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                             for (int i = 0; i < itemList.Count; i++)
                             {
-                                ((IList)collection).Add(itemList[i]);
+                                collection.Add(itemList[i]);
                             }
                         }
                         else
@@ -1417,8 +1408,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         {
                             SaveOrUpdateEntity(item, title, cascadeRelations, map);
 
-                            Condition c = GetKeyCondition(item.GetEntityKey());
-                            keysCondition = c;
+                            keysCondition = GetKeyCondition(item.GetEntityKey());
                         }
                         else
                         {
@@ -1694,7 +1684,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 if (info is IPersistentPropertyInfo)
                 {
                     if (info.IsKey) continue;
-                    IPersistentPropertyInfo p = (IPersistentPropertyInfo)info;
                     changes.Add(propertyName, entity[propertyName]);
                 }
                 else if (info is ILinkPropertyInfo)
