@@ -239,8 +239,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 sb.Append(where);
             }
 
-            var hql = sb.ToString();
-            return hql;
+            return sb.ToString();
         }
     }
 }

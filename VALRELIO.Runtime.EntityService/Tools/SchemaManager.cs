@@ -30,8 +30,7 @@ namespace VALRELIO.Runtime.EntityService.Tools
 
         private static Configuration CreateConfig(string dsName)
         {
-            Configuration config = SessionFactoryFactory.GetConfiguration(dsName);
-            return config;
+            return SessionFactoryFactory.GetConfiguration(dsName);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.ByteCode
             //从NHibernate中摘出，验证可见性。
             CheckHasVisibleDefaultConstructor(type);
 
-            return errors.Count > 0 ? errors : null; ;
+            return errors.Count > 0 ? errors : null;
         }
 
         /// <summary>

@@ -234,8 +234,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
 
             keyPropertyInfo = (IPersistentPropertyInfo) _entityInfo[keyName];
 
-            IPersistentPropertyInfo propertyInfo = keyPropertyInfo;
-            var translator = new KeyPropertyTranslator(propertyInfo, ELEMENT_ID, context);
+            var translator = new KeyPropertyTranslator(keyPropertyInfo, ELEMENT_ID, context);
             translator.Context.Data.Add("includeParent", includeParent);
             translator.Translate(); // 主键始终映射到本级. 主键有生成策略配置，需配置在本级
             return translator.IsOneToOneRelationDestinationEntity;
@@ -262,10 +261,10 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                                        property =>
                                        property is IPersistentPropertyInfo && !property.IsKey,
                                        includeParent);
-            IPersistentPropertyInfo[] pris = new IPersistentPropertyInfo[properties.Count];
-            properties.CopyTo(pris, 0);
+            IPersistentPropertyInfo[] persistentProperties = new IPersistentPropertyInfo[properties.Count];
+            properties.CopyTo(persistentProperties, 0);
 
-            return pris;
+            return persistentProperties;
         }
 
         /// <summary>
@@ -979,9 +978,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                 }
 
                 //必须使用quote，否则在动态构造的SQL中很多情况下表名不带前导Schema
-                string tableQualifiedName = '`' + tableName + '`';
-
-                return tableQualifiedName;
+                return '`' + tableName + '`';
             }
 
             /// <summary>
