@@ -92,11 +92,11 @@ namespace VALRELIO.Runtime.EntityService.Entity
                     {
                         string[] cultures = systemInfo.SupportedCultureKeys;
 
-                        var value1 = (MultilingualString)value;
+                        var multilingualValue = (MultilingualString)value;
 
                         foreach (var culture in cultures)
                         {
-                            var currentCultureValue = value1 == null ? null : value1.GetValue(culture);
+                            var currentCultureValue = multilingualValue == null ? null : multilingualValue.GetValue(culture);
 
                             if (currentCultureValue != null && (propInfo.DataType.BasicType == BasicDataType.String || propInfo.DataType.BasicType == BasicDataType.MultilingualString)
                                 && ((string)currentCultureValue).Length > 0)
@@ -111,7 +111,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                                 parameters.Add(paraName, currentCultureValue);
                                 count++;
                             }
-                            else if (value1 == null || "".Equals(currentCultureValue))
+                            else if (multilingualValue == null || "".Equals(currentCultureValue))
                             {
                                 if (count > 0)
                                 {
@@ -131,19 +131,19 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         }
 
                         string key = null;
-                        string value1 = null;
+                        string dictValue = null;
 
                         if (value is DataDictList)
                         {
                             var ddl = value as DataDictList;
                             key = "," + ddl.Key + ",";
-                            value1 = "," + ddl.Value + ",";
+                            dictValue = "," + ddl.Value + ",";
                         }
                         else if (value is DataDict)
                         {
                             var dd = value as DataDict;
                             key = dd.Key;
-                            value1 = dd.Value;
+                            dictValue = dd.Value;
                         }
 
 
@@ -155,7 +155,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         setStr.Append(string.Format(" {0}=:{1} ", propName+ ".Value", paraName2));
                         //设置参数
                         parameters.Add(paraName1, key);
-                        parameters.Add(paraName2, value1);
+                        parameters.Add(paraName2, dictValue);
                         count++;
                     }
                     else

@@ -90,13 +90,13 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
             public void Set(object target, object value)
             {
                 IEntity entity = (IEntity)target;
-                object target1 = null;
+                object valueToSet = null;
                 //处理延迟加载
                 if (value is INHibernateProxy)
                 {
-                    INHibernateProxy value1 = value as INHibernateProxy;
-                    target1 = value1.HibernateLazyInitializer.GetImplementation();
-                    RemoveProxy(value1);
+                    INHibernateProxy proxy = value as INHibernateProxy;
+                    valueToSet = proxy.HibernateLazyInitializer.GetImplementation();
+                    RemoveProxy(proxy);
                 }
                 //延迟加载的集合
                 else if (value is global::NHibernate.Collection.IPersistentCollection)
@@ -111,9 +111,9 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
                             IEntityList list = entity.GetList(_propertyName) as IEntityList;
                             if (list != value)
                             {
-                                IEnumerable ienu = value as IEnumerable;
+                                IEnumerable items = value as IEnumerable;
                                 
-                                list.Merge(ienu);
+                                list.Merge(items);
                             }
                         }
                     }
@@ -133,18 +133,18 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.Properties
                 }
                 else
                 {
-                    target1 = value;
+                    valueToSet = value;
                 }
 
-                if (target1 != null || value == null)
+                if (valueToSet != null || value == null)
                 {
                     if (entity is IVersionedPropertyAccessorImplementor)
                     {
-                        ((IVersionedPropertyAccessorImplementor)entity).Set(_propertyName, EntityValueVersion.Current, target1);
+                        ((IVersionedPropertyAccessorImplementor)entity).Set(_propertyName, EntityValueVersion.Current, valueToSet);
                     }
                     else
                     {
-                        entity[_propertyName] = target1;
+                        entity[_propertyName] = valueToSet;
                     }
                 }
             }

@@ -46,13 +46,13 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             //多语言属性SET数据类型为配置的类型
             if (property.IsMultilingual)
             {
-                elem.SetAttribute(ELEMENT_TYPE, "MultilingualStringType");
+                elem.SetAttribute(ATTR_TYPE, "MultilingualStringType");
                 return;                 
             }
 
             if (property.DataType.BasicType == BasicDataType.Enum)
             {
-                XmlElement type = context.CreateElement(ATTR_TYPE);
+                XmlElement type = context.CreateElement(ELEMENT_TYPE);
                 elem.AppendChild(type);
                 type.SetAttribute(ATTR_NAME, typeof (GDOEnumType).AssemblyQualifiedName);
 
@@ -80,7 +80,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
             }
             else if (property.DataType.BasicType == BasicDataType.DataDictType)
             {
-                XmlElement type = context.CreateElement(ATTR_TYPE);
+                XmlElement type = context.CreateElement(ELEMENT_TYPE);
                 elem.AppendChild(type);
                 type.SetAttribute(ATTR_NAME, typeof (DataDictType).AssemblyQualifiedName);
 
@@ -110,7 +110,7 @@ namespace VALRELIO.Runtime.EntityService.Entity.Meta2HBM.HBM
                 string nhType = NHibernateTypeResolver.ResolveNHibernateTypeName(property);
                 if (nhType != null)
                 {
-                    elem.SetAttribute(ELEMENT_TYPE, nhType);
+                    elem.SetAttribute(ATTR_TYPE, nhType);
                 }
 
                 if (property.IsLob || property.Name == "guid")
