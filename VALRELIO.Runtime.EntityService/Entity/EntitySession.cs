@@ -101,7 +101,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
         {
             get
             {
-                SessionFactoryImpl factory = (SessionFactoryImpl) _session.SessionFactory;
                 // NHibernate 5 的驱动不再给出分隔符，各驱动原先都是 ";"
                 return ";";
             }
@@ -294,8 +293,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
         {
             if (ex is ADOException)
             {
-                ADOException hibernateException = ((ADOException)ex);
-                string sql = hibernateException.SqlString;
                 ex = SessionFactoryUtils.ConvertAdoAccessException(this.AdoExceptionTranslator, (ADOException)ex);
             }
             else if (ex is global::NHibernate.HibernateException)
@@ -411,9 +408,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 throw new VALRELIODasException("000014$ENTITY_KEY_META_NOT_FOUND", meta.FullName);
             }
 
-            var condition = Condition.KeyEqualConditionExpression(keyPropertyName, key.Value);
-
-            return condition;
+            return Condition.KeyEqualConditionExpression(keyPropertyName, key.Value);
         }
 
         private bool IsKeyAssigned(IEntity entity, IEntityKeyInfo keyInfo)
@@ -454,7 +449,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 cmd = CreateBatcherSqlCommand(entityQuery);
                 string sql = cmd.CommandText;
                 cmd.CommandText = "select Count(*) as row_count From(" + sql + ") t_src";
-                ISessionFactoryImplementor factory = (ISessionFactoryImplementor)_session.SessionFactory;
                 int ret = 0;
                 ExecuteReader(cmd, s, (reader) =>
                 {
@@ -499,14 +493,14 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 foreach (KeyValuePair<IEntity, Dictionary<string, object>> pair in map)
                 {
-                    IEntity targetEnt0 = pair.Key;
+                    IEntity targetEntity = pair.Key;
                     foreach (KeyValuePair<string, object> itemPair in pair.Value)
                     {
                         string key = itemPair.Key;
                         object value = itemPair.Value;
                         if ((value is Array))
                         {
-                            var collection = targetEnt0.GetList(key);
+                            var collection = targetEntity.GetList(key);
                             IList itemList = value as IList;
 
                             for (int i = 0; i < itemList.Count; i++)
@@ -516,7 +510,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         }
                         else
                         {
-                            targetEnt0[key] = value;
+                            targetEntity[key] = value;
                         }
                     }
                 }
@@ -549,7 +543,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 IPropertyInfo keyProperty = meta[keyInfo.PropertyName];
 
                 VALRELIO.Runtime.Metadata.Model.DataType dataType = keyProperty.DataType;
-                System.Type runtimeType = dataType.BasicRuntimeType;
                 switch (dataType.BasicType)
                 {
                     case (BasicDataType.Integer):
@@ -621,7 +614,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         private void InnerInsert0(IEntity parentEntity, IRelationInfo relation, IEntity subEntity, Dictionary<IEntity, Dictionary<string, object>> map)
         {
-            bool autoGenerageKey = true;
+            bool autoGenerateKey = true;
             if (relation.IsBidirectional)
             {
                 subEntity[relation.DestinationPropertyName] = parentEntity;
@@ -634,7 +627,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
                 else
                 {
-                    autoGenerageKey = false;
+                    autoGenerateKey = false;
                     // 一对一单向关联关系
                     string name = relation.SourceEntity.Name;
                     subEntity[name] = parentEntity;
@@ -647,7 +640,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 ((IBaseEntity)parentEntity).AcceptChanges();
             }
 
-            InnerInsert0(subEntity, map, autoGenerageKey);
+            InnerInsert0(subEntity, map, autoGenerateKey);
         }
 
         #region ExpandPropertyMethods
@@ -661,8 +654,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ExecuteWithTransaction(
                 () =>
                 {
-                    PropertyExpandor ex = new PropertyExpandor(this);
-                    ex.ExpandRelations(entity, meta);
+                    PropertyExpandor expandor = new PropertyExpandor(this);
+                    expandor.ExpandRelations(entity, meta);
                 }, true, PropagationOption.Supports, methodName);
         }
 
@@ -676,8 +669,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ExecuteWithTransaction(
                 () =>
                 {
-                    PropertyExpandor ex = new PropertyExpandor(this);
-                    ex.ExpandRelations(entity, meta, relationProperties);
+                    PropertyExpandor expandor = new PropertyExpandor(this);
+                    expandor.ExpandRelations(entity, meta, relationProperties);
                 }, true, PropagationOption.Supports, methodName);
         }
 
@@ -691,8 +684,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             ExecuteWithTransaction(
                 () =>
                 {
-                    PropertyExpandor ex = new PropertyExpandor(this);
-                    ex.ExpandLobProperties(entity, meta, lobProperties);
+                    PropertyExpandor expandor = new PropertyExpandor(this);
+                    expandor.ExpandLobProperties(entity, meta, lobProperties);
                 }, true, PropagationOption.Supports, methodName);
         }
         #endregion
@@ -704,9 +697,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         public IList<T> SelectList<T>(IEntityQuery entityQuery, int begin, int length, ProjectionLookup projections = null) where T : IEntity
         {
-            List<T> _result = new List<T>();
-            SelectList(entityQuery, begin, length, _result, projections);
-            return _result;
+            List<T> result = new List<T>();
+            SelectList(entityQuery, begin, length, result, projections);
+            return result;
         }
 
         public IList SelectList(IEntityQuery entityQuery, ProjectionLookup projections = null)
@@ -716,9 +709,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
         public IList SelectList(IEntityQuery entityQuery, int begin, int length, ProjectionLookup projections = null)
         {
-            IList _result = new ArrayList();
-            SelectList(entityQuery, begin, length, _result, projections);
-            return _result;
+            IList result = new ArrayList();
+            SelectList(entityQuery, begin, length, result, projections);
+            return result;
         }
 
         private void SelectList(IEntityQuery entityQuery, int begin, int length, IList results, ProjectionLookup projections)
@@ -780,15 +773,13 @@ namespace VALRELIO.Runtime.EntityService.Entity
         public T SelectOne<T>(IEntityKey key, SortLookup sorts = null,
                           ProjectionLookup projections = null) where T : IEntity
         {
-            IEntity rt = SelectOne(key, sorts, projections);
-            return (T) rt;
+            return (T) SelectOne(key, sorts, projections);
         }
 
         public T SelectOne<T>(IEntityQuery entityQuery, SortLookup sorts = null, ProjectionLookup projections = null)
             where T : IEntity
         {
-            IEntity rt = SelectOne(entityQuery, sorts, projections);
-            return (T) rt;
+            return (T) SelectOne(entityQuery, sorts, projections);
         }
 
 
@@ -1284,34 +1275,34 @@ namespace VALRELIO.Runtime.EntityService.Entity
             Dictionary<IEntity, Dictionary<string, object>> map = new Dictionary<IEntity, Dictionary<string, object>>();
             try
             {
-                string key = "InnerUpdate(IEntity, string[])";
+                string methodName = "InnerUpdate(IEntity, string[])";
                 return this.ExecuteWithTransaction(() =>
                 {
                     return InnerUpdate0(entity, null, cascadeRelations, map);
-                }, false, PropagationOption.Required, key);
+                }, false, PropagationOption.Required, methodName);
             }
             finally
             {
                 foreach (KeyValuePair<IEntity, Dictionary<string, object>> pair in map)
                 {
-                    IEntity targetEnt0 = pair.Key;
+                    IEntity targetEntity = pair.Key;
                     foreach (KeyValuePair<string, object> itemPair in pair.Value)
                     {
-                        string key1 = itemPair.Key;
+                        string key = itemPair.Key;
                         object value = itemPair.Value;
                         if ((value is Array))
                         {
-                            IEntityList collection = targetEnt0[key1] as IEntityList;
+                            IEntityList collection = targetEntity[key] as IEntityList;
                             IList itemList = value as IList;
 
                             for (int i = 0; i < itemList.Count; i++)
                             {
-                                ((IList)collection).Add(itemList[i]);
+                                collection.Add(itemList[i]);
                             }
                         }
                         else
                         {
-                            targetEnt0[key1] = value;
+                            targetEntity[key] = value;
                         }
                     }
                 }
@@ -1324,7 +1315,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
             IPersistentEntityInfo meta = helper.GetPersistentEntityInfo(entityName);
 
-            IPropertyInfo[] allPropertys = meta.GetAllProperties();
+            IPropertyInfo[] allProperties = meta.GetAllProperties();
 
             int returnValue = -1;
 
@@ -1332,7 +1323,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
             // now update principal entity and its properties
             IEntityKeyInfo ekeyInfo = meta.EntityKey;
-            foreach (IPropertyInfo p in allPropertys)
+            foreach (IPropertyInfo p in allProperties)
             {
                 string name = p.Name;
 
@@ -1343,8 +1334,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                 if (p is ILinkPropertyInfo)
                 {
-                    ILinkPropertyInfo _link = (ILinkPropertyInfo)p;
-                    if (_link.IsCompose || _link.IsCollection)
+                    ILinkPropertyInfo link = (ILinkPropertyInfo)p;
+                    if (link.IsCompose || link.IsCollection)
                     {
                         continue;
                     }
@@ -1391,17 +1382,17 @@ namespace VALRELIO.Runtime.EntityService.Entity
                     }
                     else
                     {
-                        IEntity[] canMserila = new IEntity[children.Count];
+                        IEntity[] originalChildren = new IEntity[children.Count];
                         for (int i = 0; i < children.Count; i++)
                         {
                             IEntity item = children[i] as IEntity;
-                            canMserila[i] = item;
+                            originalChildren[i] = item;
                             SetForeignKeyValues(entity, childLinkProperty, item);
 
                             IEntity inSession = (IEntity)_session.Load(item.GetTypeName(), item.GetEntityKey().Value);
                             children[i] = inSession;
                         }
-                        replacedProperties.Add(childLinkProperty.Name, canMserila);
+                        replacedProperties.Add(childLinkProperty.Name, originalChildren);
                     }
                     keysCondition = junction;
                 }
@@ -1417,8 +1408,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                         {
                             SaveOrUpdateEntity(item, title, cascadeRelations, map);
 
-                            Condition c = GetKeyCondition(item.GetEntityKey());
-                            keysCondition = c;
+                            keysCondition = GetKeyCondition(item.GetEntityKey());
                         }
                         else
                         {
@@ -1578,19 +1568,19 @@ namespace VALRELIO.Runtime.EntityService.Entity
             return _session.CreateQuery(hql).SetParameters(args).ExecuteUpdate();
         }
 
-        private void DeleteRelation(ILinkPropertyInfo linkProperty, Condition parentCondtion)
+        private void DeleteRelation(ILinkPropertyInfo linkProperty, Condition parentCondition)
         {
             IRelationInfo relation = linkProperty.Relation;
             string childEntityName = relation.DestinationEntityName;
 
-            IList<ILinkPropertyInfo> childlinkProperties = GetCascadeProperties(childEntityName);
+            IList<ILinkPropertyInfo> childLinkProperties = GetCascadeProperties(childEntityName);
 
             Condition childCondition = null;
             if (relation.IsBidirectional)
             {
                 string keyPropertyName = relation.DestinationPropertyName;
 
-                childCondition = GetChildDeleteCondition(keyPropertyName, parentCondtion, relation);
+                childCondition = GetChildDeleteCondition(keyPropertyName, parentCondition, relation);
             }
             else
             {
@@ -1603,24 +1593,24 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 else
                 {
                     keyPropertyName = (relation.DestinationEntity).EntityKey.PropertyName;
-                    childCondition = GetChildDeleteCondition(keyPropertyName, parentCondtion, relation);
+                    childCondition = GetChildDeleteCondition(keyPropertyName, parentCondition, relation);
                 }
             }
 
-            foreach (ILinkPropertyInfo childlinkProperty in childlinkProperties)
+            foreach (ILinkPropertyInfo childLinkProperty in childLinkProperties)
             {
-                DeleteRelation(childlinkProperty, childCondition);
+                DeleteRelation(childLinkProperty, childCondition);
             }
 
             InnerDelete0(childEntityName, childCondition);
         }
 
-        private Condition GetChildDeleteCondition(string propertyName, Condition parentCondtion, IRelationInfo relation)
+        private Condition GetChildDeleteCondition(string propertyName, Condition parentCondition, IRelationInfo relation)
         {
             Condition childCondition = null;
-            if (parentCondtion is KeySimpleCondition)
+            if (parentCondition is KeySimpleCondition)
             {
-                childCondition = Condition.Equal(propertyName, ((KeySimpleCondition)parentCondtion).Value);
+                childCondition = Condition.Equal(propertyName, ((KeySimpleCondition)parentCondition).Value);
             }
             else
             {
@@ -1628,9 +1618,9 @@ namespace VALRELIO.Runtime.EntityService.Entity
 
                 query.Projection = Projection.NewExpression(query.Alias);
 
-                if (parentCondtion != null)
+                if (parentCondition != null)
                 {
-                    query.AddCondition(parentCondtion);
+                    query.AddCondition(parentCondition);
                 }
 
                 childCondition = new SubQueryCondition
@@ -1694,7 +1684,6 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 if (info is IPersistentPropertyInfo)
                 {
                     if (info.IsKey) continue;
-                    IPersistentPropertyInfo p = (IPersistentPropertyInfo)info;
                     changes.Add(propertyName, entity[propertyName]);
                 }
                 else if (info is ILinkPropertyInfo)
@@ -1719,10 +1708,10 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
             }
 
-            int r1 = -1;
+            int result = -1;
             if (changes.Count > 0)
             {
-                r1 = Update(entity.GetEntityKey(), changes);
+                result = Update(entity.GetEntityKey(), changes);
             }
 
             foreach (ILinkPropertyInfo link in links)
@@ -1753,7 +1742,7 @@ namespace VALRELIO.Runtime.EntityService.Entity
                 }
             }
 
-            return r1;
+            return result;
         }
 
         private void InnerSaveChildChanges(IEntity parentEntity, ChangeSummary childChangeSummary, ILinkPropertyInfo linkProperty)
@@ -1770,8 +1759,8 @@ namespace VALRELIO.Runtime.EntityService.Entity
             {
                 case EntityState.Added:
                     SetForeignKeyValues(parentEntity, linkProperty, childEntity);
-                    var isAutoGenerageKey = linkProperty.Relation.RelationType != RelationType.OneOne;
-                    InnerInsert(childEntity, isAutoGenerageKey);
+                    var isAutoGenerateKey = linkProperty.Relation.RelationType != RelationType.OneOne;
+                    InnerInsert(childEntity, isAutoGenerateKey);
                     break;
                 case EntityState.Deleted:
                     Condition condition = GetKeyCondition(childEntity.GetEntityKey());
@@ -1829,30 +1818,30 @@ namespace VALRELIO.Runtime.EntityService.Entity
             private void ExpandRelations(IEntity entity, IPersistentEntityInfo meta, ILinkPropertyInfo[] relationProperties)
             {
                 // Split associate relations
-                IList<ILinkPropertyInfo> _singleLinkProperties = new List<ILinkPropertyInfo>();
-                IList<ILinkPropertyInfo> _manyLinkProperties = new List<ILinkPropertyInfo>();
+                IList<ILinkPropertyInfo> singleLinkProperties = new List<ILinkPropertyInfo>();
+                IList<ILinkPropertyInfo> manyLinkProperties = new List<ILinkPropertyInfo>();
                 foreach (var link in relationProperties)
                 {
                     if (link.IsCollection)
                     {
-                        _manyLinkProperties.Add(link);
+                        manyLinkProperties.Add(link);
                     }
                     else if (!link.IsAbstracted)
                     {
-                        _singleLinkProperties.Add(link);
+                        singleLinkProperties.Add(link);
                     }
                 }
 
                 // Expand one-one aggregation property
-                if (_singleLinkProperties.Count > 0)
+                if (singleLinkProperties.Count > 0)
                 {
-                    ExpandOneLinkProperties(entity, meta, _singleLinkProperties);
+                    ExpandOneLinkProperties(entity, meta, singleLinkProperties);
                 }
 
                 // Expand associate collection property
-                if (_manyLinkProperties.Count > 0)
+                if (manyLinkProperties.Count > 0)
                 {
-                    ExpandManyLinkProperties(entity, _manyLinkProperties);
+                    ExpandManyLinkProperties(entity, manyLinkProperties);
                 }
             }
 
