@@ -112,8 +112,8 @@ namespace VALRELIO.Workflow.Scripts
             eng.SetFunction("getPrevTaskTerminator", "VALRELIO.Workflow.TaskEngines.TaskContextManager, VALRELIO.Workflow.TaskEngines", "GetPrevTaskTerminators", true);
             eng.SetFunction("getPrevTT", "VALRELIO.Workflow.TaskEngines.TaskContextManager, VALRELIO.Workflow.TaskEngines", "GetPrevTaskTerminators", true);
 
-            eng.SetFunction("getActiveTaskExecutor", "VALRELIO.Workflow.TaskEngines.TaskContextManager, VALRELIO.Workflow.TaskEngines", "GetAcriveTaskExecutors", true);
-            eng.SetFunction("getATE", "VALRELIO.Workflow.TaskEngines.TaskContextManager, VALRELIO.Workflow.TaskEngines", "GetAcriveTaskExecutors", true);
+            eng.SetFunction("getActiveTaskExecutor", "VALRELIO.Workflow.TaskEngines.TaskContextManager, VALRELIO.Workflow.TaskEngines", "GetActiveTaskExecutors", true);
+            eng.SetFunction("getATE", "VALRELIO.Workflow.TaskEngines.TaskContextManager, VALRELIO.Workflow.TaskEngines", "GetActiveTaskExecutors", true);
             #endregion
 
             #region Process Context

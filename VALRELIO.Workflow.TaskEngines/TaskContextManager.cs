@@ -198,7 +198,7 @@ namespace VALRELIO.Workflow.TaskEngines
             return NodeTask().GetPrevTaskExecutors(unit, false);
         }
 
-        public static List<TaskExecutor> GetAcriveTaskExecutors(string unit)
+        public static List<TaskExecutor> GetActiveTaskExecutors(string unit)
         {
             return NodeTask().GetPrevTaskExecutors(unit, true);
         }
