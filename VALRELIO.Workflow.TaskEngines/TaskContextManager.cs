@@ -115,7 +115,7 @@ namespace VALRELIO.Workflow.TaskEngines
         /// 尝试获得当前的任务执行记录
         /// </summary>
         /// <returns></returns>
-        public static TaskControlItem TryGetTaskControlIteml()
+        public static TaskControlItem TryGetTaskControlItem()
         {
             return WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<TaskControlItem>("taskControlItem", true);
         }

@@ -103,7 +103,7 @@ namespace VALRELIO.Workflow.TaskEngines
             TaskControlItemToTask(item, task, true);
         }
 
-        private void DoToghter(TaskControlItem item, Task task, bool selfOnly = true)
+        private void DoTogether(TaskControlItem item, Task task, bool selfOnly = true)
         {
             if (item.Executors.Count == 1)
                 task.SetExecutor(item.Executors[0]);
@@ -200,7 +200,7 @@ namespace VALRELIO.Workflow.TaskEngines
             task.SetCreator(Executor);
             DoProphet(item, task);
             if (item.AllocIndependent) DoIndependent(item, task, true);
-            else DoToghter(item, task);
+            else DoTogether(item, task);
             DoCC(item, task);
 
             if (selfOnly) return;
@@ -386,7 +386,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected TaskControl DoAdvanceQuery(Task task, bool inter = false)
         {
             AdvanceQueryAction action = new AdvanceQueryAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             return QueryAction(action, task);
         }
 
@@ -398,7 +398,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected void DoAdvance(Task task, TaskControl taskControl, bool inter = false)
         {
             AdvanceAction action = new AdvanceAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             DoAction(action, task, taskControl);
         }
 
@@ -410,7 +410,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected TaskControl DoBackQuery(Task task, bool inter = false)
         {
             BackQueryAction action = new BackQueryAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             return QueryAction(action, task);
         }
 
@@ -422,7 +422,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected void DoBack(Task task, TaskControl taskControl, bool inter = false)
         {
             BackAction action = new BackAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             DoAction(action, task, taskControl);
         }
 

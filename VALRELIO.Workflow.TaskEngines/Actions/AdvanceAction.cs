@@ -74,7 +74,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute() 
         {
-            if (!InetrnalAction)
+            if (!InternalAction)
                 Task.Advance2(Executor);
 
             //任务的父节点

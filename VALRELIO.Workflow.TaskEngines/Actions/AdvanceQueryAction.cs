@@ -12,7 +12,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             return "advanceQuery";
         }
 
-        private TaskControlItem[] DoGetPropHet(Task task)
+        private TaskControlItem[] DoGetProphet(Task task)
         {
             if (task.Prophets.Count > 0)
                 return task.Prophets[0].Items;
@@ -40,7 +40,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         private void DoAdvance(Task task)
         {
-            TaskControlItem[] items = DoGetPropHet(task);
+            TaskControlItem[] items = DoGetProphet(task);
             if (items == null || items.Length == 0)
                 DoAdvance2(task);
             else
@@ -79,7 +79,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute()
         {
-            if (!InetrnalAction)
+            if (!InternalAction)
                 Task.Advance2(Executor);
 
             Task owner = Task.GetOwnerTask();

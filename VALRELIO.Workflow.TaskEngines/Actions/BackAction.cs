@@ -30,7 +30,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute()
         {
-            if (!InetrnalAction)
+            if (!InternalAction)
                 Task.Back2(Executor);
 
             Task owner = Task.GetOwnerTask();

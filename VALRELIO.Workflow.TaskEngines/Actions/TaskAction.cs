@@ -17,7 +17,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             return Task.Name;
         }
 
-        private bool _inetrnalAction = false;
+        private bool _internalAction = false;
 
         protected bool MustNeedTask()
         {
@@ -179,10 +179,10 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             }
         }
 
-        public bool InetrnalAction
+        public bool InternalAction
         {
-            get { return _inetrnalAction; }
-            set { _inetrnalAction = value; }
+            get { return _internalAction; }
+            set { _internalAction = value; }
         }
     }
 }
