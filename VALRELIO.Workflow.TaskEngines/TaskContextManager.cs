@@ -32,7 +32,7 @@ namespace VALRELIO.Workflow.TaskEngines
             return action.Equals(doingActionName);
         }
 
-        public static string Lang2()
+        public static string Lang()
         {
             return WorkflowContextManager.ManagedContext.CurrentContext.GetString("lang", "zh-CN", false);
         }

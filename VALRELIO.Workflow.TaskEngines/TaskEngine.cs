@@ -10,7 +10,7 @@ namespace VALRELIO.Workflow.TaskEngines
     {
         private TaskExecutor _executor = new TaskExecutor();
      
-        public void SetExecutor1(string sUserID, string sUserName)
+        public void SetExecutor(string sUserID, string sUserName)
         {
             _executor.ID = sUserID;
             _executor.Name = sUserName;

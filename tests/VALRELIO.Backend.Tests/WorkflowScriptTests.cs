@@ -173,7 +173,7 @@ namespace VALRELIO.Backend.Tests
         public void ScriptsCallTheContextFunctionsOnTheTaskOfTheRunningAction()
         {
             ITaskRunTimeEngine engine = TaskRunTimeEngineFactory.CreateInstance();
-            ((TaskEngine)engine).SetExecutor1(D2 + "/770500011.S", "/总部/财务部/张三");
+            ((TaskEngine)engine).SetExecutor(D2 + "/770500011.S", "/总部/财务部/张三");
             TaskControl tc = new TaskControl { Name = "报销", UnitCode = "U1" };
             tc.AddExecutor(new TaskExecutor { ID = D2 + "/770500011.S", Name = "/总部/财务部/张三" });
             Task root = engine.Start(tc);

@@ -19,7 +19,7 @@ namespace VALRELIO.Backend.Tests
 
         public WorkflowTaskTests()
         {
-            ((TaskEngine)_engine).SetExecutor1(Dept + "100.S", "/总部/财务部/经理");
+            ((TaskEngine)_engine).SetExecutor(Dept + "100.S", "/总部/财务部/经理");
         }
 
         static TaskExecutor Person(string id)
