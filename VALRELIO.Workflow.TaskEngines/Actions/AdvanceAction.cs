@@ -20,7 +20,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             clone.SetParent(to);
             clone.AddPervTask(task.GetOwnerTask());
 
-            TaskRunTimeEngine.TaskControlItemToTask((TaskControlItem)TaskControl.Nexts[0], clone, false);
+            TaskRunTimeEngine.TaskControlItemToTask(TaskControl.Nexts[0], clone, false);
             for (int i = to.Nexts.Count - 1; i >= 0; i--)
             {
                 Task receiver = to.Nexts[i];

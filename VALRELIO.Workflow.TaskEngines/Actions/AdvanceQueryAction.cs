@@ -35,7 +35,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             item.Type = to.Type;
             item.Kind = to.Kind;
             item.MessageKind = to.MessageKind;
-            item.SetPrevItem((TaskControlItem)TaskControl);
+            item.SetPrevItem(TaskControl);
         }
 
         private void DoAdvance(Task task)
@@ -48,9 +48,9 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                 //预置为默认后续节点
                 if (String.IsNullOrEmpty(task.AdvanceTo))
                 {
-                    items[0].SetPrevItem((TaskControlItem)TaskControl);
+                    items[0].SetPrevItem(TaskControl);
                     for (int i = 1; i < items.Length; i++)
-                        ((TaskControlItem)TaskControl).Predefineds.Add(items[i]);
+                        TaskControl.Predefineds.Add(items[i]);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                     DoAdvance2(task);
                     //再将任务判断条件预置回预置域
                     for (int i = 0; i < items.Length; i++)
-                        ((TaskControlItem)TaskControl).Predefineds.Add(items[i]);
+                        TaskControl.Predefineds.Add(items[i]);
                 }
             }
 

@@ -61,7 +61,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                 item.Executors.AddRange(es);
                 item.SelectedExecutors();
 
-                item.SetPrevItem((TaskControlItem)TaskControl);
+                item.SetPrevItem(TaskControl);
             }
         }
 

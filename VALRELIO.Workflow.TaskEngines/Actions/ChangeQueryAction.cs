@@ -26,7 +26,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             item.Type = Task.Type;
             item.Kind = Task.Kind;
 
-            item.SetPrevItem((TaskControlItem)TaskControl);
+            item.SetPrevItem(TaskControl);
 
             item.TaskID = Task.ID;
 

@@ -20,7 +20,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             clone.SetParent(task);
             clone.AddPervTask(task);
 
-            TaskRunTimeEngine.TaskControlItemToTask((TaskControlItem)TaskControl.Nexts[0], clone, false);
+            TaskRunTimeEngine.TaskControlItemToTask(TaskControl.Nexts[0], clone, false);
 
         }
 

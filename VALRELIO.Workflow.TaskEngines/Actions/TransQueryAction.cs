@@ -25,7 +25,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             item.Kind = TaskKind.Task;
             item.MessageKind = Task.MessageKind;
 
-            item.SetPrevItem((TaskControlItem)TaskControl);
+            item.SetPrevItem(TaskControl);
             item.Topics = String.Format("转发:{0}", item.Topics);
             item.AdvanceTo = Task.ID;
 
