@@ -244,12 +244,12 @@ namespace VALRELIO.Workflow.TaskEngines
 
         public static List<TaskExecutor> GetFlowUsers()
         {
-            List<TaskExecutor> any = NodeTask().GetFlowTerminators();
+            List<TaskExecutor> users = NodeTask().GetFlowTerminators();
             List<TaskExecutor> executors = NodeTask().GetFlowExecutors();
             List<TaskExecutor> urgers = NodeTask().GetFlowUrgers();
-            any.AddRange(executors);
-            any.AddRange(urgers);
-            return TaskOrgUtils.DistinctExecutorsByID(any);
+            users.AddRange(executors);
+            users.AddRange(urgers);
+            return TaskOrgUtils.DistinctExecutorsByID(users);
         }
 
         #endregion

@@ -185,11 +185,11 @@ namespace VALRELIO.Workflow.TaskEngines
         {
             if (item.CC == null) return;
 
-            Task tmp = new Task(true);
-            tmp.Parent = task;
-            tmp.Parent = null;
-            tmp.SetParentOnly(task);
-            TaskControlItemToCCTask(item.CC, tmp);
+            Task ccTask = new Task(true);
+            ccTask.Parent = task;
+            ccTask.Parent = null;
+            ccTask.SetParentOnly(task);
+            TaskControlItemToCCTask(item.CC, ccTask);
         }
         #endregion
         

@@ -84,11 +84,11 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                 //先查找出已经由该人处理的任务，如果没有，就创造新任务
                 for (int i = 0; i < item.Executors.Count; i++)
                 {
-                    Task children = task.TryGetActiveExecutorTask(item.Executors[i]);
-                    if (children == null)
+                    Task child = task.TryGetActiveExecutorTask(item.Executors[i]);
+                    if (child == null)
                         DoNewExecutor(task, item.Executors[i]);
                     else
-                        okTasks.Add(children);
+                        okTasks.Add(child);
                 }
 
                 //取消掉其他任务
@@ -113,15 +113,15 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             Task pre = null;
             for (int i = 0; i < item.Executors.Count; i++)
             {
-                Task clone = task.TryGetActiveExecutorTask(item.Executors[i]);
+                Task child = task.TryGetActiveExecutorTask(item.Executors[i]);
                 if (pre == null)
-                    clone.AddPervTask(null);
+                    child.AddPervTask(null);
                 else
                 {
-                    clone.AddPervTask(null);
-                    clone.AddPervTask(pre);
+                    child.AddPervTask(null);
+                    child.AddPervTask(pre);
                 }
-                pre = clone;
+                pre = child;
             }
         }
          
