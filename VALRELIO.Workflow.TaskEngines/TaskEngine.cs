@@ -263,8 +263,7 @@ namespace VALRELIO.Workflow.TaskEngines
         {
             for (int i = 0; i < items.Count; i++)
             {
-                TaskControlItem current = items[i];
-                DoCreateTask(current, tasks, initTask);
+                DoCreateTask(items[i], tasks, initTask);
             }
         }
 

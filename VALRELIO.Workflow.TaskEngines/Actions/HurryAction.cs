@@ -52,8 +52,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             TaskControlItem item = TaskControl.NextItems[0];
             for (int i = 0; i < item.Executors.Count; i++)
             {
-                TaskExecutor te = item.Executors[i];
-                DoCreateTask(Task, item, te);
+                DoCreateTask(Task, item, item.Executors[i]);
             }
         }
     }
