@@ -32,7 +32,7 @@ namespace VALRELIO.Workflow.TaskEngines
             return action.Equals(doingActionName);
         }
 
-        public static string Lang2()
+        public static string Lang()
         {
             return WorkflowContextManager.ManagedContext.CurrentContext.GetString("lang", "zh-CN", false);
         }
@@ -115,7 +115,7 @@ namespace VALRELIO.Workflow.TaskEngines
         /// 尝试获得当前的任务执行记录
         /// </summary>
         /// <returns></returns>
-        public static TaskControlItem TryGetTaskControlIteml()
+        public static TaskControlItem TryGetTaskControlItem()
         {
             return WorkflowContextManager.ManagedContext.CurrentContext.TryGetT<TaskControlItem>("taskControlItem", true);
         }
@@ -198,7 +198,7 @@ namespace VALRELIO.Workflow.TaskEngines
             return NodeTask().GetPrevTaskExecutors(unit, false);
         }
 
-        public static List<TaskExecutor> GetAcriveTaskExecutors(string unit)
+        public static List<TaskExecutor> GetActiveTaskExecutors(string unit)
         {
             return NodeTask().GetPrevTaskExecutors(unit, true);
         }
@@ -244,12 +244,12 @@ namespace VALRELIO.Workflow.TaskEngines
 
         public static List<TaskExecutor> GetFlowUsers()
         {
-            List<TaskExecutor> any = NodeTask().GetFlowTerminators();
+            List<TaskExecutor> users = NodeTask().GetFlowTerminators();
             List<TaskExecutor> executors = NodeTask().GetFlowExecutors();
             List<TaskExecutor> urgers = NodeTask().GetFlowUrgers();
-            any.AddRange(executors);
-            any.AddRange(urgers);
-            return TaskOrgUtils.DistinctExecutorsByID(any);
+            users.AddRange(executors);
+            users.AddRange(urgers);
+            return TaskOrgUtils.DistinctExecutorsByID(users);
         }
 
         #endregion

@@ -10,7 +10,7 @@ namespace VALRELIO.Workflow.TaskEngines
     {
         private TaskExecutor _executor = new TaskExecutor();
      
-        public void SetExecutor1(string sUserID, string sUserName)
+        public void SetExecutor(string sUserID, string sUserName)
         {
             _executor.ID = sUserID;
             _executor.Name = sUserName;
@@ -103,7 +103,7 @@ namespace VALRELIO.Workflow.TaskEngines
             TaskControlItemToTask(item, task, true);
         }
 
-        private void DoToghter(TaskControlItem item, Task task, bool selfOnly = true)
+        private void DoTogether(TaskControlItem item, Task task, bool selfOnly = true)
         {
             if (item.Executors.Count == 1)
                 task.SetExecutor(item.Executors[0]);
@@ -185,11 +185,11 @@ namespace VALRELIO.Workflow.TaskEngines
         {
             if (item.CC == null) return;
 
-            Task tmp = new Task(true);
-            tmp.Parent = task;
-            tmp.Parent = null;
-            tmp.SetParentOnly(task);
-            TaskControlItemToCCTask(item.CC, tmp);
+            Task ccTask = new Task(true);
+            ccTask.Parent = task;
+            ccTask.Parent = null;
+            ccTask.SetParentOnly(task);
+            TaskControlItemToCCTask(item.CC, ccTask);
         }
         #endregion
         
@@ -200,7 +200,7 @@ namespace VALRELIO.Workflow.TaskEngines
             task.SetCreator(Executor);
             DoProphet(item, task);
             if (item.AllocIndependent) DoIndependent(item, task, true);
-            else DoToghter(item, task);
+            else DoTogether(item, task);
             DoCC(item, task);
 
             if (selfOnly) return;
@@ -263,8 +263,7 @@ namespace VALRELIO.Workflow.TaskEngines
         {
             for (int i = 0; i < items.Count; i++)
             {
-                TaskControlItem current = items[i];
-                DoCreateTask(current, tasks, initTask);
+                DoCreateTask(items[i], tasks, initTask);
             }
         }
 
@@ -386,7 +385,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected TaskControl DoAdvanceQuery(Task task, bool inter = false)
         {
             AdvanceQueryAction action = new AdvanceQueryAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             return QueryAction(action, task);
         }
 
@@ -398,7 +397,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected void DoAdvance(Task task, TaskControl taskControl, bool inter = false)
         {
             AdvanceAction action = new AdvanceAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             DoAction(action, task, taskControl);
         }
 
@@ -410,7 +409,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected TaskControl DoBackQuery(Task task, bool inter = false)
         {
             BackQueryAction action = new BackQueryAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             return QueryAction(action, task);
         }
 
@@ -422,7 +421,7 @@ namespace VALRELIO.Workflow.TaskEngines
         protected void DoBack(Task task, TaskControl taskControl, bool inter = false)
         {
             BackAction action = new BackAction();
-            action.InetrnalAction = inter;
+            action.InternalAction = inter;
             DoAction(action, task, taskControl);
         }
 

@@ -12,7 +12,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             return "advanceQuery";
         }
 
-        private TaskControlItem[] DoGetPropHet(Task task)
+        private TaskControlItem[] DoGetProphet(Task task)
         {
             if (task.Prophets.Count > 0)
                 return task.Prophets[0].Items;
@@ -35,12 +35,12 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             item.Type = to.Type;
             item.Kind = to.Kind;
             item.MessageKind = to.MessageKind;
-            item.SetPrevItem((TaskControlItem)TaskControl);
+            item.SetPrevItem(TaskControl);
         }
 
         private void DoAdvance(Task task)
         {
-            TaskControlItem[] items = DoGetPropHet(task);
+            TaskControlItem[] items = DoGetProphet(task);
             if (items == null || items.Length == 0)
                 DoAdvance2(task);
             else
@@ -48,9 +48,9 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                 //预置为默认后续节点
                 if (String.IsNullOrEmpty(task.AdvanceTo))
                 {
-                    items[0].SetPrevItem((TaskControlItem)TaskControl);
+                    items[0].SetPrevItem(TaskControl);
                     for (int i = 1; i < items.Length; i++)
-                        ((TaskControlItem)TaskControl).Predefineds.Add(items[i]);
+                        TaskControl.Predefineds.Add(items[i]);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                     DoAdvance2(task);
                     //再将任务判断条件预置回预置域
                     for (int i = 0; i < items.Length; i++)
-                        ((TaskControlItem)TaskControl).Predefineds.Add(items[i]);
+                        TaskControl.Predefineds.Add(items[i]);
                 }
             }
 
@@ -79,7 +79,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
 
         protected override void DoExecute()
         {
-            if (!InetrnalAction)
+            if (!InternalAction)
                 Task.Advance2(Executor);
 
             Task owner = Task.GetOwnerTask();
