@@ -166,8 +166,8 @@ namespace VALRELIO.Backend.Tests
         [Fact]
         public void StringWritersAppendTheRangeFromStartToEnd()
         {
-            IIntentedStringWriter indented = new IntentedStringWriterImpl().Append("order by F_CODE, F_ID", 9, 15);
-            IIntentedStringWriter simple = new SimpleIntentedStringWriterImpl().Append("where {0} = 1", 6, 9);
+            IIndentedStringWriter indented = new IndentedStringWriterImpl().Append("order by F_CODE, F_ID", 9, 15);
+            IIndentedStringWriter simple = new SimpleIndentedStringWriterImpl().Append("where {0} = 1", 6, 9);
 
             Assert.Equal("F_CODE", indented.ToString());
             Assert.Equal("{0}", simple.ToString());

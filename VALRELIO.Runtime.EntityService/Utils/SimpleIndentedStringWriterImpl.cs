@@ -2,9 +2,9 @@ using System.IO;
 
 namespace VALRELIO.Runtime.EntityService.Utils
 {
-    public class SimpleIntentedStringWriterImpl : IntentedStringWriter
+    public class SimpleIndentedStringWriterImpl : IndentedStringWriter
     {
-        private const string SEPERATOR = " ";
+        private const string SEPARATOR = " ";
 
         private StringWriter _writer;
 
@@ -13,51 +13,51 @@ namespace VALRELIO.Runtime.EntityService.Utils
             get { return _writer; }
         }
 
-        public SimpleIntentedStringWriterImpl()
+        public SimpleIndentedStringWriterImpl()
         {
             _writer = new StringWriter();
         }
 
-        public override IIntentedStringWriter Append(char c)
+        public override IIndentedStringWriter Append(char c)
         {
             _writer.Write(c);
             return this;
         }
 
-        public override IIntentedStringWriter Append(string csq)
+        public override IIndentedStringWriter Append(string csq)
         {
             _writer.Write(csq);
             return this;
         }
 
-        public override IIntentedStringWriter Append(string csq, int start, int end)
+        public override IIndentedStringWriter Append(string csq, int start, int end)
         {
             _writer.Write(csq.Substring(start, end - start));
             return this;
         }
 
-        public override IIntentedStringWriter AppendLine()
+        public override IIndentedStringWriter AppendLine()
         {
-            _writer.Write(SEPERATOR);
+            _writer.Write(SEPARATOR);
             return this;
         }
 
-        public override IIntentedStringWriter AppendLine(char c)
+        public override IIndentedStringWriter AppendLine(char c)
         {
             return Append(c).AppendLine();
         }
 
-        public override IIntentedStringWriter AppendLine(string csq)
+        public override IIndentedStringWriter AppendLine(string csq)
         {
             return Append(csq).AppendLine();
         }
 
-        public override IIntentedStringWriter AppendLine(string csq, int start, int end)
+        public override IIndentedStringWriter AppendLine(string csq, int start, int end)
         {
             return Append(csq, start, end).AppendLine();
         }
 
-        public override void DecreateIndentation()
+        public override void DecreaseIndentation()
         {
             
         }

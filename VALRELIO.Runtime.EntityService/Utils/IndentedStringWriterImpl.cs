@@ -3,14 +3,14 @@ using System.IO;
 
 namespace VALRELIO.Runtime.EntityService.Utils
 {
-    public class IntentedStringWriterImpl : IntentedStringWriter
+    public class IndentedStringWriterImpl : IndentedStringWriter
     {
         public static Formatting DEFAULT_FORMATTING = Formatting.Indented;
         public const string DEFAULT_TAB_STRING = "    ";
 
         private int _indentation = 0;
         private Formatting _formatting;
-        private bool _intentPending;
+        private bool _indentPending;
         private string _indentString;
 
         private StringWriter _writer;
@@ -20,20 +20,20 @@ namespace VALRELIO.Runtime.EntityService.Utils
             get { return _writer; }
         }
 
-        public IntentedStringWriterImpl() : this(DEFAULT_TAB_STRING)
+        public IndentedStringWriterImpl() : this(DEFAULT_TAB_STRING)
         {
         }
 
-        public IntentedStringWriterImpl(string indentString)
+        public IndentedStringWriterImpl(string indentString)
         {
             _writer = new StringWriter();
             IndentString = indentString;
             Indentation = 0;
-            _intentPending = false;
+            _indentPending = false;
             _formatting = Formatting.None;
         }
 
-        private void InternalOutputIntents()
+        private void InternalOutputIndents()
         {
             if (_formatting != Formatting.Indented)
             {
@@ -47,37 +47,37 @@ namespace VALRELIO.Runtime.EntityService.Utils
             }
         }
 
-        public override IIntentedStringWriter Append(char c)
+        public override IIndentedStringWriter Append(char c)
         {
-            OutputIntents();
+            OutputIndents();
             _writer.Write(c);
             return this;
         }
 
-        public override IIntentedStringWriter Append(string csq)
+        public override IIndentedStringWriter Append(string csq)
         {
-            OutputIntents();
+            OutputIndents();
             _writer.Write(csq);
             return this;
         }
 
-        public override IIntentedStringWriter Append(string csq, int start, int end)
+        public override IIndentedStringWriter Append(string csq, int start, int end)
         {
-            OutputIntents();
+            OutputIndents();
             _writer.Write(csq.Substring(start, end - start));
             return this;
         }
 
-        public override IIntentedStringWriter AppendLine()
+        public override IIndentedStringWriter AppendLine()
         {
             return AppendLine(false);
         }
         
-        private IIntentedStringWriter AppendLine(bool directAppend)
+        private IIndentedStringWriter AppendLine(bool directAppend)
         {
             if (directAppend)
             {
-                OutputIntents();
+                OutputIndents();
             }
 
             if (_formatting != Formatting.None)
@@ -88,34 +88,34 @@ namespace VALRELIO.Runtime.EntityService.Utils
             {
                 _writer.Write(" ");
             }
-            _intentPending = true;
+            _indentPending = true;
             return this;
         }
 
-        public override IIntentedStringWriter AppendLine(char c)
+        public override IIndentedStringWriter AppendLine(char c)
         {
             Append(c);
             return AppendLine(true);
         }
 
-        public override IIntentedStringWriter AppendLine(string csq)
+        public override IIndentedStringWriter AppendLine(string csq)
         {
             Append(csq);
             return AppendLine(true); 
         }
 
-        public override IIntentedStringWriter AppendLine(string csq, int start, int end)
+        public override IIndentedStringWriter AppendLine(string csq, int start, int end)
         {
             Append(csq, start, end);
             return AppendLine(true);
         }
 
-        private void OutputIntents()
+        private void OutputIndents()
         {
-            if (_intentPending)
+            if (_indentPending)
             {
-                InternalOutputIntents();
-                _intentPending = false;
+                InternalOutputIndents();
+                _indentPending = false;
             }
         }
 
@@ -137,7 +137,7 @@ namespace VALRELIO.Runtime.EntityService.Utils
             set { _indentString = value; }
         }
 
-        public override void DecreateIndentation()
+        public override void DecreaseIndentation()
         {
             _indentation--;
         }
