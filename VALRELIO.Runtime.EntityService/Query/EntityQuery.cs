@@ -282,7 +282,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                 IPersistentEntityInfo parentEntity = _map[entry.Reference];
                 ILinkPropertyInfo link = parentEntity[entry.PropertyName] as ILinkPropertyInfo;
                 strHQL.Append("\r\n\t");
-                strHQL.Append(ConverJoinType.Convert(entry.JoinType));
+                strHQL.Append(ConvertJoinType.Convert(entry.JoinType));
                 strHQL.Append(" ");
                 if (entry.IsFetch)
                 {
@@ -347,7 +347,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         }
     }
 
-    public static class ConverJoinType
+    public static class ConvertJoinType
     {
         public static string Convert(JoinType joinType)
         {
