@@ -21,7 +21,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             private bool _isFetch;
 
             private JoinType _joinType;
-            private string _path;
+            private string _reference;
 
             private string _propertyName;
 
@@ -58,8 +58,8 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             public string Reference
             {
-                get { return _path; }
-                set { _path = value; }
+                get { return _reference; }
+                set { _reference = value; }
             }
 
             public override bool Equals(object obj)
@@ -71,7 +71,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             public override int GetHashCode()
             {
-                int hashCode = 29*_path.GetHashCode();
+                int hashCode = 29*_reference.GetHashCode();
 
                 hashCode = 29*(hashCode + _isFetch.GetHashCode());
                 hashCode = 29*(hashCode + _propertyName.GetHashCode());
@@ -202,15 +202,15 @@ namespace VALRELIO.Runtime.EntityService.Query
             }
 
             //引用实体中必须存在指定属性
-            ILinkPropertyInfo pr = refEntity[join.PropertyName] as ILinkPropertyInfo;
-            if (pr == null)
+            ILinkPropertyInfo linkProperty = refEntity[join.PropertyName] as ILinkPropertyInfo;
+            if (linkProperty == null)
             {
                 valrelioLogger.WriteTraceLog(LogLevel.Error, "没有找到实体中对应的属性");
                 throw new VALRELIODasException("000036$CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY",
                                           refEntity.FullName, join.PropertyName);
             }
             //否则可以放置连接点
-            _map.Add(join.Alias, pr.OppositeEntity);
+            _map.Add(join.Alias, linkProperty.OppositeEntity);
             _joinEntries.Add(join);
             return join.Alias;
         }

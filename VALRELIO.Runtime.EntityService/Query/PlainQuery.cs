@@ -146,7 +146,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             this.ToDynamicGSQLWhereClause(paramList);
             this.ToDynamicGSQLSortClause(paramList);
-            this.SetTotoalCountparam(paramList);
+            this.SetTotalCountParam(paramList);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         }
         #endregion
 
-        private void SetTotoalCountparam(ArgumentCollection paramList)
+        private void SetTotalCountParam(ArgumentCollection paramList)
         {
             if (this.MaxResultCount <= 0) return;
 
@@ -243,27 +243,27 @@ namespace VALRELIO.Runtime.EntityService.Query
         }
 
 
-        private StringBuilder AppendNullPropertyValue(VALRELIO.Runtime.Metadata.Model.Entity.IPropertyInfo Property)
+        private StringBuilder AppendNullPropertyValue(VALRELIO.Runtime.Metadata.Model.Entity.IPropertyInfo property)
         {
             string columnName=""; 
-            if (Property is IPersistentPropertyInfo)
+            if (property is IPersistentPropertyInfo)
              {
-                 IPersistentPropertyInfo p = Property as IPersistentPropertyInfo;
+                 IPersistentPropertyInfo p = property as IPersistentPropertyInfo;
                  columnName = p.ColumnName;
              }
-            else if (Property is IQueryPropertyInfo )
+            else if (property is IQueryPropertyInfo )
              {
-                 IQueryPropertyInfo p = Property as IQueryPropertyInfo;
+                 IQueryPropertyInfo p = property as IQueryPropertyInfo;
                  columnName = p.ColumnName;
              }
-            else if (Property is ILinkPropertyInfo )
+            else if (property is ILinkPropertyInfo )
              {
-                 ILinkPropertyInfo p = Property as ILinkPropertyInfo;
+                 ILinkPropertyInfo p = property as ILinkPropertyInfo;
                  columnName = p.ColumnName;
              }
             StringBuilder sbselect = new StringBuilder();
 
-            if (Property.IsMultilingual)
+            if (property.IsMultilingual)
             {
                 for (int i = 0; i < SystemInfo.Instance.SupportedCultureKeys.Length; i++)
                 {
