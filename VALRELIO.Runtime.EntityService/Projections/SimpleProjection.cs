@@ -166,7 +166,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
             }
 
             logger.WriteTraceLog(LogLevel.ERROR, "没有找到实体中对应的属性");
-            throw new VALRELIODasException("000036$CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY", new object[] { ((IRootMetadataObject)entityInfo).FullName, _propertyName });
+            throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY, new object[] { ((IRootMetadataObject)entityInfo).FullName, _propertyName });
             
         }
 

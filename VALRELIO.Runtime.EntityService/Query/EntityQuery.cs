@@ -197,7 +197,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             if (!_map.TryGetValue(reference, out refEntity))
             {
                 valrelioLogger.WriteTraceLog(LogLevel.Error, "在查询实体中没有找到相应实体");
-                throw new VALRELIODasException("000035$CANNOT_FIND_REFERENCE_ENTITY_IN_ENTITY_QUERY",
+                throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_REFERENCE_ENTITY_IN_ENTITY_QUERY,
                     Entity.FullName, reference);
             }
 
@@ -206,7 +206,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             if (linkProperty == null)
             {
                 valrelioLogger.WriteTraceLog(LogLevel.Error, "没有找到实体中对应的属性");
-                throw new VALRELIODasException("000036$CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY",
+                throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY,
                                           refEntity.FullName, join.PropertyName);
             }
             //否则可以放置连接点

@@ -68,7 +68,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             set 
             {
                 _dynamicSelect = value;
-                AddDynamicParam("__DynamicSelect__", value);
+                AddDynamicParam(SqlMapNodeName.DynamicSelect, value);
             }
         }
 
@@ -80,7 +80,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             set 
             {
                 _dynamicJoin = value;
-                AddDynamicParam("__DynamicJoin__", value);
+                AddDynamicParam(SqlMapNodeName.DynamicJoin, value);
             }
         }
 
@@ -196,7 +196,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         {
             if (this.MaxResultCount <= 0) return;
 
-            paramList.Add("__TotoalCount__", this.MaxResultCount);
+            paramList.Add(SqlMapNodeName.TotoalCount, this.MaxResultCount);
         }
 
 
@@ -219,7 +219,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                     sbSelect.Append(AppendNullPropertyValue(p));
                 }
 
-                paramList.Add("__DynamicSelect__", sbSelect.ToString());
+                paramList.Add(SqlMapNodeName.DynamicSelect, sbSelect.ToString());
                 return;
             }
             else if (this.Projection is SelectProjection)
@@ -235,7 +235,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                         sbSelect.Append(AppendNullPropertyValue(p));
                     }
                 }
-                paramList.Add("__DynamicSelect__", sbSelect.ToString());
+                paramList.Add(SqlMapNodeName.DynamicSelect, sbSelect.ToString());
             }
 
 
@@ -317,7 +317,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                                   + (string.IsNullOrEmpty(this._dynamicSort) ? "" : this._dynamicSort);
                 }
 
-                paramList.Add("__DynamicSort__", SQLSortString);
+                paramList.Add(SqlMapNodeName.DynamicSort, SQLSortString);
             }
         }
 
@@ -362,7 +362,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
                 SQLWhereString = VALRELIO.Runtime.NamedSql.NamedSqlUtils.NamedSqlEscapeInvalidChars(SQLWhereString);
 
-                paramList.Add("__DynamicCondition__", SQLWhereString);
+                paramList.Add(SqlMapNodeName.DynamicWhere, SQLWhereString);
             }
         }
 
