@@ -341,8 +341,7 @@ namespace VALRELIO.Runtime.EntityService.Conditions
 
         public static string PrepareLikePattern(String pattern, string databaseName)
         {
-            var temppattern = PrepareLikePattern(pattern);
-            return PrepareLikePatternWithDatabase(temppattern, databaseName);
+            return PrepareLikePatternWithDatabase(PrepareLikePattern(pattern), databaseName);
         }
 
         /// <summary>
@@ -412,7 +411,6 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             //分解枚举和列表类型的值
             if (value is StringList)
             {
-                var splitter = StringList.Splitter; //取得默认分割符
                 childConditions.AddRange(((StringList)value).List); //因为 StringList 已经解析过字符串，所以这里用 .List ，避免二次解析错误
             }
             else if (value is IGTPEnumList)

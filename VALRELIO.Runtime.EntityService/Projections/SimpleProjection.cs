@@ -70,7 +70,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
         /// <param name="alias">别名</param>
         internal override String ToHQLString(IPersistentEntityInfo entityInfo, String alias)
         {
-            IPropertyInfo propertyInfo = ((IEntityInfo)entityInfo)[_propertyName];
+            IPropertyInfo propertyInfo = entityInfo[_propertyName];
 
             string result = null;
 
@@ -151,7 +151,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
             if (propertyInfo is IPropertyExpression)
             {
                 this.SetToUpperValue(propertyInfo);
-                string[] dataFields = (((IPropertyExpression)propertyInfo).CompileDataFieldExpression(this._cultureKey));
+                string[] dataFields = ((IPropertyExpression)propertyInfo).CompileDataFieldExpression(this._cultureKey);
 
                 if (forCondition)
                 {
@@ -166,7 +166,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
             }
 
             logger.WriteTraceLog(LogLevel.ERROR, "没有找到实体中对应的属性");
-            throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY, new object[] { ((IRootMetadataObject)entityInfo).FullName, _propertyName });
+            throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY, new object[] { entityInfo.FullName, _propertyName });
             
         }
 

@@ -149,9 +149,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         {
             string[] nodes = relationPath == "" ? new string[0] : relationPath.Split('.');
 
-            IList<TValue> values = this.GetValues(nodes);
-
-            return values;
+            return this.GetValues(nodes);
         }
 
         /// <summary>
@@ -161,9 +159,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         {
             string[] nodes = relationPath.Split('.');
 
-            EntityNode args = GetNode(nodes);
-
-            return args;
+            return GetNode(nodes);
         }
 
         private EntityNode GetNode(string[] nodeNames)
