@@ -82,9 +82,9 @@ namespace VALRELIO.Runtime.EntityService.Conditions
         public static Condition AllEqual(IDictionary<string, object> expressionValues)
         {
             Junction junction = Conjunction();
-            foreach (KeyValuePair<string, object> expressionWithCondition in expressionValues)
+            foreach (KeyValuePair<string, object> expressionValue in expressionValues)
             {
-                junction.Add(EqualExpression(expressionWithCondition.Key, expressionWithCondition.Value));
+                junction.Add(EqualExpression(expressionValue.Key, expressionValue.Value));
             }
             return junction;
         }
@@ -407,15 +407,15 @@ namespace VALRELIO.Runtime.EntityService.Conditions
         internal static Condition Contains(String propertyName, object value, ContainType containType,
                                            string cultureKey = null)
         {
-            List<object> childConditions = new List<object>();
+            List<object> childValues = new List<object>();
             //分解枚举和列表类型的值
             if (value is StringList)
             {
-                childConditions.AddRange(((StringList)value).List); //因为 StringList 已经解析过字符串，所以这里用 .List ，避免二次解析错误
+                childValues.AddRange(((StringList)value).List); //因为 StringList 已经解析过字符串，所以这里用 .List ，避免二次解析错误
             }
             else if (value is IGTPEnumList)
             {
-                childConditions.AddRange(((IGTPEnumList)value).Values);
+                childValues.AddRange(((IGTPEnumList)value).Values);
             }
             else if (value is VALRELIOEnum)
             {
@@ -423,7 +423,7 @@ namespace VALRELIO.Runtime.EntityService.Conditions
                 if (valrelioEnum.IsComposite) //分解组合枚举
                 {
                     var valrelioEnums = valrelioEnum.ToArray();
-                    childConditions.AddRange(valrelioEnums.Select(valrelioEnum2 => valrelioEnum2.Value));
+                    childValues.AddRange(valrelioEnums.Select(valrelioEnum2 => valrelioEnum2.Value));
                 }
                 else
                 {
@@ -432,16 +432,16 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             }
             else if (value is DataDict)
             {
-                childConditions.Add(value);
+                childValues.Add(value);
             }
             else if (value is DataDictList)
             {
                 //分解数据字典列表
-                childConditions.AddRange((value as DataDictList).ToArray());
+                childValues.AddRange((value as DataDictList).ToArray());
             }
             else if (value is string)
             {
-                childConditions.Add(value);
+                childValues.Add(value);
             }
 
             Junction junction = null;
@@ -456,14 +456,14 @@ namespace VALRELIO.Runtime.EntityService.Conditions
             }
             if (value is DataDict || value is DataDictList) //包含数据字典
             {
-                foreach (DataDict child in childConditions)
+                foreach (DataDict child in childValues)
                 {
                     junction.Add(Contains(Projection.New(propertyName, cultureKey), child));
                 }
             }
             else
             {
-                foreach (string child in childConditions)
+                foreach (string child in childValues)
                 {
                     junction.Add(Contains(Projection.New(propertyName, cultureKey), child));
                 }

@@ -115,18 +115,18 @@ namespace VALRELIO.Runtime.EntityService.Projections
         {
             if (propertyInfo is IQueryPropertyInfo)
             {
-                var d = (IQueryPropertyInfo)propertyInfo;
-                bool isMd5 = d.ExtData.HasExtendData("S_PropertyToUpper");
+                var queryProperty = (IQueryPropertyInfo)propertyInfo;
+                bool hasToUpperSetting = queryProperty.ExtData.HasExtendData("S_PropertyToUpper");
 
-                if (isMd5)
+                if (hasToUpperSetting)
                 {
-                    _toUpper = d.ExtData.GetBoolean("S_PropertyToUpper", false);
+                    _toUpper = queryProperty.ExtData.GetBoolean("S_PropertyToUpper", false);
                 }
 
-                if (!isMd5 && d.Mappings.Count > 0)
+                if (!hasToUpperSetting && queryProperty.Mappings.Count > 0)
                 {
-                    var firstMap = d.Mappings[0];
-                    var parent = MetadataUtils.GetParent<IQueryEntityInfo>(d);
+                    var firstMap = queryProperty.Mappings[0];
+                    var parent = MetadataUtils.GetParent<IQueryEntityInfo>(queryProperty);
                     IEntityInfo entityInfo = parent.GetEntityByAlias(firstMap.RelatedEntityAlias);
                     propertyInfo = entityInfo[firstMap.PropertyName];
 
