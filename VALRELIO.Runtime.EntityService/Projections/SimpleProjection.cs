@@ -70,7 +70,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
         /// <param name="alias">别名</param>
         internal override String ToHQLString(IPersistentEntityInfo entityInfo, String alias)
         {
-            IPropertyInfo propertyInfo = ((IEntityInfo)entityInfo)[_propertyName];
+            IPropertyInfo propertyInfo = entityInfo[_propertyName];
 
             string result = null;
 
@@ -115,18 +115,18 @@ namespace VALRELIO.Runtime.EntityService.Projections
         {
             if (propertyInfo is IQueryPropertyInfo)
             {
-                var d = (IQueryPropertyInfo)propertyInfo;
-                bool isMd5 = d.ExtData.HasExtendData("S_PropertyToUpper");
+                var queryProperty = (IQueryPropertyInfo)propertyInfo;
+                bool hasToUpperSetting = queryProperty.ExtData.HasExtendData("S_PropertyToUpper");
 
-                if (isMd5)
+                if (hasToUpperSetting)
                 {
-                    _toUpper = d.ExtData.GetBoolean("S_PropertyToUpper", false);
+                    _toUpper = queryProperty.ExtData.GetBoolean("S_PropertyToUpper", false);
                 }
 
-                if (!isMd5 && d.Mappings.Count > 0)
+                if (!hasToUpperSetting && queryProperty.Mappings.Count > 0)
                 {
-                    var firstMap = d.Mappings[0];
-                    var parent = MetadataUtils.GetParent<IQueryEntityInfo>(d);
+                    var firstMap = queryProperty.Mappings[0];
+                    var parent = MetadataUtils.GetParent<IQueryEntityInfo>(queryProperty);
                     IEntityInfo entityInfo = parent.GetEntityByAlias(firstMap.RelatedEntityAlias);
                     propertyInfo = entityInfo[firstMap.PropertyName];
 
@@ -151,7 +151,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
             if (propertyInfo is IPropertyExpression)
             {
                 this.SetToUpperValue(propertyInfo);
-                string[] dataFields = (((IPropertyExpression)propertyInfo).CompileDataFieldExpression(this._cultureKey));
+                string[] dataFields = ((IPropertyExpression)propertyInfo).CompileDataFieldExpression(this._cultureKey);
 
                 if (forCondition)
                 {
@@ -166,7 +166,7 @@ namespace VALRELIO.Runtime.EntityService.Projections
             }
 
             logger.WriteTraceLog(LogLevel.ERROR, "没有找到实体中对应的属性");
-            throw new VALRELIODasException("000036$CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY", new object[] { ((IRootMetadataObject)entityInfo).FullName, _propertyName });
+            throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY, new object[] { entityInfo.FullName, _propertyName });
             
         }
 

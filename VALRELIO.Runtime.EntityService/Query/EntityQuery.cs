@@ -21,7 +21,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             private bool _isFetch;
 
             private JoinType _joinType;
-            private string _path;
+            private string _reference;
 
             private string _propertyName;
 
@@ -58,8 +58,8 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             public string Reference
             {
-                get { return _path; }
-                set { _path = value; }
+                get { return _reference; }
+                set { _reference = value; }
             }
 
             public override bool Equals(object obj)
@@ -71,7 +71,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             public override int GetHashCode()
             {
-                int hashCode = 29*_path.GetHashCode();
+                int hashCode = 29*_reference.GetHashCode();
 
                 hashCode = 29*(hashCode + _isFetch.GetHashCode());
                 hashCode = 29*(hashCode + _propertyName.GetHashCode());
@@ -197,20 +197,20 @@ namespace VALRELIO.Runtime.EntityService.Query
             if (!_map.TryGetValue(reference, out refEntity))
             {
                 valrelioLogger.WriteTraceLog(LogLevel.Error, "在查询实体中没有找到相应实体");
-                throw new VALRELIODasException("000035$CANNOT_FIND_REFERENCE_ENTITY_IN_ENTITY_QUERY",
+                throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_REFERENCE_ENTITY_IN_ENTITY_QUERY,
                     Entity.FullName, reference);
             }
 
             //引用实体中必须存在指定属性
-            ILinkPropertyInfo pr = refEntity[join.PropertyName] as ILinkPropertyInfo;
-            if (pr == null)
+            ILinkPropertyInfo linkProperty = refEntity[join.PropertyName] as ILinkPropertyInfo;
+            if (linkProperty == null)
             {
                 valrelioLogger.WriteTraceLog(LogLevel.Error, "没有找到实体中对应的属性");
-                throw new VALRELIODasException("000036$CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY",
+                throw new VALRELIODasException(DasErrorCode.CANNOT_FIND_PROPERTY_PROPERTY_IN_ENTITY,
                                           refEntity.FullName, join.PropertyName);
             }
             //否则可以放置连接点
-            _map.Add(join.Alias, pr.OppositeEntity);
+            _map.Add(join.Alias, linkProperty.OppositeEntity);
             _joinEntries.Add(join);
             return join.Alias;
         }
@@ -282,7 +282,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                 IPersistentEntityInfo parentEntity = _map[entry.Reference];
                 ILinkPropertyInfo link = parentEntity[entry.PropertyName] as ILinkPropertyInfo;
                 strHQL.Append("\r\n\t");
-                strHQL.Append(ConverJoinType.Convert(entry.JoinType));
+                strHQL.Append(ConvertJoinType.Convert(entry.JoinType));
                 strHQL.Append(" ");
                 if (entry.IsFetch)
                 {
@@ -347,7 +347,7 @@ namespace VALRELIO.Runtime.EntityService.Query
         }
     }
 
-    public static class ConverJoinType
+    public static class ConvertJoinType
     {
         public static string Convert(JoinType joinType)
         {

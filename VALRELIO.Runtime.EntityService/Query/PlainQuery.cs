@@ -68,7 +68,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             set 
             {
                 _dynamicSelect = value;
-                AddDynamicParam("__DynamicSelect__", value);
+                AddDynamicParam(SqlMapNodeName.DynamicSelect, value);
             }
         }
 
@@ -80,7 +80,7 @@ namespace VALRELIO.Runtime.EntityService.Query
             set 
             {
                 _dynamicJoin = value;
-                AddDynamicParam("__DynamicJoin__", value);
+                AddDynamicParam(SqlMapNodeName.DynamicJoin, value);
             }
         }
 
@@ -146,7 +146,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
             this.ToDynamicGSQLWhereClause(paramList);
             this.ToDynamicGSQLSortClause(paramList);
-            this.SetTotoalCountparam(paramList);
+            this.SetTotalCountParam(paramList);
         }
 
         /// <summary>
@@ -192,11 +192,11 @@ namespace VALRELIO.Runtime.EntityService.Query
         }
         #endregion
 
-        private void SetTotoalCountparam(ArgumentCollection paramList)
+        private void SetTotalCountParam(ArgumentCollection paramList)
         {
             if (this.MaxResultCount <= 0) return;
 
-            paramList.Add("__TotoalCount__", this.MaxResultCount);
+            paramList.Add(SqlMapNodeName.TotoalCount, this.MaxResultCount);
         }
 
 
@@ -219,7 +219,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                     sbSelect.Append(AppendNullPropertyValue(p));
                 }
 
-                paramList.Add("__DynamicSelect__", sbSelect.ToString());
+                paramList.Add(SqlMapNodeName.DynamicSelect, sbSelect.ToString());
                 return;
             }
             else if (this.Projection is SelectProjection)
@@ -235,7 +235,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                         sbSelect.Append(AppendNullPropertyValue(p));
                     }
                 }
-                paramList.Add("__DynamicSelect__", sbSelect.ToString());
+                paramList.Add(SqlMapNodeName.DynamicSelect, sbSelect.ToString());
             }
 
 
@@ -243,27 +243,27 @@ namespace VALRELIO.Runtime.EntityService.Query
         }
 
 
-        private StringBuilder AppendNullPropertyValue(VALRELIO.Runtime.Metadata.Model.Entity.IPropertyInfo Property)
+        private StringBuilder AppendNullPropertyValue(VALRELIO.Runtime.Metadata.Model.Entity.IPropertyInfo property)
         {
             string columnName=""; 
-            if (Property is IPersistentPropertyInfo)
+            if (property is IPersistentPropertyInfo)
              {
-                 IPersistentPropertyInfo p = Property as IPersistentPropertyInfo;
+                 IPersistentPropertyInfo p = property as IPersistentPropertyInfo;
                  columnName = p.ColumnName;
              }
-            else if (Property is IQueryPropertyInfo )
+            else if (property is IQueryPropertyInfo )
              {
-                 IQueryPropertyInfo p = Property as IQueryPropertyInfo;
+                 IQueryPropertyInfo p = property as IQueryPropertyInfo;
                  columnName = p.ColumnName;
              }
-            else if (Property is ILinkPropertyInfo )
+            else if (property is ILinkPropertyInfo )
              {
-                 ILinkPropertyInfo p = Property as ILinkPropertyInfo;
+                 ILinkPropertyInfo p = property as ILinkPropertyInfo;
                  columnName = p.ColumnName;
              }
             StringBuilder sbselect = new StringBuilder();
 
-            if (Property.IsMultilingual)
+            if (property.IsMultilingual)
             {
                 for (int i = 0; i < SystemInfo.Instance.SupportedCultureKeys.Length; i++)
                 {
@@ -317,7 +317,7 @@ namespace VALRELIO.Runtime.EntityService.Query
                                   + (string.IsNullOrEmpty(this._dynamicSort) ? "" : this._dynamicSort);
                 }
 
-                paramList.Add("__DynamicSort__", SQLSortString);
+                paramList.Add(SqlMapNodeName.DynamicSort, SQLSortString);
             }
         }
 
@@ -362,7 +362,7 @@ namespace VALRELIO.Runtime.EntityService.Query
 
                 SQLWhereString = VALRELIO.Runtime.NamedSql.NamedSqlUtils.NamedSqlEscapeInvalidChars(SQLWhereString);
 
-                paramList.Add("__DynamicCondition__", SQLWhereString);
+                paramList.Add(SqlMapNodeName.DynamicWhere, SQLWhereString);
             }
         }
 
