@@ -63,16 +63,16 @@ namespace VALRELIO.Services.Identification.Server.Manager
         public ProviderManager(ServerConfiguration config)
         {
             _config = config;
-            _additionalCodeProviderList = _config.GetIndetifyXmlItem<IAdditionalCodeProvider>("/config/additionalCodeProviders");
-            _passwordEncoderList = _config.GetIndetifyXmlItem<IPasswordEncoder>("/config/passwordEncoders");
-            _dataSourceProviderList = _config.GetIndetifyXmlItem<IDataSourceProvider>("/config/dataSourceProviders");
-            _userLocatorList = _config.GetIndetifyXmlItem<IUserLocator>("/config/userLocatorProviders");
+            _additionalCodeProviderList = _config.GetIdentifyXmlItem<IAdditionalCodeProvider>("/config/additionalCodeProviders");
+            _passwordEncoderList = _config.GetIdentifyXmlItem<IPasswordEncoder>("/config/passwordEncoders");
+            _dataSourceProviderList = _config.GetIdentifyXmlItem<IDataSourceProvider>("/config/dataSourceProviders");
+            _userLocatorList = _config.GetIdentifyXmlItem<IUserLocator>("/config/userLocatorProviders");
             _identifyProviderList = _config.GetIdentifyProvider();
             _ssoProviderList = _config.GetWindowAuthProvider();
         }
     }
 
-    #region ProviderOject
+    #region ProviderObject
     public class ProviderObject
     {
         public XmlNode InputXmlNode { get; set; }

@@ -64,7 +64,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             return "concat('" + value.Replace("'", "',\"'\",'") + "')";
         }
 
-        private static bool _isResourceAttibute(string attrName)
+        private static bool _isResourceAttribute(string attrName)
         {
             return ("|name|label|reloadLabel|headLabel|hint|".IndexOf("|" + attrName + "|") >= 0);
         }
@@ -73,15 +73,15 @@ namespace VALRELIO.Services.Identification.Server.Manager
         /// 替换节点资源
         /// </summary>
         /// <param name="inputNode">资源节点</param>
-        /// <param name="provierObj">身份认证服务器的配置文件中已初始化的资源</param>
+        /// <param name="providerObj">身份认证服务器的配置文件中已初始化的资源</param>
         /// <returns>资源根据xsd中的资源转换后的节点</returns>
-        public static XmlNode UpdateStepInputSchemaNodeResource(XmlNode inputNode, ProviderObject provierObj)
+        public static XmlNode UpdateStepInputSchemaNodeResource(XmlNode inputNode, ProviderObject providerObj)
         {
             //这个步骤是在服务器发送过程中替换资源,服务端针对客户端传过来的资源在这个方法中先转换成服务端固定的资源
             XmlNode Nodeclone = inputNode.Clone();
             foreach (XmlAttribute attr in Nodeclone.Attributes)
             {
-                if (_isResourceAttibute(attr.Name))
+                if (_isResourceAttribute(attr.Name))
                 {
                     string str = Res.Str[attr.Value];
                     if (!string.IsNullOrEmpty(str))
@@ -98,7 +98,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             XmlNode Nodeclone = addCodeInputNode.Clone();
             foreach (XmlAttribute attr in Nodeclone.Attributes)
             {
-                if (_isResourceAttibute(attr.Name))
+                if (_isResourceAttribute(attr.Name))
                 {
                     string str = Res.Str[attr.Value];
                     if (!string.IsNullOrEmpty(str))

@@ -85,8 +85,8 @@ namespace VALRELIO.Services.Identification.Server.Manager
                         {
                             using (StringReader reader = new StringReader(e.OuterXml))
                             {
-                                System.Xml.Serialization.XmlSerializerFactory serigalizerfactory = new System.Xml.Serialization.XmlSerializerFactory();
-                                System.Xml.Serialization.XmlSerializer serializer = serigalizerfactory.CreateSerializer(typeof(VALRELIO.Runtime.Config.Runtime.SystemConfigSection));
+                                System.Xml.Serialization.XmlSerializerFactory serializerFactory = new System.Xml.Serialization.XmlSerializerFactory();
+                                System.Xml.Serialization.XmlSerializer serializer = serializerFactory.CreateSerializer(typeof(VALRELIO.Runtime.Config.Runtime.SystemConfigSection));
                                 VALRELIO.Runtime.Config.Runtime.SystemConfigSection systemConfigSection = serializer.Deserialize(reader) as  VALRELIO.Runtime.Config.Runtime.SystemConfigSection;
 
                                 return systemConfigSection;
@@ -205,7 +205,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             return _configDoc.SelectSingleNode(xpath);
         }
 
-        public Dictionary<string, T> GetIndetifyXmlItem<T>(string xpath)
+        public Dictionary<string, T> GetIdentifyXmlItem<T>(string xpath)
         {
             Dictionary<string, T> fhDictionary = new Dictionary<string, T>();
             XmlNode fhItemNode = _configDoc.SelectSingleNode(xpath);
