@@ -207,44 +207,44 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
         public Dictionary<string, T> GetIdentifyXmlItem<T>(string xpath)
         {
-            Dictionary<string, T> fhDictionary = new Dictionary<string, T>();
-            XmlNode fhItemNode = _configDoc.SelectSingleNode(xpath);
+            Dictionary<string, T> items = new Dictionary<string, T>();
+            XmlNode itemsNode = _configDoc.SelectSingleNode(xpath);
 
-            if (fhItemNode != null)
+            if (itemsNode != null)
             {
-                foreach (XmlNode item in fhItemNode.ChildNodes)
+                foreach (XmlNode item in itemsNode.ChildNodes)
                 {
                     if (item.NodeType == XmlNodeType.Element && item.Attributes["class"] != null)
                     {
-                        string fhClassName = item.Attributes["class"].Value;
-                        Type typeFhClass = Type.GetType(fhClassName);
+                        string className = item.Attributes["class"].Value;
+                        Type classType = Type.GetType(className);
 
-                        if (typeFhClass != null)
+                        if (classType != null)
                         {
-                            T fhInstance = (T)Activator.CreateInstance(typeFhClass);
-                            fhDictionary.Add(item.Attributes["id"].Value, fhInstance);
+                            T instance = (T)Activator.CreateInstance(classType);
+                            items.Add(item.Attributes["id"].Value, instance);
                         }
                         else
                         {
-                            throw new IdServerException("000001$REFLECT_FAILURE", fhClassName);
+                            throw new IdServerException("000001$REFLECT_FAILURE", className);
                         }
                     }
 
 
                 }
             }
-            return fhDictionary;
+            return items;
         }
 
         public Dictionary<string, SSOProviderObject> GetWindowAuthProvider()
         {
-            Dictionary<string, SSOProviderObject> fhDictionary = new Dictionary<string, SSOProviderObject>();
+            Dictionary<string, SSOProviderObject> providers = new Dictionary<string, SSOProviderObject>();
 
-            XmlNode fhItemNode = _configDoc.SelectSingleNode("/config/singleSignOnProviders");
+            XmlNode providersNode = _configDoc.SelectSingleNode("/config/singleSignOnProviders");
 
-            if (fhItemNode != null)
+            if (providersNode != null)
             {
-                foreach (XmlNode item in fhItemNode.ChildNodes)
+                foreach (XmlNode item in providersNode.ChildNodes)
                 {
                     SSOProviderObject p = new SSOProviderObject();
 
@@ -255,16 +255,16 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
                         if (item.Attributes["class"] != null)
                         {
-                            string fhClassName = item.Attributes["class"].Value;
-                            Type typeFhClass = Type.GetType(fhClassName);
+                            string className = item.Attributes["class"].Value;
+                            Type classType = Type.GetType(className);
 
-                            if (typeFhClass != null)
+                            if (classType != null)
                             {
-                                p.SSOProvider = (Server.Identify.ISSOProvider)Activator.CreateInstance(typeFhClass);                                
+                                p.SSOProvider = (Server.Identify.ISSOProvider)Activator.CreateInstance(classType);                                
                             }
                             else
                             {
-                                throw new IdServerException("000001$REFLECT_FAILURE", fhClassName);
+                                throw new IdServerException("000001$REFLECT_FAILURE", className);
                             }
                         }
 
@@ -285,64 +285,61 @@ namespace VALRELIO.Services.Identification.Server.Manager
                             }
                         }
 
-                        fhDictionary.Add(p.ID, p);
+                        providers.Add(p.ID, p);
                     }
                 }
             }
 
-            return fhDictionary;
+            return providers;
         }
 
         public Dictionary<string, ProviderObject> GetIdentifyProvider()
         {
-            Dictionary<string, ProviderObject> fhDictionary = new Dictionary<string, ProviderObject>();
+            Dictionary<string, ProviderObject> providers = new Dictionary<string, ProviderObject>();
 
-            XmlNode fhItemNode = _configDoc.SelectSingleNode("/config/identifyProviders");
+            XmlNode providersNode = _configDoc.SelectSingleNode("/config/identifyProviders");
 
-            if (fhItemNode != null)
+            if (providersNode != null)
             {
-                foreach (XmlNode item in fhItemNode.ChildNodes)
+                foreach (XmlNode item in providersNode.ChildNodes)
                 {
-                    ProviderObject instancemge = new ProviderObject();
+                    ProviderObject provider = new ProviderObject();
 
                     if (item.NodeType == XmlNodeType.Element && Convert.ToBoolean(item.Attributes["enabled"].Value))
                     {
                         if (item.Attributes["class"] != null)
                         {
-                            string fhClassName = item.Attributes["class"].Value;
-                            Type typeFhClass = Type.GetType(fhClassName);
+                            string className = item.Attributes["class"].Value;
+                            Type classType = Type.GetType(className);
 
-                            if (typeFhClass != null)
+                            if (classType != null)
                             {
-                            	instancemge.IdentifyProviderInstance = (Server.Provider.IIdentifyProvider)Activator.CreateInstance(typeFhClass);
+                                provider.IdentifyProviderInstance = (Server.Provider.IIdentifyProvider)Activator.CreateInstance(classType);
                             }
                             else
                             {
-                                throw new IdServerException("000001$REFLECT_FAILURE",fhClassName);
+                                throw new IdServerException("000001$REFLECT_FAILURE",className);
                             }
                         }
 
-						XmlNode addCodeXmlNode = item.SelectSingleNode("addCode");
-						instancemge.AddCodeXmlNode = addCodeXmlNode;
-					    XmlNode configXmlNode = item.SelectSingleNode("config");
-						instancemge.ConfigXmlNode = configXmlNode;
-					    XmlNode inputXmlNode = item.SelectSingleNode("steps");
-						instancemge.InputXmlNode = inputXmlNode;
-						instancemge.ProviderName =item.Attributes["name"].Value;
-						instancemge.NeedIntervention = Convert.ToBoolean(item.Attributes["needIntervention"].Value);
-						instancemge.ProviderID =item.Attributes["id"].Value;
+                        provider.AddCodeXmlNode = item.SelectSingleNode("addCode");
+                        provider.ConfigXmlNode = item.SelectSingleNode("config");
+                        provider.InputXmlNode = item.SelectSingleNode("steps");
+                        provider.ProviderName =item.Attributes["name"].Value;
+                        provider.NeedIntervention = Convert.ToBoolean(item.Attributes["needIntervention"].Value);
+                        provider.ProviderID =item.Attributes["id"].Value;
 					    if (item.Attributes["userLocator"] != null)
 					    {
-					        instancemge.UserLocatorID = item.Attributes["userLocator"].Value;
+                            provider.UserLocatorID = item.Attributes["userLocator"].Value;
 					    }
-                        instancemge.ProviderClientLib = item.Attributes["providerClientLib"].Value;
-						instancemge.Order = item.Attributes["order"].Value;
-                        fhDictionary.Add(item.Attributes["id"].Value,instancemge);
+                        provider.ProviderClientLib = item.Attributes["providerClientLib"].Value;
+                        provider.Order = item.Attributes["order"].Value;
+                        providers.Add(item.Attributes["id"].Value,provider);
                     }
                 }
             }
 
-            return fhDictionary;
+            return providers;
         }
     }
 }
