@@ -124,20 +124,20 @@ namespace VALRELIO.Services.Identification.Server.Manager
                 loginProvider = "WindowsAuth";
             }
 
-            SSOProviderObject tempSPIO = null;
+            SSOProviderObject ssoProviderObject = null;
             if (providers.SSOProviderList.ContainsKey(loginProvider))
             {
-                tempSPIO = (SSOProviderObject)providers.SSOProviderList[loginProvider];
+                ssoProviderObject = providers.SSOProviderList[loginProvider];
             }
 
-            if (tempSPIO != null && tempSPIO.Enable)
+            if (ssoProviderObject != null && ssoProviderObject.Enable)
             {
-                if (isAdminLogin && !tempSPIO.IsEnableAdminLogin)
+                if (isAdminLogin && !ssoProviderObject.IsEnableAdminLogin)
                 {
                     _clearTempSession();
                     return null;
                 }
-                ssoLogonResult = tempSPIO.SSOProvider.ProcessHttpRequest(request, response);
+                ssoLogonResult = ssoProviderObject.SSOProvider.ProcessHttpRequest(request, response);
             }
             else
             {
@@ -151,7 +151,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                 && ssoLogonResult != null
                 && ssoLogonResult.Success)
             {
-                if (!tempSPIO.IsEnableAdminLogin || ssoLogonResult.ResultUser == null ||
+                if (!ssoProviderObject.IsEnableAdminLogin || ssoLogonResult.ResultUser == null ||
                     !(String.Compare(ssoLogonResult.ResultUser.UserCode, "admin", true) == 0
                     || String.Compare(ssoLogonResult.ResultUser.UserCode, "administrator", true) == 0))
                 {
