@@ -68,7 +68,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             _dataSourceProviderList = _config.GetIdentifyXmlItem<IDataSourceProvider>("/config/dataSourceProviders");
             _userLocatorList = _config.GetIdentifyXmlItem<IUserLocator>("/config/userLocatorProviders");
             _identifyProviderList = _config.GetIdentifyProvider();
-            _ssoProviderList = _config.GetWindowAuthProvider();
+            _ssoProviderList = _config.GetSSOProvider();
         }
     }
 

@@ -87,9 +87,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                             {
                                 System.Xml.Serialization.XmlSerializerFactory serializerFactory = new System.Xml.Serialization.XmlSerializerFactory();
                                 System.Xml.Serialization.XmlSerializer serializer = serializerFactory.CreateSerializer(typeof(VALRELIO.Runtime.Config.Runtime.SystemConfigSection));
-                                VALRELIO.Runtime.Config.Runtime.SystemConfigSection systemConfigSection = serializer.Deserialize(reader) as  VALRELIO.Runtime.Config.Runtime.SystemConfigSection;
-
-                                return systemConfigSection;
+                                return serializer.Deserialize(reader) as VALRELIO.Runtime.Config.Runtime.SystemConfigSection;
                             }
                         }
                     }
@@ -236,7 +234,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
             return items;
         }
 
-        public Dictionary<string, SSOProviderObject> GetWindowAuthProvider()
+        public Dictionary<string, SSOProviderObject> GetSSOProvider()
         {
             Dictionary<string, SSOProviderObject> providers = new Dictionary<string, SSOProviderObject>();
 
