@@ -485,7 +485,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                         }
                         else
                         {
-                            logger.WriteTraceLog(LogLevel.Trace, m => m("身份认证服务 ProcessIdentifyRequest:IdentifyStep, result={0}", ((IServerProcessResult)serverProcessResult).ToXmlDocument().OuterXml));
+                            logger.WriteTraceLog(LogLevel.Trace, m => m("身份认证服务 ProcessIdentifyRequest:IdentifyStep, result={0}", serverProcessResult.ToXmlDocument().OuterXml));
                         }
                         return serverProcessResult;
                     }
