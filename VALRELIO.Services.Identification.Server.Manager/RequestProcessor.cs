@@ -78,8 +78,8 @@ namespace VALRELIO.Services.Identification.Server.Manager
         public static XmlNode UpdateStepInputSchemaNodeResource(XmlNode inputNode, ProviderObject providerObj)
         {
             //这个步骤是在服务器发送过程中替换资源,服务端针对客户端传过来的资源在这个方法中先转换成服务端固定的资源
-            XmlNode Nodeclone = inputNode.Clone();
-            foreach (XmlAttribute attr in Nodeclone.Attributes)
+            XmlNode nodeClone = inputNode.Clone();
+            foreach (XmlAttribute attr in nodeClone.Attributes)
             {
                 if (_isResourceAttribute(attr.Name))
                 {
@@ -90,13 +90,13 @@ namespace VALRELIO.Services.Identification.Server.Manager
                     }
                 }
             }
-            return Nodeclone;
+            return nodeClone;
         }
 
         public static XmlNode UpdateStepAddCodeInputSchemaNodeResource(XmlNode addCodeInputNode)
         {
-            XmlNode Nodeclone = addCodeInputNode.Clone();
-            foreach (XmlAttribute attr in Nodeclone.Attributes)
+            XmlNode nodeClone = addCodeInputNode.Clone();
+            foreach (XmlAttribute attr in nodeClone.Attributes)
             {
                 if (_isResourceAttribute(attr.Name))
                 {
@@ -107,7 +107,7 @@ namespace VALRELIO.Services.Identification.Server.Manager
                     }
                 }
             }
-            return Nodeclone;
+            return nodeClone;
         }
 
         /// <summary>
@@ -174,8 +174,8 @@ namespace VALRELIO.Services.Identification.Server.Manager
             {
                 //严重错误节点：当初为简化认证器开发的一个设计（一个认证器数据认证只有一步）。这个节点只能取第一个
                 XmlNode InputNode = provider.InputXmlNode.FirstChild;
-                string StrindexValue = InputNode.Attributes["index"].Value;//取第一个index的值
-                result.StepResultXml = MakeProviderStepInputSchema(providerID, StrindexValue, result.SessionID, langID, clientTag);
+                string indexValue = InputNode.Attributes["index"].Value;//取第一个index的值
+                result.StepResultXml = MakeProviderStepInputSchema(providerID, indexValue, result.SessionID, langID, clientTag);
             }
             else
             {
@@ -194,10 +194,10 @@ namespace VALRELIO.Services.Identification.Server.Manager
             ProviderManager providerManager = ServerManager.Providers;
             if (!string.IsNullOrEmpty(request.AddCodeType))
             {
-                IAdditionalCodeProvider acp = providerManager.AdditionalCodeProviderList.ContainsKey(request.AddCodeType) ? providerManager.AdditionalCodeProviderList[request.AddCodeType] : null;
-                if (acp != null)
+                IAdditionalCodeProvider addCodeProvider = providerManager.AdditionalCodeProviderList.ContainsKey(request.AddCodeType) ? providerManager.AdditionalCodeProviderList[request.AddCodeType] : null;
+                if (addCodeProvider != null)
                 {
-                    bool success = acp.ValidateAdditionalCode(request.AddCodeInfo);
+                    bool success = addCodeProvider.ValidateAdditionalCode(request.AddCodeInfo);
                     if (!success)
                     {
                         result.Success = false;
@@ -239,16 +239,15 @@ namespace VALRELIO.Services.Identification.Server.Manager
                 _delUserDataCache(result.SessionID);
                 if (result.ResultUser != null)//结果是用户节点
                 {
-                    IUserTicketStub ILocalTicket = MakeNewIdentifiedUserTicketStub(result.ResultUser);
-                    result.TicketString = ILocalTicket.TicketString;//身份认证过后给的票
+                    IUserTicketStub ticketStub = MakeNewIdentifiedUserTicketStub(result.ResultUser);
+                    result.TicketString = ticketStub.TicketString;//身份认证过后给的票
                     return result;
                 }
                 else if (result.Credential != null)//凭据
                 {
-                    string credential = result.Credential;
                     string userLocatorID = providerManager.IdentifyProviderList[request.ProviderType].UserLocatorID;
-                    IUserLocator ul = ServerManager.Providers.UserLocatorList[userLocatorID];
-                    IUserData user = ul.Locate(credential);
+                    IUserLocator userLocator = ServerManager.Providers.UserLocatorList[userLocatorID];
+                    IUserData user = userLocator.Locate(result.Credential);
                     if (user == null)
                     {
                         result.Success = false;
@@ -260,8 +259,8 @@ namespace VALRELIO.Services.Identification.Server.Manager
                         result.ResultUser = user;
                         result.Finished = true;
                         result.Success = true;
-                        IUserTicketStub ILocalTicket = MakeNewIdentifiedUserTicketStub(result.ResultUser);
-                        result.TicketString = ILocalTicket.TicketString;
+                        IUserTicketStub ticketStub = MakeNewIdentifiedUserTicketStub(result.ResultUser);
+                        result.TicketString = ticketStub.TicketString;
                     }
                 }
                 else
@@ -301,9 +300,9 @@ namespace VALRELIO.Services.Identification.Server.Manager
             return result;
         }
 
-        public static IUserTicketStub MakeNewIdentifiedUserTicketStub(IUserData result, string masterTokenID = "")
+        public static IUserTicketStub MakeNewIdentifiedUserTicketStub(IUserData user, string masterTokenID = "")
         {
-            IUserTicketStub ticket = new UserTicketStub(result, masterTokenID);
+            IUserTicketStub ticket = new UserTicketStub(user, masterTokenID);
             ticket.LangID = LangContext.CurrentUserPreferenceLanguageID;
             ticket.TicketString = _newTicketString();
             if (!ServerManager.ActiveTickets.Contains(ticket.TicketString))
