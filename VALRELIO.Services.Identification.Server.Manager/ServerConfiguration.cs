@@ -127,11 +127,11 @@ namespace VALRELIO.Services.Identification.Server.Manager
             get
             {
                 
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["tokenTimeOut"];
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["tokenTimeOut"];
 
-                if (ta != null)
+                if (attribute != null)
                 {
-                    return System.Convert.ToInt32(ta.Value);
+                    return System.Convert.ToInt32(attribute.Value);
                 }
                 else
                 {
@@ -147,10 +147,10 @@ namespace VALRELIO.Services.Identification.Server.Manager
         {
             get
             {
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["gxtAutoLogin"];
-                if (ta != null)
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["gxtAutoLogin"];
+                if (attribute != null)
                 {
-                    return ta.Value.Equals("true",StringComparison.CurrentCultureIgnoreCase);
+                    return attribute.Value.Equals("true",StringComparison.CurrentCultureIgnoreCase);
                 }
                 else
                 {
@@ -163,10 +163,10 @@ namespace VALRELIO.Services.Identification.Server.Manager
         {
             get
             {
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["userCodeCaseInsensitive"];
-                if (ta != null)
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["userCodeCaseInsensitive"];
+                if (attribute != null)
                 {
-                    return ta.Value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
+                    return attribute.Value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
                 }
                 else
                 {
@@ -181,9 +181,9 @@ namespace VALRELIO.Services.Identification.Server.Manager
             get
             {
                 int rvport = 21855;
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["ValrelioClientHostPort"];
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["ValrelioClientHostPort"];
                 int port;
-                if (ta != null && int.TryParse(ta.Value, out port))
+                if (attribute != null && int.TryParse(attribute.Value, out port))
                 {
                     rvport = port;
                 }
