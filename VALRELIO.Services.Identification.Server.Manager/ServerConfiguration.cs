@@ -85,11 +85,9 @@ namespace VALRELIO.Services.Identification.Server.Manager
                         {
                             using (StringReader reader = new StringReader(e.OuterXml))
                             {
-                                System.Xml.Serialization.XmlSerializerFactory serigalizerfactory = new System.Xml.Serialization.XmlSerializerFactory();
-                                System.Xml.Serialization.XmlSerializer serializer = serigalizerfactory.CreateSerializer(typeof(VALRELIO.Runtime.Config.Runtime.SystemConfigSection));
-                                VALRELIO.Runtime.Config.Runtime.SystemConfigSection systemConfigSection = serializer.Deserialize(reader) as  VALRELIO.Runtime.Config.Runtime.SystemConfigSection;
-
-                                return systemConfigSection;
+                                System.Xml.Serialization.XmlSerializerFactory serializerFactory = new System.Xml.Serialization.XmlSerializerFactory();
+                                System.Xml.Serialization.XmlSerializer serializer = serializerFactory.CreateSerializer(typeof(VALRELIO.Runtime.Config.Runtime.SystemConfigSection));
+                                return serializer.Deserialize(reader) as VALRELIO.Runtime.Config.Runtime.SystemConfigSection;
                             }
                         }
                     }
@@ -129,11 +127,11 @@ namespace VALRELIO.Services.Identification.Server.Manager
             get
             {
                 
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["tokenTimeOut"];
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["tokenTimeOut"];
 
-                if (ta != null)
+                if (attribute != null)
                 {
-                    return System.Convert.ToInt32(ta.Value);
+                    return System.Convert.ToInt32(attribute.Value);
                 }
                 else
                 {
@@ -149,10 +147,10 @@ namespace VALRELIO.Services.Identification.Server.Manager
         {
             get
             {
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["gxtAutoLogin"];
-                if (ta != null)
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["gxtAutoLogin"];
+                if (attribute != null)
                 {
-                    return ta.Value.Equals("true",StringComparison.CurrentCultureIgnoreCase);
+                    return attribute.Value.Equals("true",StringComparison.CurrentCultureIgnoreCase);
                 }
                 else
                 {
@@ -165,10 +163,10 @@ namespace VALRELIO.Services.Identification.Server.Manager
         {
             get
             {
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["userCodeCaseInsensitive"];
-                if (ta != null)
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["userCodeCaseInsensitive"];
+                if (attribute != null)
                 {
-                    return ta.Value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
+                    return attribute.Value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
                 }
                 else
                 {
@@ -183,9 +181,9 @@ namespace VALRELIO.Services.Identification.Server.Manager
             get
             {
                 int rvport = 21855;
-                XmlAttribute ta = _configDoc.DocumentElement.Attributes["ValrelioClientHostPort"];
+                XmlAttribute attribute = _configDoc.DocumentElement.Attributes["ValrelioClientHostPort"];
                 int port;
-                if (ta != null && int.TryParse(ta.Value, out port))
+                if (attribute != null && int.TryParse(attribute.Value, out port))
                 {
                     rvport = port;
                 }
@@ -205,46 +203,46 @@ namespace VALRELIO.Services.Identification.Server.Manager
             return _configDoc.SelectSingleNode(xpath);
         }
 
-        public Dictionary<string, T> GetIndetifyXmlItem<T>(string xpath)
+        public Dictionary<string, T> GetIdentifyXmlItem<T>(string xpath)
         {
-            Dictionary<string, T> fhDictionary = new Dictionary<string, T>();
-            XmlNode fhItemNode = _configDoc.SelectSingleNode(xpath);
+            Dictionary<string, T> items = new Dictionary<string, T>();
+            XmlNode itemsNode = _configDoc.SelectSingleNode(xpath);
 
-            if (fhItemNode != null)
+            if (itemsNode != null)
             {
-                foreach (XmlNode item in fhItemNode.ChildNodes)
+                foreach (XmlNode item in itemsNode.ChildNodes)
                 {
                     if (item.NodeType == XmlNodeType.Element && item.Attributes["class"] != null)
                     {
-                        string fhClassName = item.Attributes["class"].Value;
-                        Type typeFhClass = Type.GetType(fhClassName);
+                        string className = item.Attributes["class"].Value;
+                        Type classType = Type.GetType(className);
 
-                        if (typeFhClass != null)
+                        if (classType != null)
                         {
-                            T fhInstance = (T)Activator.CreateInstance(typeFhClass);
-                            fhDictionary.Add(item.Attributes["id"].Value, fhInstance);
+                            T instance = (T)Activator.CreateInstance(classType);
+                            items.Add(item.Attributes["id"].Value, instance);
                         }
                         else
                         {
-                            throw new IdServerException("000001$REFLECT_FAILURE", fhClassName);
+                            throw new IdServerException("000001$REFLECT_FAILURE", className);
                         }
                     }
 
 
                 }
             }
-            return fhDictionary;
+            return items;
         }
 
-        public Dictionary<string, SSOProviderObject> GetWindowAuthProvider()
+        public Dictionary<string, SSOProviderObject> GetSSOProvider()
         {
-            Dictionary<string, SSOProviderObject> fhDictionary = new Dictionary<string, SSOProviderObject>();
+            Dictionary<string, SSOProviderObject> providers = new Dictionary<string, SSOProviderObject>();
 
-            XmlNode fhItemNode = _configDoc.SelectSingleNode("/config/singleSignOnProviders");
+            XmlNode providersNode = _configDoc.SelectSingleNode("/config/singleSignOnProviders");
 
-            if (fhItemNode != null)
+            if (providersNode != null)
             {
-                foreach (XmlNode item in fhItemNode.ChildNodes)
+                foreach (XmlNode item in providersNode.ChildNodes)
                 {
                     SSOProviderObject p = new SSOProviderObject();
 
@@ -255,16 +253,16 @@ namespace VALRELIO.Services.Identification.Server.Manager
 
                         if (item.Attributes["class"] != null)
                         {
-                            string fhClassName = item.Attributes["class"].Value;
-                            Type typeFhClass = Type.GetType(fhClassName);
+                            string className = item.Attributes["class"].Value;
+                            Type classType = Type.GetType(className);
 
-                            if (typeFhClass != null)
+                            if (classType != null)
                             {
-                                p.SSOProvider = (Server.Identify.ISSOProvider)Activator.CreateInstance(typeFhClass);                                
+                                p.SSOProvider = (Server.Identify.ISSOProvider)Activator.CreateInstance(classType);                                
                             }
                             else
                             {
-                                throw new IdServerException("000001$REFLECT_FAILURE", fhClassName);
+                                throw new IdServerException("000001$REFLECT_FAILURE", className);
                             }
                         }
 
@@ -285,64 +283,61 @@ namespace VALRELIO.Services.Identification.Server.Manager
                             }
                         }
 
-                        fhDictionary.Add(p.ID, p);
+                        providers.Add(p.ID, p);
                     }
                 }
             }
 
-            return fhDictionary;
+            return providers;
         }
 
         public Dictionary<string, ProviderObject> GetIdentifyProvider()
         {
-            Dictionary<string, ProviderObject> fhDictionary = new Dictionary<string, ProviderObject>();
+            Dictionary<string, ProviderObject> providers = new Dictionary<string, ProviderObject>();
 
-            XmlNode fhItemNode = _configDoc.SelectSingleNode("/config/identifyProviders");
+            XmlNode providersNode = _configDoc.SelectSingleNode("/config/identifyProviders");
 
-            if (fhItemNode != null)
+            if (providersNode != null)
             {
-                foreach (XmlNode item in fhItemNode.ChildNodes)
+                foreach (XmlNode item in providersNode.ChildNodes)
                 {
-                    ProviderObject instancemge = new ProviderObject();
+                    ProviderObject provider = new ProviderObject();
 
                     if (item.NodeType == XmlNodeType.Element && Convert.ToBoolean(item.Attributes["enabled"].Value))
                     {
                         if (item.Attributes["class"] != null)
                         {
-                            string fhClassName = item.Attributes["class"].Value;
-                            Type typeFhClass = Type.GetType(fhClassName);
+                            string className = item.Attributes["class"].Value;
+                            Type classType = Type.GetType(className);
 
-                            if (typeFhClass != null)
+                            if (classType != null)
                             {
-                            	instancemge.IdentifyProviderInstance = (Server.Provider.IIdentifyProvider)Activator.CreateInstance(typeFhClass);
+                                provider.IdentifyProviderInstance = (Server.Provider.IIdentifyProvider)Activator.CreateInstance(classType);
                             }
                             else
                             {
-                                throw new IdServerException("000001$REFLECT_FAILURE",fhClassName);
+                                throw new IdServerException("000001$REFLECT_FAILURE",className);
                             }
                         }
 
-						XmlNode addCodeXmlNode = item.SelectSingleNode("addCode");
-						instancemge.AddCodeXmlNode = addCodeXmlNode;
-					    XmlNode configXmlNode = item.SelectSingleNode("config");
-						instancemge.ConfigXmlNode = configXmlNode;
-					    XmlNode inputXmlNode = item.SelectSingleNode("steps");
-						instancemge.InputXmlNode = inputXmlNode;
-						instancemge.ProviderName =item.Attributes["name"].Value;
-						instancemge.NeedIntervention = Convert.ToBoolean(item.Attributes["needIntervention"].Value);
-						instancemge.ProviderID =item.Attributes["id"].Value;
+                        provider.AddCodeXmlNode = item.SelectSingleNode("addCode");
+                        provider.ConfigXmlNode = item.SelectSingleNode("config");
+                        provider.InputXmlNode = item.SelectSingleNode("steps");
+                        provider.ProviderName =item.Attributes["name"].Value;
+                        provider.NeedIntervention = Convert.ToBoolean(item.Attributes["needIntervention"].Value);
+                        provider.ProviderID =item.Attributes["id"].Value;
 					    if (item.Attributes["userLocator"] != null)
 					    {
-					        instancemge.UserLocatorID = item.Attributes["userLocator"].Value;
+                            provider.UserLocatorID = item.Attributes["userLocator"].Value;
 					    }
-                        instancemge.ProviderClientLib = item.Attributes["providerClientLib"].Value;
-						instancemge.Order = item.Attributes["order"].Value;
-                        fhDictionary.Add(item.Attributes["id"].Value,instancemge);
+                        provider.ProviderClientLib = item.Attributes["providerClientLib"].Value;
+                        provider.Order = item.Attributes["order"].Value;
+                        providers.Add(item.Attributes["id"].Value,provider);
                     }
                 }
             }
 
-            return fhDictionary;
+            return providers;
         }
     }
 }
