@@ -814,7 +814,7 @@ namespace VALRELIO.Workflow.Tasks
                 this.SetStringAttribute3("F_TERMINATOR_NAME", value, 120);
             }
         }
-        public bool TerminiatorIsTemp {
+        public bool TerminatorIsTemp {
             get {
                 string id = this.GetStringAttribute("F_TERMINATOR_ID");
                 if (string.IsNullOrEmpty(id)) return false;
@@ -885,7 +885,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <summary>
         /// 平台名称
         /// </summary>
-        public string PlatFormName {
+        public string PlatformName {
             get {
                 return this.GetStringAttribute("F_PLATFORM_NAME");
             }
@@ -1364,7 +1364,7 @@ namespace VALRELIO.Workflow.Tasks
             return task;
         }
 
-        public void GetNewRuningTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
+        public void GetNewRunningTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
             MatchTaskDelegate _dgt = delegate(Task task)
@@ -1992,7 +1992,7 @@ namespace VALRELIO.Workflow.Tasks
             TaskDelegate _dgt = delegate(Task task) {
                 task.SetTerminator(executor);
                 if (task == this) return;
-                task.TerminiatorIsTemp = true;
+                task.TerminatorIsTemp = true;
             };
             this.UpdateStatus(status, dgt == null ? _dgt : dgt, parent, children);
         }

@@ -77,7 +77,7 @@ namespace VALRELIO.Workflow.Tasks
 			set { SetAttributeObject( "F_RECEIVER", value ); }
 		}
 
-		public string Hokey {
+		public string Hotkey {
 			get { return GetStringAttribute( "F_HOTKEY" ); }
 			set { SetAttributeObject( "F_HOTKEY", value ); }
 		}

@@ -167,7 +167,7 @@ namespace VALRELIO.Workflow.Tasks
 		/// save variables to string
 		/// </summary>
 		/// <returns></returns>
-		string DoSaveVariablesTostring() {
+		string DoSaveVariablesToString() {
 			if( _variables.Count == 0 )return null;
 			string str = _variables[0].VariableString;
 
@@ -180,7 +180,7 @@ namespace VALRELIO.Workflow.Tasks
 		/// variables string
 		/// </summary>
 		public string VariablesString {
-			get { return DoSaveVariablesTostring(); }
+			get { return DoSaveVariablesToString(); }
 			set { DoLoadVariablesByString( value ); }
 		}
 
