@@ -2371,25 +2371,24 @@ namespace VALRELIO.Workflow.Tasks
             }
             else this.ActiveNext();
         }
-        private float GetRage(int a, int b) {
-            float x = a;
-            float y = b;
-            float rage = x / y * 100;
-            return rage;
+        private float GetRate(int count, int total) {
+            float x = count;
+            float y = total;
+            return x / y * 100;
         }
         /// <summary>
         /// 计算完成度
         /// </summary>
         /// <returns></returns>
-        public float GetChildrenFinishRage() {
+        public float GetChildrenFinishRate() {
 
-            int count1 = 0;
+            int finishedCount = 0;
 
             for (int i = 0; i < this.Children.Count; i++) {
-                if (this.Children[i].Active == false) count1++;
+                if (this.Children[i].Active == false) finishedCount++;
             }
 
-            return GetRage(count1, this.Children.Count);
+            return GetRate(finishedCount, this.Children.Count);
 
         }
 
@@ -2407,8 +2406,8 @@ namespace VALRELIO.Workflow.Tasks
             if (!parent.Active) return;
             if (parent.FinishRage == this.FinishRage)
             {
-                float rage = parent.GetChildrenFinishRage();
-                if (rage >= parent.FinishRage)
+                float rate = parent.GetChildrenFinishRate();
+                if (rate >= parent.FinishRage)
                 {
                     for (int i = 0; i < parent.Children.Count; i++)
                     {
@@ -2446,7 +2445,7 @@ namespace VALRELIO.Workflow.Tasks
                 parent = this.DoNewExecutorTask(this, executor);
             if (parent.Active) parent.Complete(executor, status);
 
-            int ac = 0;
+            int actedCount = 0;
             List<TaskExecutor> executors = TaskOrgUtils.GetPersons(this.ExecutorFullID);
 
             List<TaskExecutor> list = TaskOrgUtils.DistinctExecutorsByID(executors);
@@ -2455,12 +2454,12 @@ namespace VALRELIO.Workflow.Tasks
                 id = StringUtils.GetFileName(list[i].ID, '/');
                 Task task = this.TryGetExecutorTask2(id);
                 if (task == null) continue;
-                ac++;
+                actedCount++;
             }
 
-            float rage = this.GetRage(ac, list.Count);
+            float rate = this.GetRate(actedCount, list.Count);
 
-            if (rage >= this.FinishRage) DoParallel1(executor, status);
+            if (rate >= this.FinishRage) DoParallel1(executor, status);
         }
         /// <summary>
         /// 并行任务，需要等同级别的任务执行完成后，才能激活后续节点
