@@ -995,7 +995,7 @@ namespace VALRELIO.Workflow.Tasks
                 if (this.Parent.Kind == TaskKind.Executor) return this.Parent;
                 return this;
             }
-            else return this; ;
+            else return this;
         }
         public Task GetFlowTask()
         {
@@ -1278,7 +1278,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <param name="dgt"></param>
         public void GetExecutorTasks2(List<Task> tasks, MatchTaskDelegate dgt = null) {
 
-            MatchTaskDelegate _dgt = delegate(Task task) {
+            MatchTaskDelegate defaultDgt = delegate(Task task) {
 
                 if (task == this) return !String.IsNullOrEmpty(task.ExecutorFullID);
 
@@ -1286,20 +1286,20 @@ namespace VALRELIO.Workflow.Tasks
 
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
-            else this.MatchChildren((dgt == null ? _dgt : dgt), tasks, false);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
+            else this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, false);
 
         }
         public void GetExecutorTasks3(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
-            MatchTaskDelegate _dgt = delegate (Task task)
+            MatchTaskDelegate defaultDgt = delegate (Task task)
             {
-                bool flag;
-                if (task == this) flag = !String.IsNullOrEmpty(task.ExecutorFullID);
-                else flag = task.Kind == TaskKind.Executor && !String.IsNullOrEmpty(task.ExecutorFullID);
+                bool matched;
+                if (task == this) matched = !String.IsNullOrEmpty(task.ExecutorFullID);
+                else matched = task.Kind == TaskKind.Executor && !String.IsNullOrEmpty(task.ExecutorFullID);
 
-                if (!flag) return false;
+                if (!matched) return false;
                 if (tasks.Count == 0)
                 {
                     tasks.Add(task);
@@ -1318,11 +1318,11 @@ namespace VALRELIO.Workflow.Tasks
                 return false;
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
             else
             {
                 if (tasks.Contains(this)) return;
-                this.MatchChildren((dgt == null ? _dgt : dgt), tasks, false);
+                this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, false);
             }
 
         }
@@ -1367,15 +1367,15 @@ namespace VALRELIO.Workflow.Tasks
         public void GetNewRunningTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
-            MatchTaskDelegate _dgt = delegate(Task task)
+            MatchTaskDelegate defaultDgt = delegate(Task task)
             {
 
                 return task.DoGetNewRunning2();
 
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
-            else this.MatchChildren((dgt == null ? _dgt : dgt), tasks, true);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
+            else this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, true);
 
         }
         /// <summary>
@@ -1386,19 +1386,19 @@ namespace VALRELIO.Workflow.Tasks
         public void GetExecutorTasks(List<Task> tasks, MatchTaskDelegate dgt = null, bool selfOnly = false, bool include = false)
         {
 
-            MatchTaskDelegate _dgt = delegate(Task task){
+            MatchTaskDelegate defaultDgt = delegate(Task task){
 
                 return !String.IsNullOrEmpty(task.ExecutorFullID);
 
             };
 
-            if ((dgt == null ? _dgt:dgt).Invoke(this))
+            if ((dgt == null ? defaultDgt:dgt).Invoke(this))
             {
                 tasks.Add(this);
                 if (selfOnly) return;
             }
 
-            this.MatchChildren((dgt == null ? _dgt:dgt), tasks, include);
+            this.MatchChildren((dgt == null ? defaultDgt:dgt), tasks, include);
         }
         public Task TryGetExecutorTask2(string id)
         {
@@ -1456,7 +1456,7 @@ namespace VALRELIO.Workflow.Tasks
             {
                 return task.Active && te.ID.Equals(task.ExecutorFullID);
             };
-            List<Task> tasks = new List<Task>(); ;
+            List<Task> tasks = new List<Task>();
             if (dgt.Invoke(this)) tasks.Add(this);
             this.MatchChildren(dgt, tasks, true);
             return tasks;
@@ -1467,7 +1467,7 @@ namespace VALRELIO.Workflow.Tasks
             {
                 return task.Active && task.ExecutorIsPerson;
             };
-            List<Task> tasks = new List<Task>(); ;
+            List<Task> tasks = new List<Task>();
             if (dgt.Invoke(this)) tasks.Add(this);
             this.MatchChildren(dgt, tasks, true);
             return tasks;
@@ -1686,14 +1686,14 @@ namespace VALRELIO.Workflow.Tasks
         public void GetTerminatorTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
-            MatchTaskDelegate _dgt = delegate(Task task)
+            MatchTaskDelegate defaultDgt = delegate(Task task)
             {
                 return !string.IsNullOrEmpty(task.TerminatorFullID);
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
 
-            this.MatchChildren((dgt == null ? _dgt : dgt), tasks, false);
+            this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, false);
         }
         /// <summary>
         /// 取得审批人
@@ -1819,8 +1819,8 @@ namespace VALRELIO.Workflow.Tasks
         {
             for (int i = 0; i < this.Urgers.Count; i++)
             {
-                TaskUrger hurry = this.Urgers[i];
-                executors.Add(hurry.GetUrger());
+                TaskUrger urger = this.Urgers[i];
+                executors.Add(urger.GetUrger());
             }
         }
         public void SetUrgers(List<TaskExecutor> executors)
@@ -1856,9 +1856,9 @@ namespace VALRELIO.Workflow.Tasks
         {
             for (int i = 0; i < executors.Length; i++)
             {
-                TaskUrger hurry = new TaskUrger(true);
-                hurry.SetUrger(executors[i]);
-                hurry.Task = this;
+                TaskUrger urger = new TaskUrger(true);
+                urger.SetUrger(executors[i]);
+                urger.Task = this;
             }
         }
         /// <summary>
@@ -1989,12 +1989,12 @@ namespace VALRELIO.Workflow.Tasks
         /// <param name="dgt">同步操作</param>
         public void Complete(TaskExecutor executor, Task parent, TaskStatus status = TaskStatus.Finished, Boolean children = true, TaskDelegate dgt = null)
         {
-            TaskDelegate _dgt = delegate(Task task) {
+            TaskDelegate defaultDgt = delegate(Task task) {
                 task.SetTerminator(executor);
                 if (task == this) return;
                 task.TerminatorIsTemp = true;
             };
-            this.UpdateStatus(status, dgt == null ? _dgt : dgt, parent, children);
+            this.UpdateStatus(status, dgt == null ? defaultDgt : dgt, parent, children);
         }
         public void Complete(TaskExecutor executor, TaskStatus status = TaskStatus.Finished)
         {
@@ -2272,7 +2272,6 @@ namespace VALRELIO.Workflow.Tasks
 
             List<Task> tasks = new List<Task>();
             this.MatchChildren(dgt1, tasks, false);
-            TaskStatus s = this.Status;
             this.UpdateStatus(TaskStatus.Running, dgt2, null, false);
         }
         /// <summary>
@@ -2421,14 +2420,14 @@ namespace VALRELIO.Workflow.Tasks
         /// 并行任务开始处理
         /// </summary>
         private Task DoNewExecutorTask(Task task, TaskExecutor te) {
-            Task t2 = new Task(true);
-            task.CloneForNew(t2);
-            t2.Kind = TaskKind.Executor;
-            t2.Parent = task;
+            Task executorTask = new Task(true);
+            task.CloneForNew(executorTask);
+            executorTask.Kind = TaskKind.Executor;
+            executorTask.Parent = task;
 
-            t2.SetExecutor(te);
+            executorTask.SetExecutor(te);
 
-            return t2;
+            return executorTask;
         }
         /// <summary>
         /// 对于有执行人的情况，当前参与者不再是现有的执行人
@@ -2544,8 +2543,8 @@ namespace VALRELIO.Workflow.Tasks
             this._variables.Clear();
         }
 
-        public void AddTips(TaskTips var) {
-            this._tips.Add(var);
+        public void AddTips(TaskTips tips) {
+            this._tips.Add(tips);
         }
         public List<TaskTips> Tips
         {
@@ -2670,9 +2669,9 @@ namespace VALRELIO.Workflow.Tasks
             if (!includeID) ids = "F_ID";
             for (int i = 0; i < this._tips.Count; i++)
             {
-                TaskTips var = new TaskTips(includeID);
-                this._tips[i].CloneTo(var, new string[] { ids });
-                var.Task = task;
+                TaskTips tips = new TaskTips(includeID);
+                this._tips[i].CloneTo(tips, new string[] { ids });
+                tips.Task = task;
             }
         }
         public void CloneListeners(Task task, bool includeID = true)
@@ -2937,9 +2936,9 @@ namespace VALRELIO.Workflow.Tasks
             {
                 if (units.Contains(task.UnitFCode))
                 {
-                    Boolean flag = false;
-                    for (int i = 0; i < tasks.Count; i++) if (tasks[i].UnitFCode.Equals(task.UnitFCode)) { flag = true; break; }
-                    if (flag) { }
+                    Boolean found = false;
+                    for (int i = 0; i < tasks.Count; i++) if (tasks[i].UnitFCode.Equals(task.UnitFCode)) { found = true; break; }
+                    if (found) { }
                     else tasks.Add(task);
                 }
                 return false;
@@ -3471,8 +3470,7 @@ namespace VALRELIO.Workflow.Tasks
 
             if (this.Status == TaskStatus.Running) {
 
-                Boolean flag = (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
-                return flag;
+                return (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
             }
             return false;
         }
@@ -3480,8 +3478,8 @@ namespace VALRELIO.Workflow.Tasks
             if (this.Status == TaskStatus.Running)
             {
 
-                Boolean flag = (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
-                if (flag) return "running";
+                Boolean changed = (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
+                if (changed) return "running";
                 return null;
             }
             else {
