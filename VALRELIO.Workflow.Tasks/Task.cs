@@ -73,7 +73,7 @@ namespace VALRELIO.Workflow.Tasks
         #region properties
 
         static private List<string> _privateAttributes;
-        private string _status2;
+        private string _runningChange;
         private bool _temp;
 
         private Task _parent = null;
@@ -262,7 +262,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <summary>
         /// 对child执行变更：对child中所有属性的初始化值不同的属性进行变更，不包含私有属性
         /// </summary>
-        public void AppChangeToChildren()
+        public void ApplyChangeToChildren()
         {
             List<string> list = this.DoGetPrivateAttributes();
             foreach (KeyValuePair<string, Object> kv in this.ChangedAttributes)
@@ -287,7 +287,7 @@ namespace VALRELIO.Workflow.Tasks
             }
             for (int i = 0; i < this.Children.Count; i++)
             {
-                this.Children[i].AppChangeToChildren();
+                this.Children[i].ApplyChangeToChildren();
             }
         }
         public List<Task> Children
@@ -3491,8 +3491,8 @@ namespace VALRELIO.Workflow.Tasks
         {
             get
             {
-                if (String.IsNullOrEmpty(this._status2)) return false;
-                return this._status2.Equals("running");
+                if (String.IsNullOrEmpty(this._runningChange)) return false;
+                return this._runningChange.Equals("running");
             }
         }
         public Boolean ToEnd
@@ -3500,8 +3500,8 @@ namespace VALRELIO.Workflow.Tasks
             get
             {
                 if (this.Status == TaskStatus.Running) return false;
-                if (String.IsNullOrEmpty(this._status2)) return false;
-                return this._status2.Equals("end");
+                if (String.IsNullOrEmpty(this._runningChange)) return false;
+                return this._runningChange.Equals("end");
             }
         }
         /// <summary>
@@ -3520,7 +3520,7 @@ namespace VALRELIO.Workflow.Tasks
         }
         public override void Reset()
         {
-            this._status2 = this.DoGetNewRunning();
+            this._runningChange = this.DoGetNewRunning();
             base.Reset();
         }
         public void Reset2()
@@ -3537,7 +3537,7 @@ namespace VALRELIO.Workflow.Tasks
         }
         public void Reset3() { 
             this.Reset();
-            this._status2 = null;
+            this._runningChange = null;
         }
         public void ClearOther() { 
             this.Nexts.Clear();
