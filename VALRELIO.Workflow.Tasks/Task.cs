@@ -646,7 +646,7 @@ namespace VALRELIO.Workflow.Tasks
 
         public void CheckExecutor() {
             if (string.IsNullOrEmpty(this.ExecutorFullID) && this.Children.Count == 0)
-                throw new VALRELIOTaskException("000012$TASK_EXECUTOR_MUST", this.Name);
+                throw new VALRELIOTaskException(TaskErrorCode.TASK_EXECUTOR_MUST, this.Name);
         }
         /// <summary>
         /// 执行人变化了
@@ -1074,7 +1074,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetRootTask(bool parent = false)
         {
             Task task = this.TryGetRootTask(parent);
-            if (task == null) throw new VALRELIOTaskException("000004$NOT_FOUND_ROOT_TASK", this.ID);
+            if (task == null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_ROOT_TASK, this.ID);
             return task;
         }
         /// <summary>
@@ -1085,7 +1085,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetRootUserTask(bool include = false)
         {
             Task task = this.TryGetRootTask(false);
-            if (task == null) throw new VALRELIOTaskException("000005$NOT_FOUND_ROOT_USER_TASK", this.ID);
+            if (task == null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_ROOT_USER_TASK, this.ID);
             return task;
         }
         /// <summary>
@@ -1122,7 +1122,7 @@ namespace VALRELIO.Workflow.Tasks
         public void CheckActive()
         {
             if (this.Active) return;
-            throw new VALRELIOTaskException("000006$TASK_IN_ACTIVE",this.ID);
+            throw new VALRELIOTaskException(TaskErrorCode.TASK_IN_ACTIVE,this.ID);
         }
         public bool ChildrenInActive
         {
@@ -3006,7 +3006,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetPrevTaskByID(string id) {
             Task task = this.TryGetPrevTaskByID(id);
 
-            if (task == null) throw new VALRELIOTaskException("000007$NOT_FOUND_PREV_TASK", this.ID, id);
+            if (task == null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_PREV_TASK, this.ID, id);
             return task;
         }
         /// <summary>
@@ -3032,7 +3032,7 @@ namespace VALRELIO.Workflow.Tasks
                         p = p.Parent;
                     }
                 }
-                if (tasks.Count == 0) throw new VALRELIOTaskException("000007$NOT_FOUND_PREV_TASK", this.ID, id);
+                if (tasks.Count == 0) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_PREV_TASK, this.ID, id);
                 return tasks[0];
             }
             return task;
@@ -3270,7 +3270,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetTaskInChildren(string id)
         {
             Task task = this.TryGetTaskInChildren(id);
-            if(task==null) throw new VALRELIOTaskException("000008$NOT_FOUND_CHILD_TASK", this.ID,id);
+            if(task==null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_CHILD_TASK, this.ID,id);
             return task;
         }
 

@@ -157,7 +157,7 @@ namespace VALRELIO.Workflow.Tasks
                 }
                 else
                 {
-                    throw new VALRELIOTaskException("000010$UNKNOW_PARAMETER_TYPE", param.GetType().ToString());
+                    throw new VALRELIOTaskException(TaskErrorCode.UNKNOW_PARAMETER_TYPE, param.GetType().ToString());
                 }
             }
 
