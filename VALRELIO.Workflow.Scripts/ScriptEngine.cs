@@ -28,8 +28,8 @@ namespace VALRELIO.Workflow.Scripts
             eng.SetFunction("getOrgParentByKind", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrgByKind", true);
             eng.SetFunction("getOPByKind", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrgByKind", true);
 
-            eng.SetFunction("getOrgParentByLeave", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrgByLeave", true);
-            eng.SetFunction("getOPByLeave", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrgByLeave", true);
+            eng.SetFunction("getOrgParentByLeave", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrgByLevel", true);
+            eng.SetFunction("getOPByLeave", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrgByLevel", true);
 
             eng.SetFunction("getOrgParent", "VALRELIO.Workflow.Tasks.TaskOrgUtils, VALRELIO.Workflow.Tasks", "GetParentOrg", true);
 

@@ -24,11 +24,7 @@ namespace VALRELIO.Workflow.Tasks
 
         public static IOrgService GetOrgService()
         {
-            string sOrgKind = GetOrgKind();
-
-            IOrgService osVdo = OrgServiceFactory.GetOrgService(sOrgKind);
-
-            return osVdo;
+            return OrgServiceFactory.GetOrgService(GetOrgKind());
         }
 
  
@@ -244,7 +240,7 @@ namespace VALRELIO.Workflow.Tasks
         /// 根据人员ID查详细的${FL0B05206U2-t1NV287130.csu192}和职位信息
         /// </summary>
         /// <returns>${FL09FBDA8U-I9BAA61S.csu189}列表</returns>
-        public static List<TaskExecutor> GetOwnerOrg(object person, string value, string valuKind)
+        public static List<TaskExecutor> GetOwnerOrg(object person, string value, string valueKind)
         {
             IOrgService service = GetOrgService();
 
@@ -271,7 +267,7 @@ namespace VALRELIO.Workflow.Tasks
 
                     try
                     {
-                        List<OrgObject> parentOrgs = service.GetOrgParent(te.ID, value, valuKind);
+                        List<OrgObject> parentOrgs = service.GetOrgParent(te.ID, value, valueKind);
 
                         parentOrg = parentOrgs[0];
                     }
@@ -327,7 +323,7 @@ namespace VALRELIO.Workflow.Tasks
         /// </summary>
         /// <param name="person">人员对象ID，支持多值</param>
         /// <returns>${FL09FBDA8U-I9BAA61S.csu189}列表</returns>
-        public static List<TaskExecutor> GetOwnerDept2(object person, string value, string valuKind)
+        public static List<TaskExecutor> GetOwnerDept2(object person, string value, string valueKind)
         {
             List<TaskExecutor> allOrgs = GetOwnerOrg(person, "", "");
 
@@ -367,13 +363,11 @@ namespace VALRELIO.Workflow.Tasks
         /// 根据人员ID查相应的指定级别${FL09FBDA8U-I9BAA61S.csu189}
         /// </summary>
         /// <returns>${FL09FBDA8U-I9BAA61S.csu189}列表</returns>
-        public static List<TaskExecutor> GetOwnerOrgByLeave(object person, string leave)
+        public static List<TaskExecutor> GetOwnerOrgByLevel(object person, string level)
         {
             List<TaskExecutor> owners = GetOwnerOrg(person, "","");
 
-            List<TaskExecutor> orgs = GetParentOrgByLeave(owners, leave);
-
-            return orgs;
+            return GetParentOrgByLevel(owners, level);
         }
 
         /// <summary>
@@ -384,9 +378,7 @@ namespace VALRELIO.Workflow.Tasks
         {
             List<TaskExecutor> owners = GetOwnerOrg(person,"","");
 
-            List<TaskExecutor> orgs = GetParentOrgByKind(owners, kind);
-
-            return orgs;
+            return GetParentOrgByKind(owners, kind);
         }
 
         /// <summary>
@@ -450,11 +442,11 @@ namespace VALRELIO.Workflow.Tasks
         /// 根据级别查父${FL09FBDA8U-I9BAA61S.csu189}
         /// </summary>
         /// <param name="org">${FL09FBDA8U-I9BAA61S.csu189}ID，支持多值</param>
-        /// <param name="leave">${FL09FBDA8U-I9BAA61S.csu189}级别</param>
+        /// <param name="level">${FL09FBDA8U-I9BAA61S.csu189}级别</param>
         /// <returns>${FL09FBDA8U-I9BAA61S.csu189}列表</returns>
-        public static List<TaskExecutor> GetParentOrgByLeave(object org, string leave)
+        public static List<TaskExecutor> GetParentOrgByLevel(object org, string level)
         {
-            return GetParentOrg(org, leave, "level");
+            return GetParentOrg(org, level, "level");
         }
 
         /// <summary>
@@ -679,9 +671,7 @@ namespace VALRELIO.Workflow.Tasks
         {
             List<OrgObject> currentObjs = OrgUtils.GetCurrentUsers();
 
-            List<TaskExecutor> currentTes = TaskOrgUtils.OrgToExecutorList2(currentObjs);
-
-            return currentTes;
+            return TaskOrgUtils.OrgToExecutorList2(currentObjs);
         }
 
         /// <summary>
@@ -755,8 +745,8 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            foreach (KeyValuePair<string, TaskExecutor> Pair in dict)
-                retExecutors.Add(Pair.Value);
+            foreach (KeyValuePair<string, TaskExecutor> pair in dict)
+                retExecutors.Add(pair.Value);
 
             return retExecutors;
 
@@ -788,8 +778,8 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            foreach (KeyValuePair<string, TaskExecutor> Pair in dict)
-                retExecutors.Add(Pair.Value);
+            foreach (KeyValuePair<string, TaskExecutor> pair in dict)
+                retExecutors.Add(pair.Value);
 
             return retExecutors;
 
@@ -820,8 +810,8 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            foreach (KeyValuePair<string, TaskExecutor> Pair in dict)
-                retExecutors.Add(Pair.Value);
+            foreach (KeyValuePair<string, TaskExecutor> pair in dict)
+                retExecutors.Add(pair.Value);
 
             executors.Clear();
 
@@ -842,7 +832,7 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            bool finded = true;
+            bool found = true;
 
             Dictionary<string, TaskExecutor> dict = new Dictionary<string, TaskExecutor>();
 
@@ -850,24 +840,24 @@ namespace VALRELIO.Workflow.Tasks
             {
                 for (int n = 1; n < src.Length; n++)
                 {
-                    finded = false;
+                    found = false;
 
                     other = src[n];
 
                     for (int j = 0; j < other.Count; j++)
                     {
                         if (other[j].ID.Equals(first[i].ID))
-                            finded = true;
+                            found = true;
                     }
 
-                    if (finded)
+                    if (found)
                         continue;
                     else
                         break;
                 }
 
                 //加一个标志判断循环中断时是否已经查找到了   add 2010.08.23
-                if (finded)
+                if (found)
                     retExecutors.Add(first[i]);
             }
 
@@ -899,7 +889,7 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            bool finded = true;
+            bool found = true;
 
             Dictionary<string, TaskExecutor> dict = new Dictionary<string, TaskExecutor>();
 
@@ -909,7 +899,7 @@ namespace VALRELIO.Workflow.Tasks
 
                 for (int n = 1; n < src.Length; n++)
                 {
-                    finded = false;
+                    found = false;
 
                     other = src[n];
 
@@ -918,17 +908,17 @@ namespace VALRELIO.Workflow.Tasks
                         string otherID = StringUtils.GetFileName(other[j].ID, '/');
 
                         if (otherID.Equals(firstID))
-                            finded = true;
+                            found = true;
                     }
 
-                    if (finded)
+                    if (found)
                         continue;
                     else
                         break;
                 }
 
                 //加一个标志判断循环中断时是否已经查找到了   add 2010.08.23
-                if (finded)
+                if (found)
                     retExecutors.Add(first[i]);
 
             }
@@ -962,8 +952,8 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            foreach (KeyValuePair<string, TaskExecutor> Pair in dict)
-                retExecutors.Add(Pair.Value);
+            foreach (KeyValuePair<string, TaskExecutor> pair in dict)
+                retExecutors.Add(pair.Value);
 
             return retExecutors;
 
@@ -1013,8 +1003,8 @@ namespace VALRELIO.Workflow.Tasks
 
             List<TaskExecutor> retExecutors = new List<TaskExecutor>();
 
-            foreach (KeyValuePair<string, TaskExecutor> Pair in dict)
-                retExecutors.Add(Pair.Value);
+            foreach (KeyValuePair<string, TaskExecutor> pair in dict)
+                retExecutors.Add(pair.Value);
 
             return retExecutors;
 
@@ -1191,16 +1181,16 @@ namespace VALRELIO.Workflow.Tasks
 
             for (int i = 0; i < tes.Count; i++)
             {
-                TaskExecutor tmpTE = tes[i];
+                TaskExecutor te = tes[i];
 
-                if (tmpTE.OrgObject.ObjectKind == OrgObjectKind.Role)
-                    DoTEToTES(tmpTE, retTES, service);
-                else if (tmpTE.OrgObject.ObjectKind == OrgObjectKind.DynaRole)
-                    DoTEToTES(tmpTE, retTES, service);
-                else if (tmpTE.OrgObject.ObjectKind == OrgObjectKind.Post)
-                    DoTEToTES(tmpTE, retTES, service);
+                if (te.OrgObject.ObjectKind == OrgObjectKind.Role)
+                    DoTEToTES(te, retTES, service);
+                else if (te.OrgObject.ObjectKind == OrgObjectKind.DynaRole)
+                    DoTEToTES(te, retTES, service);
+                else if (te.OrgObject.ObjectKind == OrgObjectKind.Post)
+                    DoTEToTES(te, retTES, service);
                 else
-                    retTES.Add(tmpTE);
+                    retTES.Add(te);
             }
 
             return retTES;

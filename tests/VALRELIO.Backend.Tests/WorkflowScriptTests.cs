@@ -103,7 +103,7 @@ namespace VALRELIO.Backend.Tests
 
             Assert.Equal(new[] { D2 }, Ids(TaskOrgUtils.GetParentOrgByKind(P3, "0")));
             Assert.Equal(new[] { D2 }, Ids(TaskOrgUtils.GetParentOrgByKind(onPost, "0")));
-            Assert.Equal(new[] { D1 }, Ids(TaskOrgUtils.GetParentOrgByLeave(P3, "1")));
+            Assert.Equal(new[] { D1 }, Ids(TaskOrgUtils.GetParentOrgByLevel(P3, "1")));
             List<TaskExecutor> parent = TaskOrgUtils.GetParentOrg(D4, "1", "level");
             Assert.Equal("/总部", parent[0].Name);
 
