@@ -75,8 +75,7 @@ namespace VALRELIO.Workflow.Tasks
             if (!String.IsNullOrEmpty(url))
                 r = String.Format("{0},\"url\":\"{1}\"", r, url);
 
-            r = String.Format("{{{0}}}", r);
-            return r;
+            return String.Format("{{{0}}}", r);
         }
 
         public String SaveToString2()
@@ -94,8 +93,7 @@ namespace VALRELIO.Workflow.Tasks
             if (hk) r = String.Format("{0},\"hk\":{1}", r, "1");
             if (dlg) r = String.Format("{0},\"dlg\":{1}", r, "1");
 
-            r = String.Format("{{{0}}}", r);
-            return r;
+            return String.Format("{{{0}}}", r);
         }
         public String SaveToString(bool all)
         {
@@ -117,50 +115,49 @@ namespace VALRELIO.Workflow.Tasks
                         r = String.Format("{0},{1}", r, objs[a].SaveToString(all));
                     else
                     {
-                        var t = String.Format("{0},{1}", r, objs[a].SaveToString(all));
-                        if (t.Length > 200)
+                        var joined = String.Format("{0},{1}", r, objs[a].SaveToString(all));
+                        if (joined.Length > 200)
                         {
                             break;
                         }
-                        r = t;
+                        r = joined;
                     }
                 }
             }
             if (String.IsNullOrEmpty(r))
                 return r;
-            r = String.Format("[{0}]", r);
-            return r;
+            return String.Format("[{0}]", r);
         }
 
         public static void LoadFromString2(TriggerJsonObject obj, String str)
         {
-            var str1 = str.Substring(1, str.Length - 2);
-            var ss = str1.Split(',');
-            for (var a = 0; a < ss.Length; a++)
+            var body = str.Substring(1, str.Length - 2);
+            var items = body.Split(',');
+            for (var a = 0; a < items.Length; a++)
             {
-                var sss = ss[a].Split(new[] { ':' }, 2);
-                switch (sss[0])
+                var pair = items[a].Split(new[] { ':' }, 2);
+                switch (pair[0])
                 {
                     case "\"id\"":
-                        obj.id = sss[1].Substring(1, sss[1].Length - 2);
+                        obj.id = pair[1].Substring(1, pair[1].Length - 2);
                         break;
                     case "\"txt\"":
-                        obj.text = sss[1].Substring(1, sss[1].Length - 2);
+                        obj.text = pair[1].Substring(1, pair[1].Length - 2);
                         break;
                     case "\"rt\"":
-                        obj.rt = sss[1].Substring(1, sss[1].Length - 2);
+                        obj.rt = pair[1].Substring(1, pair[1].Length - 2);
                         break;
                     case "\"rk\"":
-                        obj.rk = sss[1].Substring(1, sss[1].Length - 2);
+                        obj.rk = pair[1].Substring(1, pair[1].Length - 2);
                         break;
                     case "\"hk\"":
-                        obj.hk2=sss[1];
+                        obj.hk2=pair[1];
                         break;
                     case "\"dlg\"":
-                        obj.dlg2 = sss[1];
+                        obj.dlg2 = pair[1];
                         break;
                     case "\"url\"":
-                        obj.url = sss[1].Substring(1, sss[1].Length - 2);
+                        obj.url = pair[1].Substring(1, pair[1].Length - 2);
                         break;
                 }
             }
@@ -168,14 +165,14 @@ namespace VALRELIO.Workflow.Tasks
 
         public static TriggerJsonObject[] LoadFromString(String str)
         {
-            var str1 = str.Substring(1, str.Length - 2);
-            str1 = str1.Replace("},", "};");
-            var ss = str1.Split(';');
+            var body = str.Substring(1, str.Length - 2);
+            body = body.Replace("},", "};");
+            var items = body.Split(';');
             var list = new List<TriggerJsonObject>();
-            for (var a = 0; a < ss.Length; a++)
+            for (var a = 0; a < items.Length; a++)
             {
                 var obj = new TriggerJsonObject();
-                LoadFromString2(obj, ss[a]);
+                LoadFromString2(obj, items[a]);
                 list.Add(obj);
             }
             return list.ToArray();
