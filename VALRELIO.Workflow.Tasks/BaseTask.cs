@@ -573,10 +573,10 @@ namespace VALRELIO.Workflow.Tasks
         //-------------------------------------------
         protected virtual void DoSetStatus(TaskStatus value)
         {
-            string a = value.ToString();
-            bool chged = (this.GetStringAttribute("F_STATUS") == null) || this.GetStringAttribute("F_STATUS").ToString() != a;
+            string status = value.ToString();
+            bool changed = (this.GetStringAttribute("F_STATUS") == null) || this.GetStringAttribute("F_STATUS") != status;
 
-            this.SetStringAttribute("F_STATUS", a);
+            this.SetStringAttribute("F_STATUS", status);
 
             switch (value)
             {
@@ -593,7 +593,7 @@ namespace VALRELIO.Workflow.Tasks
                     this.ClearAttribute("F_END_TIME");
                     break;
                 default:
-                    if (chged) this.SetDateTimeAttribute("F_END_TIME", DateTime.Now); //结束状态
+                    if (changed) this.SetDateTimeAttribute("F_END_TIME", DateTime.Now); //结束状态
                     break;
             }
         }

@@ -91,8 +91,8 @@ namespace VALRELIO.Workflow.Tasks
         {
             for (var a = 0; a < executors.Count; a++)
             {
-                var r = TryGetExecutor(executors[a].ID);
-                if (r == null)
+                var existing = TryGetExecutor(executors[a].ID);
+                if (existing == null)
                     _executors.Add(executors[a]);
             }
         }

@@ -90,9 +90,7 @@ namespace VALRELIO.Workflow.Tasks
 		void DoSaveItemsToContent( List<TaskControlItem> items ) {
 			if( items.Count == 0 )Content = "";
 			else {
-				TaskControlItem[] txtlist = items.ToArray();
-				string str = JSONHelper.SerializeToJsonString( txtlist );
-				Content = str;
+				Content = JSONHelper.SerializeToJsonString( items.ToArray() );
 			}
 		}
 		private List<TaskControlItem> InternalItems {

@@ -158,9 +158,9 @@ namespace VALRELIO.Workflow.Tasks
 			if( string.IsNullOrEmpty( str ) )return;
 			string[] txtList = str.Split( ';' );
 			for( int i = 0; i < txtList.Length; i++ ) {
-				TaskVariable valueObj = new TaskVariable( true );
-				valueObj.VariableString = txtList[i];
-				_variables.Add( valueObj );
+				TaskVariable variable = new TaskVariable( true );
+				variable.VariableString = txtList[i];
+				_variables.Add( variable );
 			}
 		}
 		/// <summary>

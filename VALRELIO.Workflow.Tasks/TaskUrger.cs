@@ -77,10 +77,10 @@ namespace VALRELIO.Workflow.Tasks
         {
             UrgerFullID = executor.ID;
             UrgerFullName = executor.Name;
-            String un, dn;
-            TaskOrgUtils.GetUserAndDeptName(executor.ID, executor.Name, out un, out dn);
-            UrgerName = un;
-            UrgerDptName = dn;
+            String userName, deptName;
+            TaskOrgUtils.GetUserAndDeptName(executor.ID, executor.Name, out userName, out deptName);
+            UrgerName = userName;
+            UrgerDptName = deptName;
             Kind = "Urger";
         }
 

@@ -61,11 +61,11 @@ namespace VALRELIO.Workflow.Tasks
 
         private void DoLoadFromString(string str)
         {
-            var strs = str.Split(new[] { '=' }, 2);
-            Name = strs[0];
-            var a = strs[1].LastIndexOf(',');
-            Value = strs[1].Substring(0, a);
-            Type = strs[1].Substring(a + 1);
+            var parts = str.Split(new[] { '=' }, 2);
+            Name = parts[0];
+            var comma = parts[1].LastIndexOf(',');
+            Value = parts[1].Substring(0, comma);
+            Type = parts[1].Substring(comma + 1);
         }
 
         private string DoSaveToString()
