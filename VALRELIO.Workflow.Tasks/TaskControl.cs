@@ -435,7 +435,7 @@ namespace VALRELIO.Workflow.Tasks
         }
 
         #region 定义的属性
-        public void ClearUnKnowAttribute()
+        public void ClearUnknownAttribute()
         {
             base.ClearAttribute("F_ID");
             base.ClearAttribute("F_FLOW_ID");

@@ -30,7 +30,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                 task.CopyAttributeTo(item, true, false);
             else
                 TaskRunTimeEngine.TaskToTaskControlItem(to, item);
-            item.ClearUnKnowAttribute();
+            item.ClearUnknownAttribute();
 
             item.Type = to.Type;
             item.Kind = to.Kind;

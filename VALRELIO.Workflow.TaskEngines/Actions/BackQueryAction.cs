@@ -50,7 +50,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
                 Task clone = CreateBackTask(task, ps[i]);
                 TaskControlItem item = new TaskControlItem();
                 TaskRunTimeEngine.TaskToTaskControlItem(clone, item);
-                item.ClearUnKnowAttribute();
+                item.ClearUnknownAttribute();
 
                 item.Type = clone.Type;
                 item.Kind = clone.Kind;

@@ -17,7 +17,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             Task.CheckActive();
             TaskControlItem itemNew = new TaskControlItem();
             Task.CopyAttributeTo(itemNew, true, false);
-            itemNew.ClearUnKnowAttribute();
+            itemNew.ClearUnknownAttribute();
             itemNew.Topics = string.Format("催办: {0}", itemNew.Topics);
             itemNew.Type = Task.Type;
             itemNew.Kind = Task.Kind;

@@ -19,7 +19,7 @@ namespace VALRELIO.Workflow.TaskEngines.Actions
             //创造一个临时任务
             TaskControlItem item = new TaskControlItem();
             Task.CopyAttributeTo(item, true, false);
-            item.ClearUnKnowAttribute();
+            item.ClearUnknownAttribute();
 
             item.Type = Task.Type;
             item.Kind = TaskKind.Task;
