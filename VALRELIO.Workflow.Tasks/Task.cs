@@ -200,28 +200,28 @@ namespace VALRELIO.Workflow.Tasks
             if (string.IsNullOrEmpty(this.Data1)) this.Data1 = task.Data1;
             if (string.IsNullOrEmpty(this.Key2)) this.Key2 = task.Key2;
             if (string.IsNullOrEmpty(this.Data2)) this.Data2 = task.Data2;
-            string f;
+            string field;
             for (int i = 1; i < 6; i++)
             {
-                f = string.Format("F_EXPAND_SFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_SFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
-                f = string.Format("F_EXPAND_IFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_IFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
-                f = string.Format("F_EXPAND_LFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_LFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
-                f = string.Format("F_EXPAND_DFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_DFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
             }
         }
