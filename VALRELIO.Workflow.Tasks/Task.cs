@@ -73,7 +73,7 @@ namespace VALRELIO.Workflow.Tasks
         #region properties
 
         static private List<string> _privateAttributes;
-        private string _status2;
+        private string _runningChange;
         private bool _temp;
 
         private Task _parent = null;
@@ -200,28 +200,28 @@ namespace VALRELIO.Workflow.Tasks
             if (string.IsNullOrEmpty(this.Data1)) this.Data1 = task.Data1;
             if (string.IsNullOrEmpty(this.Key2)) this.Key2 = task.Key2;
             if (string.IsNullOrEmpty(this.Data2)) this.Data2 = task.Data2;
-            string f;
+            string field;
             for (int i = 1; i < 6; i++)
             {
-                f = string.Format("F_EXPAND_SFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_SFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
-                f = string.Format("F_EXPAND_IFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_IFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
-                f = string.Format("F_EXPAND_LFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_LFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
-                f = string.Format("F_EXPAND_DFIELD{0}", i.ToString());
-                if (task.Attributes.ContainsKey(f))
+                field = string.Format("F_EXPAND_DFIELD{0}", i.ToString());
+                if (task.Attributes.ContainsKey(field))
                 {
-                    if (this.GetAttributeObject(f) == null) this.SetAttributeObject(f, task.GetAttributeObject(f));
+                    if (this.GetAttributeObject(field) == null) this.SetAttributeObject(field, task.GetAttributeObject(field));
                 }
             }
         }
@@ -262,7 +262,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <summary>
         /// 对child执行变更：对child中所有属性的初始化值不同的属性进行变更，不包含私有属性
         /// </summary>
-        public void AppChangeToChildren()
+        public void ApplyChangeToChildren()
         {
             List<string> list = this.DoGetPrivateAttributes();
             foreach (KeyValuePair<string, Object> kv in this.ChangedAttributes)
@@ -287,7 +287,7 @@ namespace VALRELIO.Workflow.Tasks
             }
             for (int i = 0; i < this.Children.Count; i++)
             {
-                this.Children[i].AppChangeToChildren();
+                this.Children[i].ApplyChangeToChildren();
             }
         }
         public List<Task> Children
@@ -646,7 +646,7 @@ namespace VALRELIO.Workflow.Tasks
 
         public void CheckExecutor() {
             if (string.IsNullOrEmpty(this.ExecutorFullID) && this.Children.Count == 0)
-                throw new VALRELIOTaskException("000012$TASK_EXECUTOR_MUST", this.Name);
+                throw new VALRELIOTaskException(TaskErrorCode.TASK_EXECUTOR_MUST, this.Name);
         }
         /// <summary>
         /// 执行人变化了
@@ -814,7 +814,7 @@ namespace VALRELIO.Workflow.Tasks
                 this.SetStringAttribute3("F_TERMINATOR_NAME", value, 120);
             }
         }
-        public bool TerminiatorIsTemp {
+        public bool TerminatorIsTemp {
             get {
                 string id = this.GetStringAttribute("F_TERMINATOR_ID");
                 if (string.IsNullOrEmpty(id)) return false;
@@ -885,7 +885,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <summary>
         /// 平台名称
         /// </summary>
-        public string PlatFormName {
+        public string PlatformName {
             get {
                 return this.GetStringAttribute("F_PLATFORM_NAME");
             }
@@ -995,7 +995,7 @@ namespace VALRELIO.Workflow.Tasks
                 if (this.Parent.Kind == TaskKind.Executor) return this.Parent;
                 return this;
             }
-            else return this; ;
+            else return this;
         }
         public Task GetFlowTask()
         {
@@ -1074,7 +1074,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetRootTask(bool parent = false)
         {
             Task task = this.TryGetRootTask(parent);
-            if (task == null) throw new VALRELIOTaskException("000004$NOT_FOUND_ROOT_TASK", this.ID);
+            if (task == null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_ROOT_TASK, this.ID);
             return task;
         }
         /// <summary>
@@ -1085,7 +1085,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetRootUserTask(bool include = false)
         {
             Task task = this.TryGetRootTask(false);
-            if (task == null) throw new VALRELIOTaskException("000005$NOT_FOUND_ROOT_USER_TASK", this.ID);
+            if (task == null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_ROOT_USER_TASK, this.ID);
             return task;
         }
         /// <summary>
@@ -1122,7 +1122,7 @@ namespace VALRELIO.Workflow.Tasks
         public void CheckActive()
         {
             if (this.Active) return;
-            throw new VALRELIOTaskException("000006$TASK_IN_ACTIVE",this.ID);
+            throw new VALRELIOTaskException(TaskErrorCode.TASK_IN_ACTIVE,this.ID);
         }
         public bool ChildrenInActive
         {
@@ -1278,7 +1278,7 @@ namespace VALRELIO.Workflow.Tasks
         /// <param name="dgt"></param>
         public void GetExecutorTasks2(List<Task> tasks, MatchTaskDelegate dgt = null) {
 
-            MatchTaskDelegate _dgt = delegate(Task task) {
+            MatchTaskDelegate defaultDgt = delegate(Task task) {
 
                 if (task == this) return !String.IsNullOrEmpty(task.ExecutorFullID);
 
@@ -1286,20 +1286,20 @@ namespace VALRELIO.Workflow.Tasks
 
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
-            else this.MatchChildren((dgt == null ? _dgt : dgt), tasks, false);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
+            else this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, false);
 
         }
         public void GetExecutorTasks3(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
-            MatchTaskDelegate _dgt = delegate (Task task)
+            MatchTaskDelegate defaultDgt = delegate (Task task)
             {
-                bool flag;
-                if (task == this) flag = !String.IsNullOrEmpty(task.ExecutorFullID);
-                else flag = task.Kind == TaskKind.Executor && !String.IsNullOrEmpty(task.ExecutorFullID);
+                bool matched;
+                if (task == this) matched = !String.IsNullOrEmpty(task.ExecutorFullID);
+                else matched = task.Kind == TaskKind.Executor && !String.IsNullOrEmpty(task.ExecutorFullID);
 
-                if (!flag) return false;
+                if (!matched) return false;
                 if (tasks.Count == 0)
                 {
                     tasks.Add(task);
@@ -1318,11 +1318,11 @@ namespace VALRELIO.Workflow.Tasks
                 return false;
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
             else
             {
                 if (tasks.Contains(this)) return;
-                this.MatchChildren((dgt == null ? _dgt : dgt), tasks, false);
+                this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, false);
             }
 
         }
@@ -1364,18 +1364,18 @@ namespace VALRELIO.Workflow.Tasks
             return task;
         }
 
-        public void GetNewRuningTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
+        public void GetNewRunningTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
-            MatchTaskDelegate _dgt = delegate(Task task)
+            MatchTaskDelegate defaultDgt = delegate(Task task)
             {
 
                 return task.DoGetNewRunning2();
 
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
-            else this.MatchChildren((dgt == null ? _dgt : dgt), tasks, true);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
+            else this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, true);
 
         }
         /// <summary>
@@ -1386,19 +1386,19 @@ namespace VALRELIO.Workflow.Tasks
         public void GetExecutorTasks(List<Task> tasks, MatchTaskDelegate dgt = null, bool selfOnly = false, bool include = false)
         {
 
-            MatchTaskDelegate _dgt = delegate(Task task){
+            MatchTaskDelegate defaultDgt = delegate(Task task){
 
                 return !String.IsNullOrEmpty(task.ExecutorFullID);
 
             };
 
-            if ((dgt == null ? _dgt:dgt).Invoke(this))
+            if ((dgt == null ? defaultDgt:dgt).Invoke(this))
             {
                 tasks.Add(this);
                 if (selfOnly) return;
             }
 
-            this.MatchChildren((dgt == null ? _dgt:dgt), tasks, include);
+            this.MatchChildren((dgt == null ? defaultDgt:dgt), tasks, include);
         }
         public Task TryGetExecutorTask2(string id)
         {
@@ -1456,7 +1456,7 @@ namespace VALRELIO.Workflow.Tasks
             {
                 return task.Active && te.ID.Equals(task.ExecutorFullID);
             };
-            List<Task> tasks = new List<Task>(); ;
+            List<Task> tasks = new List<Task>();
             if (dgt.Invoke(this)) tasks.Add(this);
             this.MatchChildren(dgt, tasks, true);
             return tasks;
@@ -1467,7 +1467,7 @@ namespace VALRELIO.Workflow.Tasks
             {
                 return task.Active && task.ExecutorIsPerson;
             };
-            List<Task> tasks = new List<Task>(); ;
+            List<Task> tasks = new List<Task>();
             if (dgt.Invoke(this)) tasks.Add(this);
             this.MatchChildren(dgt, tasks, true);
             return tasks;
@@ -1686,14 +1686,14 @@ namespace VALRELIO.Workflow.Tasks
         public void GetTerminatorTasks(List<Task> tasks, MatchTaskDelegate dgt = null)
         {
 
-            MatchTaskDelegate _dgt = delegate(Task task)
+            MatchTaskDelegate defaultDgt = delegate(Task task)
             {
                 return !string.IsNullOrEmpty(task.TerminatorFullID);
             };
 
-            if ((dgt == null ? _dgt : dgt).Invoke(this)) tasks.Add(this);
+            if ((dgt == null ? defaultDgt : dgt).Invoke(this)) tasks.Add(this);
 
-            this.MatchChildren((dgt == null ? _dgt : dgt), tasks, false);
+            this.MatchChildren((dgt == null ? defaultDgt : dgt), tasks, false);
         }
         /// <summary>
         /// 取得审批人
@@ -1819,8 +1819,8 @@ namespace VALRELIO.Workflow.Tasks
         {
             for (int i = 0; i < this.Urgers.Count; i++)
             {
-                TaskUrger hurry = this.Urgers[i];
-                executors.Add(hurry.GetUrger());
+                TaskUrger urger = this.Urgers[i];
+                executors.Add(urger.GetUrger());
             }
         }
         public void SetUrgers(List<TaskExecutor> executors)
@@ -1856,9 +1856,9 @@ namespace VALRELIO.Workflow.Tasks
         {
             for (int i = 0; i < executors.Length; i++)
             {
-                TaskUrger hurry = new TaskUrger(true);
-                hurry.SetUrger(executors[i]);
-                hurry.Task = this;
+                TaskUrger urger = new TaskUrger(true);
+                urger.SetUrger(executors[i]);
+                urger.Task = this;
             }
         }
         /// <summary>
@@ -1989,12 +1989,12 @@ namespace VALRELIO.Workflow.Tasks
         /// <param name="dgt">同步操作</param>
         public void Complete(TaskExecutor executor, Task parent, TaskStatus status = TaskStatus.Finished, Boolean children = true, TaskDelegate dgt = null)
         {
-            TaskDelegate _dgt = delegate(Task task) {
+            TaskDelegate defaultDgt = delegate(Task task) {
                 task.SetTerminator(executor);
                 if (task == this) return;
-                task.TerminiatorIsTemp = true;
+                task.TerminatorIsTemp = true;
             };
-            this.UpdateStatus(status, dgt == null ? _dgt : dgt, parent, children);
+            this.UpdateStatus(status, dgt == null ? defaultDgt : dgt, parent, children);
         }
         public void Complete(TaskExecutor executor, TaskStatus status = TaskStatus.Finished)
         {
@@ -2272,7 +2272,6 @@ namespace VALRELIO.Workflow.Tasks
 
             List<Task> tasks = new List<Task>();
             this.MatchChildren(dgt1, tasks, false);
-            TaskStatus s = this.Status;
             this.UpdateStatus(TaskStatus.Running, dgt2, null, false);
         }
         /// <summary>
@@ -2371,25 +2370,24 @@ namespace VALRELIO.Workflow.Tasks
             }
             else this.ActiveNext();
         }
-        private float GetRage(int a, int b) {
-            float x = a;
-            float y = b;
-            float rage = x / y * 100;
-            return rage;
+        private float GetRate(int count, int total) {
+            float x = count;
+            float y = total;
+            return x / y * 100;
         }
         /// <summary>
         /// 计算完成度
         /// </summary>
         /// <returns></returns>
-        public float GetChildrenFinishRage() {
+        public float GetChildrenFinishRate() {
 
-            int count1 = 0;
+            int finishedCount = 0;
 
             for (int i = 0; i < this.Children.Count; i++) {
-                if (this.Children[i].Active == false) count1++;
+                if (this.Children[i].Active == false) finishedCount++;
             }
 
-            return GetRage(count1, this.Children.Count);
+            return GetRate(finishedCount, this.Children.Count);
 
         }
 
@@ -2407,8 +2405,8 @@ namespace VALRELIO.Workflow.Tasks
             if (!parent.Active) return;
             if (parent.FinishRage == this.FinishRage)
             {
-                float rage = parent.GetChildrenFinishRage();
-                if (rage >= parent.FinishRage)
+                float rate = parent.GetChildrenFinishRate();
+                if (rate >= parent.FinishRage)
                 {
                     for (int i = 0; i < parent.Children.Count; i++)
                     {
@@ -2422,14 +2420,14 @@ namespace VALRELIO.Workflow.Tasks
         /// 并行任务开始处理
         /// </summary>
         private Task DoNewExecutorTask(Task task, TaskExecutor te) {
-            Task t2 = new Task(true);
-            task.CloneForNew(t2);
-            t2.Kind = TaskKind.Executor;
-            t2.Parent = task;
+            Task executorTask = new Task(true);
+            task.CloneForNew(executorTask);
+            executorTask.Kind = TaskKind.Executor;
+            executorTask.Parent = task;
 
-            t2.SetExecutor(te);
+            executorTask.SetExecutor(te);
 
-            return t2;
+            return executorTask;
         }
         /// <summary>
         /// 对于有执行人的情况，当前参与者不再是现有的执行人
@@ -2446,7 +2444,7 @@ namespace VALRELIO.Workflow.Tasks
                 parent = this.DoNewExecutorTask(this, executor);
             if (parent.Active) parent.Complete(executor, status);
 
-            int ac = 0;
+            int actedCount = 0;
             List<TaskExecutor> executors = TaskOrgUtils.GetPersons(this.ExecutorFullID);
 
             List<TaskExecutor> list = TaskOrgUtils.DistinctExecutorsByID(executors);
@@ -2455,12 +2453,12 @@ namespace VALRELIO.Workflow.Tasks
                 id = StringUtils.GetFileName(list[i].ID, '/');
                 Task task = this.TryGetExecutorTask2(id);
                 if (task == null) continue;
-                ac++;
+                actedCount++;
             }
 
-            float rage = this.GetRage(ac, list.Count);
+            float rate = this.GetRate(actedCount, list.Count);
 
-            if (rage >= this.FinishRage) DoParallel1(executor, status);
+            if (rate >= this.FinishRage) DoParallel1(executor, status);
         }
         /// <summary>
         /// 并行任务，需要等同级别的任务执行完成后，才能激活后续节点
@@ -2545,8 +2543,8 @@ namespace VALRELIO.Workflow.Tasks
             this._variables.Clear();
         }
 
-        public void AddTips(TaskTips var) {
-            this._tips.Add(var);
+        public void AddTips(TaskTips tips) {
+            this._tips.Add(tips);
         }
         public List<TaskTips> Tips
         {
@@ -2671,9 +2669,9 @@ namespace VALRELIO.Workflow.Tasks
             if (!includeID) ids = "F_ID";
             for (int i = 0; i < this._tips.Count; i++)
             {
-                TaskTips var = new TaskTips(includeID);
-                this._tips[i].CloneTo(var, new string[] { ids });
-                var.Task = task;
+                TaskTips tips = new TaskTips(includeID);
+                this._tips[i].CloneTo(tips, new string[] { ids });
+                tips.Task = task;
             }
         }
         public void CloneListeners(Task task, bool includeID = true)
@@ -2938,9 +2936,9 @@ namespace VALRELIO.Workflow.Tasks
             {
                 if (units.Contains(task.UnitFCode))
                 {
-                    Boolean flag = false;
-                    for (int i = 0; i < tasks.Count; i++) if (tasks[i].UnitFCode.Equals(task.UnitFCode)) { flag = true; break; }
-                    if (flag) { }
+                    Boolean found = false;
+                    for (int i = 0; i < tasks.Count; i++) if (tasks[i].UnitFCode.Equals(task.UnitFCode)) { found = true; break; }
+                    if (found) { }
                     else tasks.Add(task);
                 }
                 return false;
@@ -3008,7 +3006,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetPrevTaskByID(string id) {
             Task task = this.TryGetPrevTaskByID(id);
 
-            if (task == null) throw new VALRELIOTaskException("000007$NOT_FOUND_PREV_TASK", this.ID, id);
+            if (task == null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_PREV_TASK, this.ID, id);
             return task;
         }
         /// <summary>
@@ -3034,7 +3032,7 @@ namespace VALRELIO.Workflow.Tasks
                         p = p.Parent;
                     }
                 }
-                if (tasks.Count == 0) throw new VALRELIOTaskException("000007$NOT_FOUND_PREV_TASK", this.ID, id);
+                if (tasks.Count == 0) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_PREV_TASK, this.ID, id);
                 return tasks[0];
             }
             return task;
@@ -3272,7 +3270,7 @@ namespace VALRELIO.Workflow.Tasks
         public Task GetTaskInChildren(string id)
         {
             Task task = this.TryGetTaskInChildren(id);
-            if(task==null) throw new VALRELIOTaskException("000008$NOT_FOUND_CHILD_TASK", this.ID,id);
+            if(task==null) throw new VALRELIOTaskException(TaskErrorCode.NOT_FOUND_CHILD_TASK, this.ID,id);
             return task;
         }
 
@@ -3472,8 +3470,7 @@ namespace VALRELIO.Workflow.Tasks
 
             if (this.Status == TaskStatus.Running) {
 
-                Boolean flag = (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
-                return flag;
+                return (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
             }
             return false;
         }
@@ -3481,8 +3478,8 @@ namespace VALRELIO.Workflow.Tasks
             if (this.Status == TaskStatus.Running)
             {
 
-                Boolean flag = (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
-                if (flag) return "running";
+                Boolean changed = (this.IsNew || this.StatusChanged) || this.ExecutorChanged;
+                if (changed) return "running";
                 return null;
             }
             else {
@@ -3494,8 +3491,8 @@ namespace VALRELIO.Workflow.Tasks
         {
             get
             {
-                if (String.IsNullOrEmpty(this._status2)) return false;
-                return this._status2.Equals("running");
+                if (String.IsNullOrEmpty(this._runningChange)) return false;
+                return this._runningChange.Equals("running");
             }
         }
         public Boolean ToEnd
@@ -3503,8 +3500,8 @@ namespace VALRELIO.Workflow.Tasks
             get
             {
                 if (this.Status == TaskStatus.Running) return false;
-                if (String.IsNullOrEmpty(this._status2)) return false;
-                return this._status2.Equals("end");
+                if (String.IsNullOrEmpty(this._runningChange)) return false;
+                return this._runningChange.Equals("end");
             }
         }
         /// <summary>
@@ -3523,7 +3520,7 @@ namespace VALRELIO.Workflow.Tasks
         }
         public override void Reset()
         {
-            this._status2 = this.DoGetNewRunning();
+            this._runningChange = this.DoGetNewRunning();
             base.Reset();
         }
         public void Reset2()
@@ -3540,7 +3537,7 @@ namespace VALRELIO.Workflow.Tasks
         }
         public void Reset3() { 
             this.Reset();
-            this._status2 = null;
+            this._runningChange = null;
         }
         public void ClearOther() { 
             this.Nexts.Clear();

@@ -158,16 +158,16 @@ namespace VALRELIO.Workflow.Tasks
 			if( string.IsNullOrEmpty( str ) )return;
 			string[] txtList = str.Split( ';' );
 			for( int i = 0; i < txtList.Length; i++ ) {
-				TaskVariable valueObj = new TaskVariable( true );
-				valueObj.VariableString = txtList[i];
-				_variables.Add( valueObj );
+				TaskVariable variable = new TaskVariable( true );
+				variable.VariableString = txtList[i];
+				_variables.Add( variable );
 			}
 		}
 		/// <summary>
 		/// save variables to string
 		/// </summary>
 		/// <returns></returns>
-		string DoSaveVariablesTostring() {
+		string DoSaveVariablesToString() {
 			if( _variables.Count == 0 )return null;
 			string str = _variables[0].VariableString;
 
@@ -180,7 +180,7 @@ namespace VALRELIO.Workflow.Tasks
 		/// variables string
 		/// </summary>
 		public string VariablesString {
-			get { return DoSaveVariablesTostring(); }
+			get { return DoSaveVariablesToString(); }
 			set { DoLoadVariablesByString( value ); }
 		}
 
