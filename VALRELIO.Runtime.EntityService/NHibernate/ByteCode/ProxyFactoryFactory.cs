@@ -14,15 +14,15 @@ using VALRELIO.Runtime.Metadata.Model.Entity;
 namespace VALRELIO.Runtime.EntityService.NHibernate.ByteCode
 {
     /// <summary>
-    /// T5的默认代理工厂工厂
+    /// GDO的默认代理工厂
     /// </summary>
-    class T6ProxyFactory : AbstractProxyFactory
+    class GDOProxyFactory : AbstractProxyFactory
     {
         private static readonly IInternalLogger _logger = LoggerProvider.LoggerFor(typeof(ProxyFactory));
-        private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<T6ProxyFactory>();
+        private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<GDOProxyFactory>();
         private readonly ProxyFactory _factory;
 
-        public T6ProxyFactory():base()
+        public GDOProxyFactory():base()
         {
             _factory = new ProxyFactory();
         }
@@ -59,7 +59,7 @@ namespace VALRELIO.Runtime.EntityService.NHibernate.ByteCode
         #region 实现接口
         public IProxyFactory BuildProxyFactory()
         {
-            return new T6ProxyFactory();
+            return new GDOProxyFactory();
         }
         #endregion
         public IProxyValidator ProxyValidator
